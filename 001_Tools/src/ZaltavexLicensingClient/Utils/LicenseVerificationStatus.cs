@@ -1,0 +1,9 @@
+namespace Licensing.Zaltavex
+{
+    public enum LicenseVerificationStatus
+    {
+        Verified,
+        Invalid,
+        CouldNotVerify
+    }
+}

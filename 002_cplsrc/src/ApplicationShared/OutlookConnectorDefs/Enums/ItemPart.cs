@@ -1,0 +1,9 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+    public enum ItemPart
+    {
+        Headers = 0,
+        Body = 1,
+        All = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zaltavex.OutlookConnectorDefs.Interfaces
+{
+    public interface IRequest
+    {
+        string GetHashKey();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+    public enum ConnectorStatus
+    {
+        Online = 0,
+        Offline = 1
+    }
+}

@@ -1,0 +1,15 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+	public enum ItemFailReason
+	{
+		//general
+		None,
+		Unknown,
+
+		//connector specific
+		RegularReject,
+		ItemAlreadyExists,
+		MessageTooLarge,
+		MessageAlreadyDeleted
+	}
+}

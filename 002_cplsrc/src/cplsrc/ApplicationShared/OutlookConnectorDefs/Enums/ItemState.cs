@@ -1,0 +1,8 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+	public enum ItemState
+	{
+		Failed,
+		Completed
+	}
+}

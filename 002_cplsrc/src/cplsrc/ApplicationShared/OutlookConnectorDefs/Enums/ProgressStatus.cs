@@ -1,0 +1,10 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+    public enum ProgressStatus
+    {
+        Info = 0,
+        Warning = 1,
+        Error = 2,
+        Completed = 3
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+    public enum ProgressType
+    {
+        Continual = 0,
+        Marquee = 1
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zaltavex.OutlookConnectorDefs.Enums
+{
+    public enum ShareType
+    {
+        Personal,
+        Public,
+        Shared,
+        Archive
+    }
+}

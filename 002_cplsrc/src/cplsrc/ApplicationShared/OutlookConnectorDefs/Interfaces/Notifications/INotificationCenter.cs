@@ -1,0 +1,14 @@
+using Zaltavex.OutlookConnectorDefs.Objects;
+using Zaltavex.OutlookConnectorObjects.Objects;
+
+namespace Zaltavex.OutlookConnectorDefs.Interfaces.Notifications
+{
+	public interface INotificationCenter
+	{
+		void AddNotificationLog(NotificationLog notification);
+
+        void ItemIgnored(Folder folderEntryId);
+
+        void IgnoreListDeleted(string folderEntryId);
+    }
+}

@@ -1,0 +1,5 @@
+namespace Zaltavex.OutlookConnectorDefs.Objects
+{
+    public delegate void ClearIgnoreListClickedDelegate(object sender, ClearIgnoreListEventArgs args);
+
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ZaltaVex.OutlookConnectorTools
+{
+    /// <summary>
+    /// Defines queue event.
+    /// </summary>
+    public delegate void QueueEventDelegate(object sender, EventArgs args);
+}

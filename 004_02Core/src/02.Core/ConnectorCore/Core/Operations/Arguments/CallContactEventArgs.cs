@@ -1,0 +1,11 @@
+namespace Zaltavex.OutlookConnectorCore.Core.Operations.Arguments
+{
+  public class CallContactEventArgs : ThreadOperationCompletedEventArgs
+  {
+    public bool Success
+    {
+      get;
+      set;
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Zaltavex.OutlookConnectorCore.Core.Operations.Arguments
+{
+  public class ThreadOperationCompletedEventArgs : EventArgs
+  {
+    public ThreadOperationCompletedEventArgs()
+    {
+    }
+  }
+}

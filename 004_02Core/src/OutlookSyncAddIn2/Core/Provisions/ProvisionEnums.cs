@@ -1,0 +1,12 @@
+namespace Zaltavex.OutlookConnectorCore.Provisions
+{
+    /// <summary>
+    /// Mode of provisioning
+    /// </summary>
+    public enum ProvisionMode
+    {
+        NotProvisioned,
+        ForcedOnce,
+        Forced
+    }
+}

@@ -1,0 +1,15 @@
+namespace DeployOutlookAddIn.Controls
+{
+    internal class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
+    {
+        private ThisRibbonCollection()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+        }
+
+        internal RibbonSmartAttach RibbonSmartAttach
+        {
+            get { return this.GetRibbon<RibbonSmartAttach>(); }
+        }
+    }
+}

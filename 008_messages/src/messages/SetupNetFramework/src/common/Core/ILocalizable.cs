@@ -1,0 +1,7 @@
+namespace Setup.Core
+{
+    public interface ILocalizable
+    {
+        void Localize();
+    }
+}

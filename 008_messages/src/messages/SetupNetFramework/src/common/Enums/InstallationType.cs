@@ -1,0 +1,10 @@
+namespace Setup.Enums
+{
+    public enum InstallationType
+    {
+        NoSync,
+        LocalMachine,
+        CurrentUser,
+        Prerequisites
+    }
+}

@@ -1,0 +1,10 @@
+using System.Data.Odbc;
+
+namespace Zaltavex.OutlookConnectorStorage.Operations.Base {
+  public interface IDatabaseTuple {
+    string Name { get; }
+    object Value { get; }
+    bool IsParenthesised { get; }
+  }
+
+}

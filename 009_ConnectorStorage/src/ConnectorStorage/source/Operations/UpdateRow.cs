@@ -1,0 +1,10 @@
+using Zaltavex.OutlookConnectorStorage.Operations.Base;
+
+
+namespace Zaltavex.OutlookConnectorStorage.Operations {
+	public class UpdateRow {
+
+		public UpdateRow() {
+		}
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+using Zaltavex.GarviTra.Log;
+
+namespace Setup.Core
+{
+	public class DataResponder
+	{
+		private const int c_entropySize = 16;
+		private static RNGCryptoServiceProvider m_cryptoProvider = new RNGCryptoServiceProvider();
+
+        public static string EncryptPassword(string password)
+        {
+            return EncryptPassword(password, null);
+        }
+
+        public static string EncryptPassword(string password, byte[] entropy)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(password))
+                {
+                    byte[] clearBytes = Encoding.UTF8.GetBytes(password);
+                    byte[] encryptedBytes = ProtectedData.Protect(clearBytes, entropy, DataProtectionScope.CurrentUser);
+
+                    var result = Convert.ToBase64String(encryptedBytes);
+                    return result;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEx("Failed to encrypt password", ex);
+            }
+
+            return password;
+        }
+
+        public static string DecryptPassword(string password)
+        {
+            return DecryptPassword(password, null);
+        }
+
+        public static string DecryptPassword(string password, byte[] entropy)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(password))
+                {
+                    byte[] encryptedBytes = Convert.FromBase64String(password);
+                    byte[] encodedBytes = ProtectedData.Unprotect(encryptedBytes, entropy, DataProtectionScope.CurrentUser);
+
+                    string result = Encoding.UTF8.GetString(encodedBytes);
+                    return result;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEx("Failed to decrypt password", ex);
+            }
+
+            return password;
+        }
+
+		public static byte[] GenerateEntropy()
+		{
+			byte[] entropy = new byte[c_entropySize];
+			m_cryptoProvider.GetBytes(entropy);
+			return entropy;
+		}
+	}
+}

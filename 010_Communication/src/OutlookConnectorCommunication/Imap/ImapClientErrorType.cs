@@ -1,0 +1,12 @@
+namespace Zaltavex.OutlookConnectorCommunication.Imap
+{
+    public enum ImapClientErrorType
+    {
+        NoError,
+        UnableToConnect,
+        UnableToAuthenticate,
+        WrongServer,
+        ItemError,
+        GenericError
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+using Zaltavex.OutlookConnectorCommunication.Requests.Base;
+
+namespace Zaltavex.OutlookConnectorCommunication.Imap
+{
+    public class ImapErrorEventArgs : EventArgs
+    {
+        public ImapClientErrorType OccuredError { get; private set; }
+        public ImapRequest Request { get; private set; }
+        public bool IsRelatedToRequest { get { return (Request != null); } }
+
+        public ImapErrorEventArgs(ImapClientErrorType errorType) : this(errorType, null)
+        {
+        }
+
+        public ImapErrorEventArgs(ImapClientErrorType errorType, ImapRequest request)
+        {
+            OccuredError = errorType;
+            Request = request;
+        }
+    }
+}
