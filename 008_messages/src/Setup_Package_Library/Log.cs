@@ -28,13 +28,5 @@ namespace Zaltavex.GarviTra.Log
         }
     }
 
-    public enum LogLevel
-    {
-        DebugPriority = 0,
-        LowPriority = 1,
-        NormalPriority = 2,
-        HighPriority = 3,
-        Error = 4
-    }
 
 }

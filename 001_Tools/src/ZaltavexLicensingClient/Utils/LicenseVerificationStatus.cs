@@ -4,6 +4,7 @@ namespace Licensing.Zaltavex
     {
         Verified,
         Invalid,
-        CouldNotVerify
+        CouldNotVerify,
+        LicenseOK = Verified
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace ZaltaVex.OutlookConnectorTools
+namespace Zaltavex.GarviTra.Threads
 {
     /// <summary>
     /// Defines queue event.

@@ -1,6 +1,6 @@
 using System;
 
-namespace DeployOutlookAddIn
+namespace ZaltaVex.OutlookConnectorTools.Version
 {
 	/// <summary>
 	/// Build version information and version string comparison.
@@ -11,14 +11,16 @@ namespace DeployOutlookAddIn
 		{
 			AlessB,
 			AgreaterB,
-			AequalB
+			AequalB,
+			VersionIsGreater = AlessB,
+			VersionsMatch = AequalB
 		}
       
 		public static string Ver
 		{
 			get
 			{
-				string res = DeployOutlookAddIn.BuildDate.serverVersion.Trim();
+				string res = BuildDate.serverVersion.Trim();
 				return res.Substring(1,res.Length-2);
 			}
 		}
@@ -26,7 +28,7 @@ namespace DeployOutlookAddIn
 		{
 			get
 			{
-				string res = DeployOutlookAddIn.BuildDate.svnRevision.Trim();
+				string res = BuildDate.svnRevision.Trim();
 				return strIndex( res, 1, ' ' );
 			}
 		}
@@ -34,7 +36,7 @@ namespace DeployOutlookAddIn
 		{
 			get
 			{
-				string res = DeployOutlookAddIn.BuildDate.serverIsRelease.Trim();
+				string res = BuildDate.serverIsRelease.Trim();
 				return res=="1";
 			}
 		}

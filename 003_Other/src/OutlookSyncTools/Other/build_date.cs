@@ -1,4 +1,4 @@
-namespace DeployOutlookAddIn
+namespace ZaltaVex.OutlookConnectorTools.Version
 {
 	/// <summary>
 	/// Constant holder for date, version and svn revision.
@@ -10,6 +10,10 @@ namespace DeployOutlookAddIn
 		{
 		}
 		public static string dateConstant = "2013-03-18";
+		public static string Date
+		{
+			get { return dateConstant; }
+		}
 		public static string serverVersion = @"
 '10.4.5'
 ";

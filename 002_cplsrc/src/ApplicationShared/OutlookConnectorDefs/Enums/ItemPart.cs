@@ -4,6 +4,7 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
     {
         Headers = 0,
         Body = 1,
-        All = 2
+        All = 2,
+        None = 3
     }
 }

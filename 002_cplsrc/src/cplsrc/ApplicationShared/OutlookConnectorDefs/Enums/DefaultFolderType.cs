@@ -19,5 +19,6 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         Spam,
         Rss,
         Outbox,
+        Conference,
     }
 }

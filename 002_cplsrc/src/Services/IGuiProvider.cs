@@ -1,0 +1,6 @@
+namespace Zaltavex.OutlookConnectorDefs.Services
+{
+    public interface IGuiProvider
+    {
+    }
+}

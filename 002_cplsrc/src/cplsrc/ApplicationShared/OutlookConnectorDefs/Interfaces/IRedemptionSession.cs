@@ -1,0 +1,6 @@
+namespace Zaltavex.OutlookConnectorDefs.Interfaces
+{
+    public interface IRedemptionSession
+    {
+    }
+}

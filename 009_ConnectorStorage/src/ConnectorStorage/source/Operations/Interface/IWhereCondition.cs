@@ -1,0 +1,5 @@
+namespace Zaltavex.OutlookConnectorStorage.Operations.Base {
+  public interface IWhereCondition {
+  }
+
+}

@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using Xunit;
+using Zaltavex.GarviTra.Log;
+
+namespace DeployOutlookAddIn.Tests
+{
+    [Collection("Logger")]
+    public class LoggerTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "zlog" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Logger.Instance.Close();
+            Logger.Instance.RotateBySize = 0;
+            Logger.Instance.Rotate = true;
+            Directory.Delete(m_dir, true);
+        }
+
+        [Fact]
+        public void WritesDatedLogFileAtOrAboveItsLevel()
+        {
+            Logger.Instance.Enabled = true;
+            Logger.Instance.SetLogLevel(LogLevel.Info);
+            Logger.Instance.CreateLog(m_dir);
+            Logger.Instance.WriteLog(LogLevel.Error, "kept message");
+            Logger.Instance.WriteLog(LogLevel.Debug, "dropped message");
+            Logger.Instance.Close();
+
+            string file = Path.Combine(m_dir, LogNamesRepository.GetDateFileName());
+            string text = File.ReadAllText(file);
+            Assert.Contains("kept message", text);
+            Assert.DoesNotContain("dropped message", text);
+            Assert.True(LogNamesRepository.IsLogFileName(Path.GetFileName(file)));
+        }
+
+        [Fact]
+        public void RotatesBySizeIntoNumberedFiles()
+        {
+            Logger.Instance.Enabled = true;
+            Logger.Instance.Rotate = false;
+            Logger.Instance.RotateBySize = 100;
+            Logger.Instance.SetLogLevel(LogLevel.Info);
+            Logger.Instance.CreateLog(m_dir, "rot.txt");
+            var log = new Logger.Helper("Test");
+            log.WriteLog(LogLevel.Info, new string('a', 150));
+            log.WriteLog(LogLevel.Info, "second file");
+            Logger.Instance.Close();
+
+            Assert.Contains(new string('a', 150), File.ReadAllText(Path.Combine(m_dir, "00001.rot.txt")));
+            Assert.Contains("second file", File.ReadAllText(Path.Combine(m_dir, "00002.rot.txt")));
+        }
+
+        [Fact]
+        public void DeleteLogsRemovesOnlyOldLogFiles()
+        {
+            Logger.Instance.Enabled = true;
+            Logger.Instance.CreateLog(m_dir);
+            string old = Path.Combine(m_dir, "01-01-2020.txt");
+            string other = Path.Combine(m_dir, "notes.txt");
+            File.WriteAllText(old, "old");
+            File.WriteAllText(other, "other");
+            File.SetCreationTime(old, DateTime.Now.AddDays(-30));
+            File.SetLastWriteTime(old, DateTime.Now.AddDays(-30));
+            File.SetCreationTime(other, DateTime.Now.AddDays(-30));
+            File.SetLastWriteTime(other, DateTime.Now.AddDays(-30));
+
+            Logger.Instance.DeleteLogs(7);
+
+            Assert.False(File.Exists(old));
+            Assert.True(File.Exists(other));
+            Assert.True(File.Exists(Path.Combine(m_dir, LogNamesRepository.GetDateFileName())));
+        }
+    }
+}
