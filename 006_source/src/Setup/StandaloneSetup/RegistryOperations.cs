@@ -9,6 +9,122 @@ namespace Setup.Core
     /// </summary>
     public static class RegistryOperations
     {
+        /// <summary>
+        /// Registry hive the product is installed in
+        /// </summary>
+        public enum Location
+        {
+            None,
+            LocalMachine,
+            CurrentUser,
+            Machine = LocalMachine,
+            Current = CurrentUser
+        }
+
+        private const string InstallKey = @"Software\ZaltaVex Ltd\Outlook Sync";
+
+        private static RegistryKey GetHive(Location location)
+        {
+            return location == Location.CurrentUser ? Registry.CurrentUser : Registry.LocalMachine;
+        }
+
+        public static string ReadInstallValue(string value, Location location)
+        {
+            using (RegistryKey key = GetHive(location).OpenSubKey(InstallKey, false))
+            {
+                return key != null ? key.GetValue(value) as string : null;
+            }
+        }
+
+        /// <summary>
+        /// Determines the hive the product was installed in, the current user's one first
+        /// </summary>
+        public static Location ReadRegistryLocation()
+        {
+            if (!string.IsNullOrEmpty(ReadInstallValue("InstallLocation", Location.CurrentUser)))
+            {
+                return Location.CurrentUser;
+            }
+            if (!string.IsNullOrEmpty(ReadInstallValue("InstallLocation", Location.LocalMachine)))
+            {
+                return Location.LocalMachine;
+            }
+            return Location.None;
+        }
+
+        public static string ReadRegistryInstallLocation(Location location)
+        {
+            return ReadInstallValue("InstallLocation", location);
+        }
+
+        /// <summary>
+        /// Lifts Outlook's attachment size limit, so that the synchronized items can be opened
+        /// </summary>
+        public static void SetMaximumAttachmentSize()
+        {
+            string officeVersion = GetOutlookVersionFromGlobals();
+            if (officeVersion != null)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(String.Format(@"Software\Microsoft\Office\{0}\Outlook\Preferences", officeVersion)))
+                {
+                    if (key.GetValue("MaximumAttachmentSize") == null)
+                    {
+                        key.SetValue("MaximumAttachmentSize", 0, RegistryValueKind.DWord);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Finds the loaded Outlook add-ins of antivirus programs
+        /// </summary>
+        /// <param name="names">Names of the found add-ins</param>
+        /// <returns>True when any was found</returns>
+        public static bool CheckAntivirusPlugin(ref string names)
+        {
+            var found = new System.Collections.Generic.List<string>();
+            foreach (RegistryKey hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
+            {
+                using (RegistryKey addins = hive.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins", false))
+                {
+                    if (addins == null)
+                    {
+                        continue;
+                    }
+                    foreach (string name in addins.GetSubKeyNames())
+                    {
+                        using (RegistryKey addin = addins.OpenSubKey(name, false))
+                        {
+                            string friendly = (addin.GetValue("FriendlyName") as string) ?? name;
+                            string text = (friendly + " " + addin.GetValue("Description")).ToLowerInvariant();
+                            if ((text.Contains("antivir") || text.Contains("anti-vir") || text.Contains("virus")) && !found.Contains(friendly))
+                            {
+                                found.Add(friendly);
+                            }
+                        }
+                    }
+                }
+            }
+            names = string.Join(", ", found.ToArray());
+            return found.Count > 0;
+        }
+
+        /// <summary>
+        /// Checks whether Office runs as a Microsoft Store (desktop bridge) app, which cannot load this add-in
+        /// </summary>
+        public static bool CheckMSOfficeDesktopApps()
+        {
+            string apps = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "WindowsApps");
+            try
+            {
+                return System.IO.Directory.Exists(apps) && System.IO.Directory.GetDirectories(apps, "Microsoft.Office.Desktop*").Length > 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public static string ReadInstallValue(string value, out string error)
         {
             var installValue = string.Empty;
@@ -143,7 +259,7 @@ namespace Setup.Core
             }
         }
 
-        private static bool TnefIsDisabled(string outlookVersion)
+        public static bool TnefIsDisabled(string outlookVersion)
         {
             bool result = false;
             
@@ -171,7 +287,7 @@ namespace Setup.Core
             return result;
         }
 
-        private static void EvaluateTnef(string outlookVersion, bool disableTnef)
+        public static void EvaluateTnef(string outlookVersion, bool disableTnef)
         {
             if (TnefIsDisabled(outlookVersion) && !disableTnef || !TnefIsDisabled(outlookVersion) && disableTnef != false )
             {

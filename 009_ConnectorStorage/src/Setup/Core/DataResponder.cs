@@ -7,6 +7,16 @@ namespace Setup.Core
 {
 	public class DataResponder
 	{
+		/// <summary>
+		/// How a stored password is protected; the value is stored as int.
+		/// </summary>
+		public enum PasswordProtectionLevels
+		{
+			Unprotected = 0,
+			ProtectionWithStaticKey = 1,
+			ProtectionWithConnectorSpecificKey = 2
+		}
+
 		private const int c_entropySize = 16;
 		private static RNGCryptoServiceProvider m_cryptoProvider = new RNGCryptoServiceProvider();
 

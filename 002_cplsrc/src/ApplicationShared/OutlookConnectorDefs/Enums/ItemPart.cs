@@ -5,6 +5,13 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         Headers = 0,
         Body = 1,
         All = 2,
-        None = 3
+        None = 3,
+        Static = 4,
+
+        HEADER = Headers,
+        HeaderOnly = Headers,
+        PartHeader = Headers,
+        BODY = Body,
+        Full = Body
     }
 }

@@ -14,6 +14,16 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         ImapDeleteFolder = 9,
         ImapFolderSelect = 10,
         ImapSetTagColors = 11,
-        ImapGetTagColors = 12
+        ImapGetTagColors = 12,
+
+        OK = Ok,
+        Success = Ok,
+        Succeeded = Ok,
+        Failed = GenericError,
+        CannotCreateFolder = ImapCreateFolder,
+        CannotGetFolderMetadata = ImapGetMetadata,
+        CannotDeleteFolder = ImapDeleteFolder,
+        CannotSetTagColors = ImapSetTagColors,
+        CannotGetTagColors = ImapGetTagColors
     }
 }

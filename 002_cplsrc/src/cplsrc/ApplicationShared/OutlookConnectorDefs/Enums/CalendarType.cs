@@ -5,6 +5,13 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         Gregorian = 0,
         Hijri = 1,
         Jalali = 2,
-        Thai = 3
+        Thai = 3,
+
+        Greg = Gregorian,
+        Standard = Gregorian,
+        Arab = Hijri,
+        Pers = Jalali,
+        Iranian = Jalali,
+        Buddhist = Thai
     }
 }

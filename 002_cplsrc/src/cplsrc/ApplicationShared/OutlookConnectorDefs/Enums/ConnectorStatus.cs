@@ -3,6 +3,7 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
     public enum ConnectorStatus
     {
         Online = 0,
-        Offline = 1
+        Offline = 1,
+        UPDATED = 2
     }
 }

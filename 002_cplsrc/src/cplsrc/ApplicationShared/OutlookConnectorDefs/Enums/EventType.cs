@@ -7,6 +7,24 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
 		StoreItemChanged,
 		StoreItemCopiedIn,
 		StoreItemMovedOut,
-		StoreItemMovedIn
+		StoreItemMovedIn,
+
+		ItemAdd = StoreItemAdded,
+		ItemCreated = StoreItemAdded,
+		itemAdded = StoreItemAdded,
+		ItemDelete = StoreItemRemoved,
+		ItemDeleted = StoreItemRemoved,
+		itemDeleted = StoreItemRemoved,
+		ItemChange = StoreItemChanged,
+		ItemModified = StoreItemChanged,
+		itemChanged = StoreItemChanged,
+		ItemCopy = StoreItemCopiedIn,
+		ItemCopied = StoreItemCopiedIn,
+		itemCopiedIn = StoreItemCopiedIn,
+		ItemMovedRemove = StoreItemMovedOut,
+		itemMovedOut = StoreItemMovedOut,
+		ItemMove = StoreItemMovedIn,
+		ItemMovedNormal = StoreItemMovedIn,
+		itemChangeDetected = StoreItemMovedIn
 	}
 }

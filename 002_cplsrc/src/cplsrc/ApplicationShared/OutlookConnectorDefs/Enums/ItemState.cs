@@ -3,6 +3,11 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
 	public enum ItemState
 	{
 		Failed,
-		Completed
+		Completed,
+		None,
+		Downloaded,
+		ExistInBoth,
+
+		Failure = Failed
 	}
 }

@@ -5,6 +5,9 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         Info = 0,
         Warning = 1,
         Error = 2,
-        Completed = 3
+        Completed = 3,
+
+        OK = Completed,
+        Complete = Completed
     }
 }

@@ -62,6 +62,21 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         /// <summary>
         /// VCS delete
         /// </summary>
-        iaclvDelete = 4096
+        iaclvDelete = 4096,
+
+        Undefined = iaclNone,
+        Lookup = iaclLookup,
+        Read = iaclRead,
+        Keep = iaclKeep,
+        Write = iaclWrite,
+        Insert = iaclInsert,
+        Post = iaclPost,
+        Create = iaclCreate,
+        Delete = iaclDelete,
+        Expunge = iaclExpunge,
+        DeleteMailbox = iaclDeleteMailbox,
+        Administer = iaclAdminister,
+        vCreate = iaclvCreate,
+        vDelete = iaclvDelete
     }
 }

@@ -5,6 +5,20 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
         Personal,
         Public,
         Shared,
-        Archive
+        Archive,
+        SharedByMe,
+        ProtocolHandler,
+
+        None = Personal,
+        Own = Personal,
+        Zaltavex = Personal,
+        ReceivedShare = Shared,
+        SharedByZaltavex = Shared,
+        SharedByOutlook = Shared,
+        SHARED_FROM = Shared,
+        Subscribe = Shared,
+        Subscribed = Shared,
+        SharedWith = SharedByMe,
+        SHARED_TO = SharedByMe
     }
 }
