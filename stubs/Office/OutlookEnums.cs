@@ -101,6 +101,16 @@ namespace Microsoft.Office.Interop.Outlook
         olFlagMarked = 2
     }
 
+    public enum OlGroupType
+    {
+        olCustomFoldersGroup = 0,
+        olMyFoldersGroup = 1,
+        olPeopleFoldersGroup = 2,
+        olOtherFoldersGroup = 3,
+        olFavoriteFoldersGroup = 4,
+        olRoomsGroup = 5
+    }
+
     public enum OlInspectorClose
     {
         olSave = 0,
@@ -127,6 +137,19 @@ namespace Microsoft.Office.Interop.Outlook
         olMeetingReceived = 3,
         olMeetingCanceled = 5,
         olMeetingReceivedAndCanceled = 7
+    }
+
+    public enum OlNavigationModuleType
+    {
+        olModuleMail = 0,
+        olModuleCalendar = 1,
+        olModuleContacts = 2,
+        olModuleTasks = 3,
+        olModuleJournal = 4,
+        olModuleNotes = 5,
+        olModuleFolderList = 6,
+        olModuleShortcuts = 7,
+        olModuleSolutions = 8
     }
 
     public enum OlRecurrenceType

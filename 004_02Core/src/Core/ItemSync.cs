@@ -223,7 +223,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				}
 				finally
 				{
-					if (item2 != null)
+					if (item2 != null && System.Runtime.InteropServices.Marshal.IsComObject(item2))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(item2);
 						item2 = null;
@@ -313,7 +313,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 			if (ConnectorSettings.Instance.GroupwareOnly && !folder.IsGroupware)
 			{
-				NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Setup.Core.Tools.SafeStringFormat(Localizer.Instance.GetText("NOTIFICATION_ITEM_SYNCHRONIZATION_SKIPPED"), folder.Name), new List<string>() { Localizer.Instance.GetText("NOTIFICATION_GROUPWARE_ONLY_PROFILE") }, NotificationLog.NotificationTypes.Warning));
+				NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Setup.Core.Tools.SafeStringFormat(Localizer.Instance.GetText("NOTIFICATION_ITEM_SYNCHRONIZATION_SKIPPED"), folder.Name), new List<string>() { Localizer.Instance.GetText("NOTIFICATION_GROUPWARE_ONLY_PROFILE") }, NotificationLog.NotificationTypes.Information));
 				Logger.Instance.WriteLog("Synchronization of mail items is disabled");
 				return;
 			}
@@ -839,7 +839,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 										Logger.Instance.WriteException("Item Sync Get Sequence", e);
 									}
 
-									System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItem);
+									if (calendarItem != null && System.Runtime.InteropServices.Marshal.IsComObject(calendarItem))
+									{
+										System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItem);
+									}
 								}
 							}
 
@@ -946,7 +949,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 										Logger.Instance.WriteException("Item Sync Get Sequence", e);
 									}
 
-									System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItem);
+									if (calendarItem != null && System.Runtime.InteropServices.Marshal.IsComObject(calendarItem))
+									{
+										System.Runtime.InteropServices.Marshal.ReleaseComObject(calendarItem);
+									}
 								}
 							}
 
@@ -1063,7 +1069,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
                                         Logger.Instance.WriteLog(LogLevel.Debug, string.Format("[MERGE] Local item has no remote pair"));
                                     }
 
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(addedItem);
+                                    if (addedItem != null && System.Runtime.InteropServices.Marshal.IsComObject(addedItem))
+                                    {
+                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(addedItem);
+                                    }
                                 } else
                                 {
                                     Logger.Instance.WriteLog(LogLevel.Debug, string.Format("[MERGE] Local item is not available (unknown reason)"));
@@ -1632,7 +1641,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 								Logger.Instance.WriteLog("Slow sync planning disabled, on purpose");
 							}
 
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoFolder);
+							if (rdoFolder != null && System.Runtime.InteropServices.Marshal.IsComObject(rdoFolder))
+							{
+								System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoFolder);
+							}
 
                         }
                     }
@@ -2014,11 +2026,14 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 													m_database.AddItem(dbFolder, item);
 
-													System.Runtime.InteropServices.Marshal.ReleaseComObject(copy);
+													if (copy != null && System.Runtime.InteropServices.Marshal.IsComObject(copy))
+													{
+														System.Runtime.InteropServices.Marshal.ReleaseComObject(copy);
+													}
 													copy = null;
 												}
 
-												if (null != email)
+												if (null != email && System.Runtime.InteropServices.Marshal.IsComObject(email))
 												{
 													System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
 													email = null;
@@ -2045,7 +2060,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 													m_itemManager.PushIgnoredEntryId(new ExpirableItem(item, dbFolder.OutlookId));
 
-													System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
+													if (email != null && System.Runtime.InteropServices.Marshal.IsComObject(email))
+													{
+														System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
+													}
 													email = null;
 												}
 											}
@@ -2112,7 +2130,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 								}
 								finally
 								{
-									if (null != email)
+									if (null != email && System.Runtime.InteropServices.Marshal.IsComObject(email))
 									{
 										System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
 										email = null;
@@ -2129,7 +2147,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				}
 				finally
 				{
-					if (rdoFolder != null)
+					if (rdoFolder != null && System.Runtime.InteropServices.Marshal.IsComObject(rdoFolder))
 					{
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoFolder);
 						rdoFolder = null;
@@ -2218,7 +2236,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 			}
 			finally
 			{
-				if (null != email)
+				if (null != email && System.Runtime.InteropServices.Marshal.IsComObject(email))
 				{
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
 					email = null;
@@ -2249,7 +2267,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 					t.Reset();
 					item = m_database.GetItemGlobal((string)property.Value);
 					t.DoPerformanceLog("Database get item global");
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(property);
+					if (property != null && System.Runtime.InteropServices.Marshal.IsComObject(property))
+					{
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(property);
+					}
 				}
 			}
 		
@@ -2268,7 +2289,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				}
 			}
 
-			if (null != email)
+			if (null != email && System.Runtime.InteropServices.Marshal.IsComObject(email))
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
 				email = null;
@@ -2349,7 +2370,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 					m_database.UpdateItemLastModificationTime(item,email.LastModificationTime);
 				}
 
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
+				if (email != null && System.Runtime.InteropServices.Marshal.IsComObject(email))
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(email);
+				}
 				email = null;
 			}
 		}
@@ -2523,7 +2547,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 					progress.SetCaption(string.Format(infoFunctionTemplate, Localizer.Instance.GetText("SYNC_STATUS_GETTING_LOCAL_CHANGES_GET_EVENTS")));
 				}
 
-                m_database.GetFolderEvents(folder, evAdd, evChange, evDelete, evCopiedIn, evMovedIn, evMovedOut, ref maxEventId);
+                m_database.GetFolderEvents(folder, evAdd, evChange, evDelete, evCopiedIn, evMovedIn, evMovedOut, out maxEventId);
 
                 Logger.Instance.WriteLog(LogLevel.Debug, string.Format("addEvents:{0}, changeEvents:{1}, deleteEvents:{2}, copiedInEvents:{3}, movedInEvents:{4}, moverOutEvents:{5}", evAdd.Count, evChange.Count, evDelete.Count, evCopiedIn.Count, evMovedIn.Count, evMovedOut.Count));
 
@@ -3112,7 +3136,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 		ExitFunction:
 
-			if (rdofolder != null)
+			if (rdofolder != null && System.Runtime.InteropServices.Marshal.IsComObject(rdofolder))
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(rdofolder);
 				rdofolder = null;

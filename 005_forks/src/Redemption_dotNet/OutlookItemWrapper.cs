@@ -324,7 +324,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             private set { m_subject = value; }
         }
 
-        public Enums.DefaultFolderType FolderType
+        public OutlookConnectorDefs.Enums.DefaultFolderType FolderType
         {
             get { return m_folderType; }
             set { m_folderType = value; }

@@ -7,7 +7,6 @@ using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Parsers;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorObjectsDefs.Tools;
 using Zaltavex.OutlookConnectorAddIn.Tools;
 using Redemption;
 using System.Xml;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DeployOutlookAddIn.Core.Images;
-using Zaltavex.ZaltavexAddinUtils;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Threads;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
@@ -13,7 +12,6 @@ using Zaltavex.OutlookConnectorCore.Core.Operations;
 using Zaltavex.OutlookConnectorCore.Core.Operations.Arguments;
 using Zaltavex.OutlookConnectorDefs.Objects;
 using Zaltavex.OutlookConnectorStorage;
-using ZaltaVex.OutlookConnectorTools.Threads;
 using Redemption;
 using Setup.Core;
 

@@ -71,6 +71,25 @@ namespace DeployOutlookAddIn
                 return new ExplorerHandlerButtons(explorer, syncerCore, addin, id);
             }
         }
+
+        public ExplorerHandler(Outlook.Explorer explorer, SyncerCore syncerCore, ThisAddIn addin, int id)
+        {
+            m_explorer = explorer;
+            m_syncerCore = syncerCore;
+            m_addin = addin;
+            m_id = id;
+
+            m_explorer.BeforeFolderSwitch += new Outlook.ExplorerEvents_10_BeforeFolderSwitchEventHandler(OnExplorerBeforeFolderSwitch);
+            m_explorer.FolderSwitch += new Outlook.ExplorerEvents_10_FolderSwitchEventHandler(OnExplorerFolderSwitch);
+            m_explorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(OnExplorerSelectionChange);
+        }
+
+        public void Release()
+        {
+            m_explorer.BeforeFolderSwitch -= new Outlook.ExplorerEvents_10_BeforeFolderSwitchEventHandler(OnExplorerBeforeFolderSwitch);
+            m_explorer.FolderSwitch -= new Outlook.ExplorerEvents_10_FolderSwitchEventHandler(OnExplorerFolderSwitch);
+            m_explorer.SelectionChange -= new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(OnExplorerSelectionChange);
+        }
         #endregion Factory, ctor, dtor
 
         #region Debug helpers
@@ -157,7 +176,10 @@ namespace DeployOutlookAddIn
 
                         HandleSelection(selection);
 
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                        if (selection != null && System.Runtime.InteropServices.Marshal.IsComObject(selection))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                        }
                         selection = null;
                     }
                 }
@@ -192,7 +214,7 @@ namespace DeployOutlookAddIn
                         List<string> headers = new List<string>(mimeHeaders.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
                         string relevantHeader = headers.Find(header => header.ToLowerInvariant().StartsWith("x-zaltavex-server-request"));
 
-                        if (Subscriber.ParseHeader(relevantHeader.Trim(new char[] { '\r', '\n', ' ' }), ref details))
+                        if (Subscriber.ParseHeader(relevantHeader.Trim(new char[] { '\r', '\n', ' ' }), out details))
                         {
                             using (FormSubcsribeRequest dialog = new FormSubcsribeRequest(m_syncerCore, details))
                             {
@@ -216,7 +238,7 @@ namespace DeployOutlookAddIn
             }
             finally
             {
-                if (rdoItem != null)
+                if (rdoItem != null && System.Runtime.InteropServices.Marshal.IsComObject(rdoItem))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoItem);
                 }
@@ -268,13 +290,16 @@ namespace DeployOutlookAddIn
                                 }
                             }
 
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+                            if (mail != null && System.Runtime.InteropServices.Marshal.IsComObject(mail))
+                            {
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+                            }
 
                             break;
                         }        
                         else
                         {
-                            if (item != null)
+                            if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                             {
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
@@ -312,10 +337,13 @@ namespace DeployOutlookAddIn
                     if ((mail = item as Outlook.MailItem) != null)
                     {
                         itemsList.Add(mail.EntryID);
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+                        if (mail != null && System.Runtime.InteropServices.Marshal.IsComObject(mail))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+                        }
                     }
 
-                    if (item != null)
+                    if (item != null && System.Runtime.InteropServices.Marshal.IsComObject(item))
                     {
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                         item = null;

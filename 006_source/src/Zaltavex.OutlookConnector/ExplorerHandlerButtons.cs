@@ -27,13 +27,13 @@ namespace DeployOutlookAddIn
 
             public void Dispose()
             {
-                if (Mask != null)
+                if (Mask != null && System.Runtime.InteropServices.Marshal.IsComObject(Mask))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(Mask);
                     Mask = null;
                 }
 
-                if (Picture != null)
+                if (Picture != null && System.Runtime.InteropServices.Marshal.IsComObject(Picture))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(Picture);
                     Picture = null;
@@ -120,12 +120,12 @@ namespace DeployOutlookAddIn
             {
                 ImageResources.ButtonPictures pictures = this.RequestButtonPicture(resName);
 
-                if (button.Picture != null)
+                if (button.Picture != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Picture))
                 {
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(button.Picture);
                 }
 
-                if (button.Mask != null)
+                if (button.Mask != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Mask))
                 {
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(button.Mask);
                 }
@@ -255,6 +255,108 @@ namespace DeployOutlookAddIn
         private void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler)
         {
             SetupCommandBarPopupButton(button, faceId, beginGroup, caption, handler, null);
+        }
+
+        private void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler, string iconName)
+        {
+            button.Style = Office.MsoButtonStyle.msoButtonIconAndCaption;
+            button.Caption = caption;
+            button.Tag = caption;
+            button.BeginGroup = beginGroup;
+            button.Visible = true;
+            if (iconName != null)
+            {
+                ImageResources.Instance.SetImage(button, iconName);
+            }
+            else
+            {
+                button.FaceId = faceId;
+            }
+            button.Click += handler;
+        }
+
+        private void CreateSyncButtons()
+        {
+            try
+            {
+                m_toolBar = GetCommandBar(m_cmdBars, "ZaltaVex Outlook Sync");
+
+                m_btnSynchronize = GetCommandBarButton(m_toolBar, "RIBBON_SYNCHRONIZE");
+                SetupCommandBarPopupButton(m_btnSynchronize, 0, false, Setup.Core.Localizer.Instance.GetText("RIBBON_SYNCHRONIZE"), OnBtnSynchronizeClick, "sync.ico");
+
+                m_btnFolderSync = GetCommandBarButton(m_toolBar, "RIBBON_FOLDER_SYNC");
+                SetupCommandBarPopupButton(m_btnFolderSync, 0, false, Setup.Core.Localizer.Instance.GetText("RIBBON_FOLDER_SYNC"), OnBtnFolderSyncClick, "sync_folder.ico");
+
+                m_btnSettings = GetCommandBarButton(m_toolBar, "RIBBON_SETTINGS");
+                SetupCommandBarPopupButton(m_btnSettings, 548, true, Setup.Core.Localizer.Instance.GetText("RIBBON_SETTINGS"), OnBtnSettingsClick);
+
+                m_btnNotificationCenter = GetCommandBarButton(m_toolBar, "RIBBON_NOTIFICATION_CENTER");
+                SetupCommandBarPopupButton(m_btnNotificationCenter, 22, false, Setup.Core.Localizer.Instance.GetText("RIBBON_NOTIFICATION_CENTER"), OnBtnNotificationCenterClick);
+
+                m_toolBar.Visible = true;
+            }
+            catch (Exception exp)
+            {
+                Logger.Instance.WriteException("Explorer handler, sync buttons", exp);
+            }
+        }
+
+        private void CreateGlobalPopupsInMenu()
+        {
+            try
+            {
+                Office.CommandBar menuBar = GetCommandBar(m_cmdBars, "Menu Bar");
+                string caption = Setup.Core.Localizer.Instance.GetText("RIBBON_MAIN");
+                Office.CommandBarPopup popup = null;
+                try
+                {
+                    popup = (Office.CommandBarPopup)menuBar.Controls[caption];
+                }
+                catch (System.Exception)
+                {
+                    popup = (Office.CommandBarPopup)menuBar.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, menuBar.Controls.Count + 1, true);
+                }
+                popup.Caption = caption;
+                popup.Tag = caption;
+                popup.Visible = true;
+
+                if (m_addin.FullyFunctional)
+                {
+                    m_btnGlobalContextServerRules = GetPopupBarButton(popup, "RIBBON_RULES");
+                    SetupCommandBarPopupButton(m_btnGlobalContextServerRules, 2174, false, Setup.Core.Localizer.Instance.GetText("RIBBON_RULES"), OnBtnGlobalContextServerRulesClick);
+
+                    m_btnGlobalContextForwarder = GetPopupBarButton(popup, "RIBBON_FORWARDER");
+                    SetupCommandBarPopupButton(m_btnGlobalContextForwarder, 356, false, Setup.Core.Localizer.Instance.GetText("RIBBON_FORWARDER"), OnBtnGlobalContextForwarderClick);
+
+                    m_btnGlobalContextServerResponder = GetPopupBarButton(popup, "RIBBON_RESPONDER");
+                    SetupCommandBarPopupButton(m_btnGlobalContextServerResponder, 354, false, Setup.Core.Localizer.Instance.GetText("RIBBON_RESPONDER"), OnBtnGlobalContextServerResponderClick);
+                }
+
+                if (m_addin.FullyFunctional || m_addin.CanBindAccount)
+                {
+                    m_btnGlobalContextCreateProfile = GetPopupBarButton(popup, "RIBBON_NEW_PROFILE");
+                    SetupCommandBarPopupButton(m_btnGlobalContextCreateProfile, 18, true, Setup.Core.Localizer.Instance.GetText("RIBBON_NEW_PROFILE"), OnBtnGlobalContextCreateProfileClick);
+                }
+
+                if (m_addin.CanBindAccount)
+                {
+                    m_btnGlobalContextBindProfile = GetPopupBarButton(popup, "RIBBON_BIND_PROFILE");
+                    SetupCommandBarPopupButton(m_btnGlobalContextBindProfile, 2308, false, Setup.Core.Localizer.Instance.GetText("RIBBON_BIND_PROFILE"), OnBtnGlobalContextBindProfileClick);
+                }
+
+                if (m_addin.FullyFunctional)
+                {
+                    m_btnGlobalContextLicense = GetPopupBarButton(popup, "RIBBON_LICENSE");
+                    SetupCommandBarPopupButton(m_btnGlobalContextLicense, 225, false, Setup.Core.Localizer.Instance.GetText("RIBBON_LICENSE"), OnBtnGlobalContextLicenseClick);
+
+                    m_btnGlobalContextSettings = GetPopupBarButton(popup, "RIBBON_SETTINGS");
+                    SetupCommandBarPopupButton(m_btnGlobalContextSettings, 548, false, Setup.Core.Localizer.Instance.GetText("RIBBON_SETTINGS"), OnBtnGlobalContextSettingsClick);
+                }
+            }
+            catch (Exception exp)
+            {
+                Logger.Instance.WriteException("Explorer handler, global popup", exp);
+            }
         }
 
         private Office.CommandBar GetCommandBar(Office.CommandBars bars, string name)

@@ -116,7 +116,7 @@ public class ResponseBuffer
         do
         {
             //If we have the data, we need to push them. If not, the connection will be dead, so we have to attach
-            if (m_buffer.PopByte(ref buffer))
+            if (m_buffer.PopByte(out buffer))
             {
                 if (buffer == (byte)'\r')
                 {

@@ -1,9 +1,7 @@
 using Zaltavex.GarviTra.Log;
-using Zaltavex.GarviTra.Others;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
 using Zaltavex.OutlookConnectorDefs.Enums;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
-using Zaltavex.OutlookConnectorDefs.System;
 using System;
 using System.Collections.Generic;
 using Zaltavex.OutlookConnectorObjects.Objects;
@@ -13,11 +11,9 @@ using Redemption;
 using System.Runtime.InteropServices;
 using Zaltavex.OutlookConnectorStorage;
 using Exception = System.Exception;
-using Zaltavex.OutlookConnectorAddIn.Enums;
 using ADODB;
 using Zaltavex.OutlookConnectorAddIn.Tools;
 using Zaltavex.OutlookConnectorCommunication;
-using Zaltavex.OutlookConnectorDefs.Utils;
 
 namespace Zaltavex.OutlookConnectorAddIn
 {
@@ -455,7 +451,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 			{
 				Logger.Instance.WriteLog(string.Format("GetBoolProp, {0}", ex.Message));
 			}
-			if (property != null)
+			if (property != null && Marshal.IsComObject(property))
 			{
 				Marshal.ReleaseComObject(property);
 				property = null;
@@ -480,7 +476,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 			{
 				Logger.Instance.WriteLog("Exception in SetStringProp: " + ex.Message + ex.StackTrace);
 			}
-			if (property != null)
+			if (property != null && Marshal.IsComObject(property))
 			{
 				Marshal.ReleaseComObject(property);
 				property = null;

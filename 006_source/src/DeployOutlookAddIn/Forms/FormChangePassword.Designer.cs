@@ -39,9 +39,9 @@ namespace DeployOutlookAddIn.Forms
             this.lbFormatLabelValue4 = new System.Windows.Forms.Label();
             this.lbFormatLabelValue5 = new System.Windows.Forms.Label();
             this.tableLayoutPanel4 = new System.Windows.Forms.TableLayoutPanel();
-            this.tbOldPassword = new Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox();
-            this.tbNewPassword1 = new Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox();
-            this.tbNewPassword2 = new Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox();
+            this.tbOldPassword = new Setup.Controls.CustomTextBox();
+            this.tbNewPassword1 = new Setup.Controls.CustomTextBox();
+            this.tbNewPassword2 = new Setup.Controls.CustomTextBox();
             this.lbOldPassword = new System.Windows.Forms.Label();
             this.lbNewPassword1 = new System.Windows.Forms.Label();
             this.lbNewPassword2 = new System.Windows.Forms.Label();
@@ -470,9 +470,9 @@ namespace DeployOutlookAddIn.Forms
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel3;
         private System.Windows.Forms.GroupBox lbGroupFormatPass;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel4;
-        private Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox tbOldPassword;
-        private Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox tbNewPassword1;
-        private Zaltavex.ExchangeMigratorConsole.Gui.Controls.CustomTextBox tbNewPassword2;
+        private Setup.Controls.CustomTextBox tbOldPassword;
+        private Setup.Controls.CustomTextBox tbNewPassword1;
+        private Setup.Controls.CustomTextBox tbNewPassword2;
         private System.Windows.Forms.Label lbOldPassword;
         private System.Windows.Forms.Label lbNewPassword1;
         private System.Windows.Forms.Label lbNewPassword2;

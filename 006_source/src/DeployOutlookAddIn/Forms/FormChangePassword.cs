@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Zaltavex.ExchangeMigratorConsole.Gui.Controls;
+using Setup.Controls;
 using Zaltavex.OutlookConnectorCore.Core.Operations;
 using Zaltavex.OutlookConnectorCore.Core.Operations.Arguments;
 using Zaltavex.OutlookConnectorStorage;

@@ -189,6 +189,8 @@ namespace DeployOutlookAddIn.License
 			if (KeyName == null)
 				throw new ArgumentNullException("KeyName");
 
+			// Mono's CryptoConfig does not map the XML encryption URI of the session key algorithm used by Encrypt
+			CryptoConfig.AddAlgorithm(typeof(RijndaelManaged), EncryptedXml.XmlEncAES256Url);
 			var xmlEncryptedXml = new EncryptedXml(Doc);
 
 			xmlEncryptedXml.AddKeyNameMapping(KeyName, Alg);

@@ -168,7 +168,7 @@ namespace OutlookConnector.Forms
                     ConnectorSettings.Instance.LineSecurityLevel = ConnectorSettings.LineSecurity.Plain;
                     break;
                 case 1:
-                    ConnectorSettings.Instance.LineSecurityLevel = ConnectorSettings.LineSecurity.Starttls;
+                    ConnectorSettings.Instance.LineSecurityLevel = ConnectorSettings.LineSecurity.StartTls;
                     break;
                 case 2:
                     ConnectorSettings.Instance.LineSecurityLevel = ConnectorSettings.LineSecurity.Tls;
@@ -181,7 +181,7 @@ namespace OutlookConnector.Forms
                     ConnectorSettings.Instance.SmtpLineSecurityLevel = ConnectorSettings.LineSecurity.Plain;
                     break;
                 case 1:
-                    ConnectorSettings.Instance.SmtpLineSecurityLevel = ConnectorSettings.LineSecurity.Starttls;
+                    ConnectorSettings.Instance.SmtpLineSecurityLevel = ConnectorSettings.LineSecurity.StartTls;
                     break;
                 case 2:
                     ConnectorSettings.Instance.SmtpLineSecurityLevel = ConnectorSettings.LineSecurity.Tls;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Zaltavex.OutlookConnectorCommunication.PopServer;
 using Zaltavex.OutlookConnectorCommunication.SmtpServer;
 using Zaltavex.OutlookConnectorCore.Provisions;
-using OutlookConnector.Util;
 using Zaltavex.GarviTra;
 using Zaltavex.OutlookConnectorCore;
 using static Zaltavex.OutlookConnectorStorage.ConnectorSettings;
@@ -159,10 +158,10 @@ public partial class FormSettings : Form {
 			}
 
 			switch (ConnectorSettings.Instance.LogLevel) {
-				case Log.LogLevel.LL_DISABLED:
+				case Zaltavex.GarviTra.Log.LogLevel.Debug:
 					cbLogsLogLevel.SelectedIndex = 1;
 					break;
-				case Log.LogLevel.LL_VERBOSE:
+				case Zaltavex.GarviTra.Log.LogLevel.Startup:
 					cbLogsLogLevel.SelectedIndex = 0;
 					break;
 			}
@@ -182,24 +181,24 @@ public partial class FormSettings : Form {
 			comboAuthenticationType.SelectedIndex = ConnectorSettings.Instance.UseSso ? 1 : 0;
 
 			switch (ConnectorSettings.Instance.LineSecurityLevel) {
-				case LineSecurity.lsNone:
+				case LineSecurity.Plain:
 					comboLineSecurityLevel.SelectedIndex = 0;
 					break;
-				case LineSecurity.lsPlain:
+				case LineSecurity.StartTls:
 					comboLineSecurityLevel.SelectedIndex = 1;
 					break;
-				case LineSecurity.lsSsl:
+				case LineSecurity.Tls:
 					comboLineSecurityLevel.SelectedIndex = 2;
 					break;
 			}
 			switch (ConnectorSettings.Instance.SmtpLineSecurityLevel) {
-				case LineSecurity.lsNone:
+				case LineSecurity.Plain:
 					comboSmtpLineSecurityLevel.SelectedIndex = 0;
 					break;
-				case LineSecurity.lsPlain:
+				case LineSecurity.StartTls:
 					comboSmtpLineSecurityLevel.SelectedIndex = 1;
 					break;
-				case LineSecurity.lsSsl:
+				case LineSecurity.Tls:
 					comboSmtpLineSecurityLevel.SelectedIndex = 2;
 					break;
 			}

@@ -22,6 +22,17 @@ namespace Setup.Core
         }
 
         private const string InstallKey = @"Software\ZaltaVex Ltd\Outlook Sync";
+        private const string ConfigurationKey = @"Software\ZaltaVex Ltd\Outlok Sync";
+        private const string CompanyKey = @"Software\ZaltaVex Ltd";
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+        private const string ProductKey = "ZaltaVex Outlook Sync";
+        private const string OutlookAddInsKey = @"Software\Microsoft\Office\Outlook\Addins";
+        private const string AddInName = "DeployOutlookAddIn";
+
+        /// <summary>
+        /// Values the setup registers for the installed product; the installer supplies them
+        /// </summary>
+        public static Func<RegistryInformation> InstallerValues { get; set; }
 
         private static RegistryKey GetHive(Location location)
         {
@@ -55,6 +66,326 @@ namespace Setup.Core
         public static string ReadRegistryInstallLocation(Location location)
         {
             return ReadInstallValue("InstallLocation", location);
+        }
+
+        public static string ReadRegistryInstallDate(Location location, out string productCode)
+        {
+            productCode = ReadInstallValue("ProductCode", location);
+            return ReadInstallValue("InstallDate", location);
+        }
+
+        /// <summary>
+        /// Reads the installed product's uninstall information, the current user's first
+        /// </summary>
+        /// <returns>Null when the product is not installed</returns>
+        public static RegistryInformation ReadInstallerValues()
+        {
+            foreach (Location location in new[] { Location.CurrentUser, Location.LocalMachine })
+            {
+                foreach (RegistryView view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
+                {
+                    using (RegistryKey hive = RegistryKey.OpenBaseKey(location == Location.CurrentUser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine, view))
+                    using (RegistryKey key = hive.OpenSubKey(String.Format(@"{0}\{1}", UninstallKey, ProductKey), false))
+                    {
+                        if (key != null && !String.IsNullOrEmpty(key.GetValue("InstallLocation") as string))
+                        {
+                            return new RegistryInformation
+                            {
+                                DisplayName = key.GetValue("DisplayName") as string,
+                                HelpLink = key.GetValue("HelpLink") as string,
+                                DisplayVersion = key.GetValue("DisplayVersion") as string,
+                                InstallLocation = key.GetValue("InstallLocation") as string,
+                                InstallDate = key.GetValue("InstallDate") as string,
+                                Language = key.GetValue("Language") as string,
+                                Publisher = key.GetValue("Publisher") as string,
+                                UninstallString = key.GetValue("UninstallString") as string,
+                                InstalledPlatform = key.GetValue("InstalledPlatform") as string,
+                                NoModify = key.GetValue("NoModify") as int?,
+                                NoRepair = key.GetValue("NoRepair") as int?,
+                                InstallDebug = (key.GetValue("InstallDebug") as int?) == 1,
+                                RegistryLocation = location
+                            };
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Writes the uninstall information of the product (Programs and Features)
+        /// </summary>
+        public static void RegisterInstaller(bool x64, Location location)
+        {
+            RegistryInformation values = InstallerValues();
+            using (RegistryKey hive = OpenHive(location, x64))
+            using (RegistryKey key = hive.CreateSubKey(String.Format(@"{0}\{1}", UninstallKey, ProductKey)))
+            {
+                key.SetValue("DisplayName", values.DisplayName ?? ProductKey);
+                key.SetValue("HelpLink", values.HelpLink ?? String.Empty);
+                key.SetValue("DisplayVersion", values.DisplayVersion ?? String.Empty);
+                key.SetValue("InstallLocation", values.InstallLocation ?? String.Empty);
+                key.SetValue("InstallDate", values.InstallDate ?? String.Empty);
+                key.SetValue("Language", values.Language ?? String.Empty);
+                key.SetValue("Publisher", values.Publisher ?? String.Empty);
+                key.SetValue("UninstallString", values.UninstallString ?? String.Empty);
+                key.SetValue("InstalledPlatform", values.InstalledPlatform ?? String.Empty);
+                key.SetValue("NoModify", values.NoModify ?? 1, RegistryValueKind.DWord);
+                key.SetValue("NoRepair", values.NoRepair ?? 0, RegistryValueKind.DWord);
+                key.SetValue("InstallDebug", values.InstallDebug ? 1 : 0, RegistryValueKind.DWord);
+            }
+        }
+
+        public static void DeregisterInstaller(Location location)
+        {
+            foreach (bool x64 in new[] { true, false })
+            {
+                using (RegistryKey hive = OpenHive(location, x64))
+                {
+                    hive.DeleteSubKeyTree(String.Format(@"{0}\{1}", UninstallKey, ProductKey), false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the install values the add-in reads (install location, date, language, version)
+        /// </summary>
+        public static void RegisterInstallValues(Location location)
+        {
+            RegistryInformation values = InstallerValues();
+            using (RegistryKey key = GetHive(location).CreateSubKey(InstallKey))
+            {
+                key.SetValue("InstallLocation", values.InstallLocation ?? String.Empty);
+                key.SetValue("InstallDate", values.InstallDate ?? String.Empty);
+                key.SetValue("Language", values.Language ?? String.Empty);
+                key.SetValue("DisplayVersion", values.DisplayVersion ?? String.Empty);
+            }
+        }
+
+        public static void DeregisterInstallValues(Location location)
+        {
+            using (RegistryKey key = GetHive(location).OpenSubKey(InstallKey, true))
+            {
+                if (key != null)
+                {
+                    foreach (string name in new[] { "InstallLocation", "InstallDate", "Language", "DisplayVersion", "ProductCode" })
+                    {
+                        key.DeleteValue(name, false);
+                    }
+                }
+            }
+            DeleteEmptyKey(GetHive(location), InstallKey);
+            DeleteEmptyKey(GetHive(location), CompanyKey);
+        }
+
+        /// <summary>
+        /// Removes the connector's configuration (certificates and the other user settings kept in the registry),
+        /// also where it is kept below the install key once the install values are gone
+        /// </summary>
+        public static void DeregisterConfigurationLocation(Location location)
+        {
+            RegistryKey hive = GetHive(location);
+            hive.DeleteSubKeyTree(ConfigurationKey, false);
+            using (RegistryKey key = hive.OpenSubKey(InstallKey, false))
+            {
+                if (key == null || key.ValueCount > 0)
+                {
+                    return;
+                }
+            }
+            hive.DeleteSubKeyTree(InstallKey, false);
+            DeleteEmptyKey(hive, CompanyKey);
+        }
+
+        /// <summary>
+        /// Registers the VSTO add-in for Outlook
+        /// </summary>
+        public static bool RegisterOutlookAddIn(Location location)
+        {
+            RegistryInformation values = InstallerValues();
+            if (values == null || String.IsNullOrEmpty(values.InstallLocation))
+            {
+                return false;
+            }
+
+            using (RegistryKey hive = OpenHive(location, IsX64Platform(values.InstalledPlatform)))
+            using (RegistryKey key = hive.CreateSubKey(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName)))
+            {
+                if (key == null)
+                {
+                    return false;
+                }
+                key.SetValue("Description", values.DisplayName ?? ProductKey);
+                key.SetValue("FriendlyName", values.DisplayName ?? ProductKey);
+                key.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+                key.SetValue("Manifest", String.Format(@"{0}\{1}.vsto|vstolocal", values.InstallLocation.TrimEnd('\\'), AddInName));
+            }
+            return true;
+        }
+
+        public static void DeregisterOutlookAddIn(Location location)
+        {
+            foreach (bool x64 in new[] { true, false })
+            {
+                using (RegistryKey hive = OpenHive(location, x64))
+                {
+                    hive.DeleteSubKeyTree(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName), false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Loads the add-in at Outlook's start again where Outlook had disabled it
+        /// </summary>
+        public static void ReenableOutlookAddIn()
+        {
+            foreach (bool x64 in new[] { true, false })
+            {
+                foreach (Location location in new[] { Location.LocalMachine, Location.CurrentUser })
+                {
+                    using (RegistryKey hive = OpenHive(location, x64))
+                    using (RegistryKey key = hive.OpenSubKey(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName), true))
+                    {
+                        if (key != null)
+                        {
+                            key.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Registers a COM library (regsvr32)
+        /// </summary>
+        public static void RegisterClass(string path)
+        {
+            RunRegsvr32(String.Format("/s \"{0}\"", path));
+        }
+
+        public static void DeregisterClass(string path)
+        {
+            RunRegsvr32(String.Format("/s /u \"{0}\"", path));
+        }
+
+        private static void RunRegsvr32(string arguments)
+        {
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+            {
+                FileName = System.IO.Path.Combine(Environment.SystemDirectory, "regsvr32.exe"),
+                Arguments = arguments,
+                UseShellExecute = false,
+                CreateNoWindow = true
+            }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException(String.Format("regsvr32 {0} failed with {1}", arguments, process.ExitCode));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Windows 10 version 1709 or later, where the COM classes of the add-in have to be registered by the setup
+        /// </summary>
+        public static bool IsWindows10CreatorsUpdate()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return false;
+            }
+
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false))
+            {
+                int build;
+                return key != null && int.TryParse(key.GetValue("CurrentBuildNumber") as string, out build) && build >= 16299;
+            }
+        }
+
+        /// <summary>
+        /// Checks whether an installed product (such as the Office primary interop assemblies) is registered
+        /// </summary>
+        public static bool LibraryRegistered(string productCode)
+        {
+            foreach (bool x64 in new[] { true, false })
+            {
+                using (RegistryKey hive = OpenHive(Location.LocalMachine, x64))
+                using (RegistryKey key = hive.OpenSubKey(String.Format(@"{0}\{1}", UninstallKey, productCode), false))
+                {
+                    if (key != null)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sets HTML as the format of new mail in Outlook
+        /// </summary>
+        public static void ChangeMailFormatToHTML()
+        {
+            const int htmlEditor = 0x20000;
+            string officeVersion = GetOutlookVersion();
+            if (officeVersion != null)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(String.Format(@"Software\Microsoft\Office\{0}\Outlook\Options\Mail", officeVersion)))
+                {
+                    key.SetValue("EditorPreference", htmlEditor, RegistryValueKind.DWord);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Folder of Outlook.exe
+        /// </summary>
+        public static string GetOutlookExecutablePath()
+        {
+            string path = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE", "Path", null) as string;
+            return String.IsNullOrEmpty(path) ? null : path.TrimEnd('\\');
+        }
+
+        /// <summary>
+        /// Outlook's version ("16.0"): the running Outlook's, else the installed one's
+        /// </summary>
+        private static string GetOutlookVersion()
+        {
+            string officeVersion = GetOutlookVersionFromGlobals();
+            if (officeVersion == null)
+            {
+                string curVer = Registry.GetValue(@"HKEY_CLASSES_ROOT\Outlook.Application\CurVer", null, null) as string;
+                int dot = (curVer != null) ? curVer.LastIndexOf('.') : -1;
+                if (dot >= 0)
+                {
+                    officeVersion = String.Format("{0}.0", curVer.Substring(dot + 1));
+                }
+            }
+            return officeVersion;
+        }
+
+        private static RegistryKey OpenHive(Location location, bool x64)
+        {
+            return RegistryKey.OpenBaseKey(location == Location.CurrentUser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine,
+                x64 ? RegistryView.Registry64 : RegistryView.Registry32);
+        }
+
+        private static bool IsX64Platform(string installedPlatform)
+        {
+            return installedPlatform != null && installedPlatform.EndsWith("_64");
+        }
+
+        private static void DeleteEmptyKey(RegistryKey hive, string subKey)
+        {
+            using (RegistryKey key = hive.OpenSubKey(subKey, false))
+            {
+                if (key == null || key.SubKeyCount > 0 || key.ValueCount > 0)
+                {
+                    return;
+                }
+            }
+            hive.DeleteSubKey(subKey, false);
         }
 
         /// <summary>
@@ -213,13 +544,13 @@ namespace Setup.Core
 
         public static bool TnefIsDisabled()
         { 
-            string officeVersion = GetOutlookVersionFromGlobals();
+            string officeVersion = GetOutlookVersion();
             return TnefIsDisabled(officeVersion);
         }
 
         public static void EvaluateTnef(bool disableTnef)
         { 
-            string officeVersion = GetOutlookVersionFromGlobals();
+            string officeVersion = GetOutlookVersion();
             EvaluateTnef(officeVersion, disableTnef);
         }
 
@@ -351,6 +682,11 @@ namespace Setup.Core
             /// Instalation type. Debug or release.
             /// </summary>
             public bool InstallDebug { get; set; }
+
+            /// <summary>
+            /// Hive the product is registered in.
+            /// </summary>
+            public Location RegistryLocation { get; set; }
         }
     }
 }

@@ -1,11 +1,8 @@
 using Setup.Core.InstallActions;
 using Setup.Core.InstallActions.Base;
 using Setup.Core.InstallActions.Install;
-using Setup.Core.InstallActions.Resources;
 using Setup.Core.InstallActions.Uninstall;
 using Setup.Enums;
-using Setup.Helpers;
-using ZaltaVex.OutlookConnectorTools.License;
 using ZaltaVex.OutlookConnectorTools.Version;
 using Microsoft.Win32;
 using System;
@@ -39,7 +36,10 @@ namespace Setup.Core
         {
             Plain = 0,
             StartTls = 1,
-            Tls = 2
+            Tls = 2,
+            None = Plain,
+            Ssl = Tls,
+            Default = Plain
         }
 
         public enum OutlookType
@@ -342,7 +342,7 @@ namespace Setup.Core
         {
             get
             {
-                return Process.GetCurrentProcess().MainModule.FileName;
+                return System.Windows.Forms.Application.ExecutablePath;
             }
         }
 
@@ -518,7 +518,56 @@ namespace Setup.Core
 
         private Installer()
         {
-            
+            RegistryOperations.InstallerValues = GetRegistryInformation;
+        }
+
+        /// <summary>
+        /// Values registered for the installed product (Programs and Features, install key)
+        /// </summary>
+        public RegistryOperations.RegistryInformation GetRegistryInformation()
+        {
+            string installedPlatform = null;
+            switch (DetectedOutlookType)
+            {
+                case OutlookType.Outlook2007:
+                    installedPlatform = "2007";
+                    break;
+                case OutlookType.Outlook2010_32:
+                    installedPlatform = "2010_32";
+                    break;
+                case OutlookType.Outlook2010_64:
+                    installedPlatform = "2010_64";
+                    break;
+                case OutlookType.Outlook2013_32:
+                    installedPlatform = "2013_32";
+                    break;
+                case OutlookType.Outlook2013_64:
+                    installedPlatform = "2013_64";
+                    break;
+                case OutlookType.Outlook2016_32:
+                    installedPlatform = "2016_32";
+                    break;
+                case OutlookType.Outlook2016_64:
+                    installedPlatform = "2016_64";
+                    break;
+            }
+
+            return new RegistryOperations.RegistryInformation
+            {
+                DisplayName = Constants.FullSyncName,
+                HelpLink = Constants.CompanyWebPage,
+                DisplayVersion = ServerVersion.VersionStr,
+                InstallLocation = SelectedFolder,
+                InstallDate = InstallDate,
+                Language = InstallLanguage,
+                Publisher = Constants.CompanyName,
+                UninstallString = string.Format("\"{0}Uninstall\\OutlookSync.exe\" {1}", SelectedFolderNormalized, Arguments.Uninstall),
+                InstalledPlatform = installedPlatform,
+                NoModify = 1,
+                NoRepair = 0,
+                InstallDebug = InstallDebugVersion,
+                RegistryLocation = RegistryLocation
+            };
         }
 
         private string InitializeInstallDate()
@@ -1122,6 +1171,9 @@ namespace Setup.Core
                     
                 case Initialization.Uninstall:
                     return "UNINSTALL_FINISHED";
+
+                case Initialization.NewProfile:
+                    return "PROFILE_FINISHED";
                     
                 default:
                     throw new InvalidOperationException();

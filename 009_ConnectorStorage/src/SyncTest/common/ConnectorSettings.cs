@@ -2571,7 +2571,18 @@ namespace Zaltavex.OutlookConnectorStorage
       /// <summary>
       /// Use manual handling
       /// </summary>
-      Manual
+      Manual,
+
+      INDEXANDMAILBOX = Hierarchical,
+      abhFirstAndLastName = Hierarchical,
+      USEDEFAULTNAME = NamesOnly,
+      DisplayNames = NamesOnly,
+      abhSimple = NamesOnly,
+      DISPLAYPATH = DisplayPath,
+      Path = DisplayPath,
+      abhLeaveAsIs = DisplayPath,
+      USEORIGINALNAMES = Manual,
+      abhUnknown = Manual
     }
 
     /// <summary>
@@ -2592,7 +2603,12 @@ namespace Zaltavex.OutlookConnectorStorage
       /// <summary>
       /// Line is secured by TLS
       /// </summary>
-      Tls
+      Tls,
+
+      STARTTLS = StartTls,
+      SSL = Tls,
+      Encrypted = StartTls,
+      Secure = StartTls
     }
 
     /// <summary>
@@ -2629,7 +2645,15 @@ namespace Zaltavex.OutlookConnectorStorage
       /// <summary>
       /// Send read receipts - Always Send, but do not ask
       /// </summary>
-      SendAlways
+      SendAlways,
+
+      Manual = Ask,
+      Default = Ask,
+      Never = SendNever,
+      DoNotSend = SendNever,
+      Outlook = SendNever,
+      Always = SendAlways,
+      Connector = SendAlways
     }
 
     /// <summary>
@@ -2650,7 +2674,16 @@ namespace Zaltavex.OutlookConnectorStorage
       /// <summary>
       /// Threshold is set to full download
       /// </summary>
-      Full
+      Full,
+
+      DownloadBelowThreshold = Custom,
+      TSNotChangedMail = Custom,
+      JustHeaders = Headers,
+      DownloadHeadersOnly = Headers,
+      TSHalfMail = Headers,
+      MaxSize = Full,
+      DownloadFullItems = Full,
+      TSFullMail = Full
     }
     #endregion
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 
-using ZaltaVex.OutlookConnectorTools.Threads;
+using Zaltavex.GarviTra.Threads;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Other;
 

@@ -10,7 +10,13 @@ namespace Zaltavex.OutlookConnectorDefs.Objects
             Information,
             ItemSync,
             FolderSync,
-            System
+            System,
+
+            ERROR = Error,
+            INFORMATION = Information,
+            SUCCESS = ItemSync,
+            NOSTATUS = FolderSync,
+            CRITICAL = System
         }
 
         private readonly List<string> m_details = new List<string>();

@@ -55,7 +55,7 @@ namespace Setup.Core
             }
         }
 
-        public static string Colon(string text)
+        public static string Colon(this string text)
         {
             return string.Format("{0}:", text);
         }

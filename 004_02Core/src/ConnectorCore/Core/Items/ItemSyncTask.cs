@@ -303,7 +303,7 @@ namespace Zaltavex.OutlookConnectorCore.Core.Items
 
         NotificationCenter.Instance.AddNotificationLog(
                   new NotificationLog(
-                    string.Format("Item synchronization of {0} succeeded", folder.DisplayName)
+                    string.Format("Item synchronization of {0} succeeded", folder.DisplayName), null, NotificationLog.NotificationTypes.ItemSync
                     ));
         return m_database.UpdateFolder(folder);
       }
@@ -348,7 +348,10 @@ namespace Zaltavex.OutlookConnectorCore.Core.Items
       if (rdoFolder != null)
       {
         count = rdoFolder.UnReadItemCount;
-        System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoFolder);
+        if (rdoFolder != null && System.Runtime.InteropServices.Marshal.IsComObject(rdoFolder))
+        {
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoFolder);
+        }
       }
 
       return count;

@@ -346,7 +346,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
         private bool GetOutlookState()
         {
-            m_outlookStateTree = m_outlook.GetFolders(ref m_hiddenFoldersPathHash);
+            m_outlookStateTree = m_outlook.GetFolders(out m_hiddenFoldersPathHash);
             m_outlookStateTree.ShareType = ShareType.Zaltavex;
             m_outlookStateIdHash = new Dictionary<string, Folder>();
             m_outlookStatePathHash = new Dictionary<string, Folder>();
@@ -608,7 +608,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 if (m_lastStateServerHash.TryGetValue(fld.FolderId, out dbFolder))
                 {
                     showAsAB = fld.IsGal || (fld.DefaultFolderType == DefaultFolderType.ADDRESSBOOK && fld.ShareType == ShareType.SharedByZaltavex);
-                    m_outlook.SetFolderShowAsAB(dbFolder.OutlookId, showAsAB, ref messageShowed);
+                    m_outlook.SetFolderShowAsAB(dbFolder.OutlookId, showAsAB, out messageShowed);
                 }
             }
         }
@@ -664,7 +664,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
             }
             finally
             {
-                if (rdoRootFolder != null) Marshal.ReleaseComObject(rdoRootFolder);
+                if (rdoRootFolder != null && Marshal.IsComObject(rdoRootFolder)) Marshal.ReleaseComObject(rdoRootFolder);
             }
         }
 
@@ -1614,7 +1614,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                             f.FolderId = lastFolder.FolderId;
                             if (f.Parent != null)
                             {
-                                m_outlook.GetParentChildFolderName(f.DisplayPath, ref parentFolder, ref destinationChildName);
+                                m_outlook.GetParentChildFolderName(f.DisplayPath, out parentFolder, out destinationChildName);
                                 if (!m_serverStatePathHash.TryGetValue(parentFolder.ToLower(), out serverFolder))
                                 {
                                     Logger.Instance.WriteLog("ERROR: Folder sync: Client updated folders sync: Cannot find parent folder '" + parentFolder + "' in server for folder '" + f.DisplayPath + "' in Outlook!");

@@ -7,7 +7,6 @@ using Zaltavex.OutlookConnectorCore.Core;
 using Zaltavex.OutlookConnectorDefs.Enums;
 using Zaltavex.OutlookConnectorObjects.Objects;
 using Zaltavex.OutlookConnectorStorage;
-using Zaltavex.OutlookConnectorStorage.Configuration;
 using Setup.Core;
 
 namespace Zaltavex.OutlookConnectorCore.Provisions

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorStorage.ConnectorSettings;
+using static Zaltavex.OutlookConnectorStorage.ConnectorSettings;
 using Redemption;
 
 namespace Zaltavex.OutlookConnectorCore.Core
@@ -118,10 +118,16 @@ namespace Zaltavex.OutlookConnectorCore.Core
                             }
 
                             IterateOutlookFolders(ref index, indented == true ? indent + 1 : indent, subfolder, prefixLength, outlookFolders);
-                            Marshal.ReleaseComObject(subfolder);
+                            if (subfolder != null && Marshal.IsComObject(subfolder))
+                            {
+                                Marshal.ReleaseComObject(subfolder);
+                            }
                         }
                     }
-                    Marshal.ReleaseComObject(subfolders);
+                    if (subfolders != null && Marshal.IsComObject(subfolders))
+                    {
+                        Marshal.ReleaseComObject(subfolders);
+                    }
                 }
             }
         }
@@ -139,7 +145,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
                         count++;
                     }
                     count += CountAddressBooks(subfolder);
-                    Marshal.ReleaseComObject(subfolder);
+                    if (subfolder != null && Marshal.IsComObject(subfolder))
+                    {
+                        Marshal.ReleaseComObject(subfolder);
+                    }
                 }
             }
             return count;

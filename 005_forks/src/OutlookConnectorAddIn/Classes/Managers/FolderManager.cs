@@ -4,12 +4,9 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using Redemption;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorAddIn.Classes.Managers;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
-using Zaltavex.OutlookConnectorAddIn.Events.Args;
 using Zaltavex.OutlookConnectorDefs.Interfaces;
 using Zaltavex.OutlookConnectorDefs.Enums;
-using Zaltavex.OutlookConnectorObjects.Databases;
 using Zaltavex.GarviTra.Log;
 
 namespace Zaltavex.OutlookConnectorAddIn
@@ -50,6 +47,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
         public FolderManager()
         {            
+            m_application = RootObjectsManagerOOM.Instance.Application;
             m_defaultFolders = new Dictionary<string, DefaultFolderType>();
         }
 
@@ -740,7 +738,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 finally
                 {
                     GarviTra.Log.Logger.Instance.WriteLog(LogLevel.DEBUG, String.Format("Disposing {0}", item.Name)); 
-                    Marshal.ReleaseComObject(item);
+                    if (item != null && Marshal.IsComObject(item)) { Marshal.ReleaseComObject(item); }
                 }
                 
             }
@@ -1244,6 +1242,102 @@ namespace Zaltavex.OutlookConnectorAddIn
                 {
                     Marshal.ReleaseComObject(destinationFolder);
                     destinationFolder = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Removes the contents of the folder.
+        /// </summary>
+        /// <returns><c>True</c> if contents of the folder was successfully removed, <c>false</c> otherwise.</returns>
+        /// <param name="folderName">Folder name - ZaltaVex format.</param>
+        /// <param name="deleteSubfolders">If TRUE subfolders are also removed.</param>
+        public bool EmptyFolder(string folderName, bool deleteSubfolders)
+        {
+            RDOFolder folder = null;
+            try
+            {
+                if (folderName.Length == 0)
+                {
+                    return false;
+                }
+
+                folder = FindFolder(folderName);
+                if (folder == null)
+                {
+                    return false;
+                }
+                Microsoft.Office.Interop.Outlook.Items items = m_application.Session.GetFolderFromID(folder.EntryID).Items;
+                while (items.Count > 0)
+                {
+                    items.Remove(1);
+                }
+                if (deleteSubfolders == true)
+                {
+                    Logger.Instance.WriteLog("DELETE OUTLOOK SUBFOLDERS:" + folderName + " / " + folder.EntryID);
+                    Microsoft.Office.Interop.Outlook.Folders folders = m_application.Session.GetFolderFromID(folder.EntryID).Folders;
+                    while (folders.Count > 0)
+                    {
+                        folders.Remove(1);
+                    }
+                }
+                if (folder.Items.Count != 0 || (deleteSubfolders && folder.Folders.Count != 0))
+                {
+                    return false;
+                }
+            }
+            finally
+            {
+                if (folder != null)
+                {
+                    if (Marshal.IsComObject(folder))
+                    {
+                        Marshal.ReleaseComObject(folder);
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Empty the folder.
+        /// </summary>
+        /// <returns><c>True</c>, if folder was emptied, <c>false</c> otherwise.</returns>
+        /// <param name="outlookId">Folder ID - Outlook format.</param>
+        public bool EmptyFolderFromId(string outlookId)
+        {
+            RDOFolder folder = null;
+            try
+            {
+                folder = GetFolderFromID(outlookId);
+                if (folder == null)
+                {
+                    return false;
+                }
+
+                Microsoft.Office.Interop.Outlook.Items items = m_application.Session.GetFolderFromID(folder.EntryID).Items;
+                while (items.Count > 0)
+                {
+                    items.Remove(1);
+                }
+
+                Logger.Instance.WriteLog(LogLevel.INFO, "Folder manager: Empty folder: " + folder.Name + " / " + folder.EntryID);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                DoLog(LogLevel.ERROR, String.Format("Empty folder {0} failed due to {1} - {2}", outlookId, ex.Message, ex.StackTrace));
+                return false;
+            }
+            finally
+            {
+                if (folder != null)
+                {
+                    if (Marshal.IsComObject(folder))
+                    {
+                        Marshal.ReleaseComObject(folder);
+                        folder = null;
+                    }
                 }
             }
         }

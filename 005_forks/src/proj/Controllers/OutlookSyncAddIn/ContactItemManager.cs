@@ -39,7 +39,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 						oldoItem.Delete();
 						UpdateItemFeatures( item, rdoItem, false );
 					}
-					if( oldoItem != null )
+					if( oldoItem != null && Marshal.IsComObject( oldoItem ) )
 					{
 						Marshal.ReleaseComObject( oldoItem );
 						oldoItem = null;

@@ -1,5 +1,3 @@
-using OutlookSyncDefs_9_0;
-
 namespace DeployOutlookAddIn.Forms
 {
     public enum UpdateResult

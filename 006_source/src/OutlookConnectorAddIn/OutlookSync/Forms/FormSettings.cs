@@ -7,24 +7,13 @@ using System.Globalization;
 using System.Security;
 using Zaltavex.OutlookConnectorAddIn;
 using Zaltavex.OutlookConnectorStorage;
-using Zaltavex.OutlookConnectorStorage.Entities;
-using Zaltavex.OutlookConnectorStorage.Storages;
-using Zaltavex.OutlookConnectorCommunication.DataProviders;
 using Zaltavex.OutlookConnectorCommunication.Imap;
-using Zaltavex.OutlookConnectorCommunication.Communicators;
-using Zaltavex.OutlookConnectorCommunication.Communicators.Handlers;
 using Zaltavex.OutlookConnectorCore.Core;
 using Zaltavex.GarviTra.Log;
-using Zaltavex.GarviTra.RFC;
-using Zaltavex.GarviTra.RFC.RFC822;
-using Zaltavex.GarviTra.Security;
 using Zaltavex.GarviTra.Other;
-using Zaltavex.GarviTra.Security.Cryptography.X509Certificate;
 
 using DeployOutlookAddIn.Core;
 using DeployOutlookAddIn.Core.Images;
-using DeployOutlookAddIn.Core.Language;
-using DeployOutlookAddIn.Core.Helper;
 
 namespace OutlookConnector.Forms
 {

@@ -10,11 +10,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Other;
-using Zaltavex.GarviTra.Tools;
 using Zaltavex.OutlookConnector.Forms;
 using Zaltavex.OutlookConnectorAddIn;
-using Zaltavex.OutlookConnectorAddIn.Core.Handlers;
-using Zaltavex.OutlookConnectorAddIn.Core.Selections;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
 using Zaltavex.OutlookConnectorAddIn.Tools;
 using ZaltaVex.OutlookConnectorCommunication.Certificates;
@@ -263,7 +260,10 @@ namespace DeployOutlookAddIn
                             {
                                 Logger.Instance.WriteLog("Queuing re-download of item:" + mailItem.EntryID);
                                 m_syncerCore.EnqueuePriorityRequest(new PropertySynchronization(mailItem.EntryID, true));
-                                Marshal.ReleaseComObject(mailItem);
+                                if (mailItem != null && Marshal.IsComObject(mailItem))
+                                {
+                                    Marshal.ReleaseComObject(mailItem);
+                                }
                                 break;
                             }
                         }
@@ -276,7 +276,10 @@ namespace DeployOutlookAddIn
                             }
                         }
                     }
-                    Marshal.ReleaseComObject(selection);
+                    if (selection != null && Marshal.IsComObject(selection))
+                    {
+                        Marshal.ReleaseComObject(selection);
+                    }
                 }
 
             }
@@ -497,7 +500,10 @@ namespace DeployOutlookAddIn
 
                     if (account != null)
                     {
-                        Marshal.ReleaseComObject(account);
+                        if (Marshal.IsComObject(account))
+                        {
+                            Marshal.ReleaseComObject(account);
+                        }
                         account = null;
                     }
                 }
@@ -1309,6 +1315,110 @@ namespace DeployOutlookAddIn
             DefaultStoreId = Application.Session.DefaultStore.StoreID;
             InstallFolderHandlers((Outlook.Folder)Application.Session.DefaultStore.GetRootFolder(), FolderManager.GetOutboxEntryId());
         }
+        private void InstallHandlers()
+        {
+            try
+            {
+                DoLog(LogLevel.DebugLevel, "InstallHandlers START");
+                ((Outlook.ApplicationEvents_11_Event)Application).Quit += new Outlook.ApplicationEvents_11_QuitEventHandler(OnApplicationQuit);
+
+                m_explorers = Application.Explorers;
+                m_explorers.NewExplorer += new Outlook.ExplorersEvents_NewExplorerEventHandler(OnExplorersNewExplorer);
+                foreach (Outlook.Explorer explorer in m_explorers)
+                {
+                    OnExplorersNewExplorer(explorer);
+                }
+
+                if (m_fullFunctional)
+                {
+                    m_inspectors = Application.Inspectors;
+                    m_inspectors.NewInspector += new Outlook.InspectorsEvents_NewInspectorEventHandler(OnInspectorsNewInspector);
+
+                    m_rdoSessionHandle = RdoSessionManager.Instance.GetSession();
+                    m_rdoSessionHandle.OnOfflineStateChange += new IRDOSessionEvents_OnOfflineStateChangeEventHandler(OnRdoSessionOnOfflineStateChange);
+
+                    m_rdoStore = m_rdoSessionHandle.Stores.DefaultStore;
+                    m_rdoStore.OnMessageCreatedEx += new IRDOStoreEvents_OnMessageCreatedExEventHandler(OnRdoStoreMessageCreatedEx);
+                    m_rdoStore.OnMessageModifiedEx += new IRDOStoreEvents_OnMessageModifiedExEventHandler(OnRdoStoreMessageModifiedEx);
+                    m_rdoStore.OnMessageMovedEx += new IRDOStoreEvents_OnMessageMovedExEventHandler(OnRdoStoreMessageMovedEx);
+                    m_rdoStore.OnMessageCopied += new IRDOStoreEvents_OnMessageCopiedEventHandler(OnRdoStoreMessageCopied);
+                    m_rdoStore.OnMessageDeletedEx += new IRDOStoreEvents_OnMessageDeletedExEventHandler(OnRdoStoreMessageDeletedEx);
+                    m_rdoStore.OnFolderCreated += new IRDOStoreEvents_OnFolderCreatedEventHandler(OnRdoStoreFolderCreated);
+                    m_rdoStore.OnFolderCopied += new IRDOStoreEvents_OnFolderCopiedEventHandler(OnRdoStoreOnFolderCopied);
+                    m_rdoStore.OnFolderModified += new IRDOStoreEvents_OnFolderModifiedEventHandler(OnRdoStoreOnFolderModified);
+                    m_rdoStore.OnFolderMoved += new IRDOStoreEvents_OnFolderMovedEventHandler(OnRdoStoreOnFolderMoved);
+                    m_rdoStore.OnFolderMovedEx += new IRDOStoreEvents_OnFolderMovedExEventHandler(OnRdoStoreOnFolderMovedEx);
+                    m_rdoStore.OnFolderMoved3 += new IRDOStoreEvents_OnFolderMoved3EventHandler(OnRdoStoreOnFolderMoved3);
+                    m_rdoStore.OnFolderDeleted += new IRDOStoreEvents_OnFolderDeletedEventHandler(OnRdoStoreOnFolderDeleted);
+
+                    InstallFolderHandlers();
+                }
+                DoLog(LogLevel.DebugLevel, "InstallHandlers END");
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to install handlers", ex);
+            }
+        }
+        private void UninstallHandlers()
+        {
+            try
+            {
+                if (Application != null)
+                {
+                    ((Outlook.ApplicationEvents_11_Event)Application).Quit -= new Outlook.ApplicationEvents_11_QuitEventHandler(OnApplicationQuit);
+                }
+                if (m_explorers != null)
+                {
+                    m_explorers.NewExplorer -= new Outlook.ExplorersEvents_NewExplorerEventHandler(OnExplorersNewExplorer);
+                    m_explorers = null;
+                }
+                foreach (var explorerHandler in m_explorerHandlers)
+                {
+                    explorerHandler.Release();
+                }
+                m_explorerHandlers.Clear();
+                if (m_inspectors != null)
+                {
+                    m_inspectors.NewInspector -= new Outlook.InspectorsEvents_NewInspectorEventHandler(OnInspectorsNewInspector);
+                    m_inspectors = null;
+                }
+                if (m_rdoStore != null)
+                {
+                    m_rdoStore.OnMessageCreatedEx -= new IRDOStoreEvents_OnMessageCreatedExEventHandler(OnRdoStoreMessageCreatedEx);
+                    m_rdoStore.OnMessageModifiedEx -= new IRDOStoreEvents_OnMessageModifiedExEventHandler(OnRdoStoreMessageModifiedEx);
+                    m_rdoStore.OnMessageMovedEx -= new IRDOStoreEvents_OnMessageMovedExEventHandler(OnRdoStoreMessageMovedEx);
+                    m_rdoStore.OnMessageCopied -= new IRDOStoreEvents_OnMessageCopiedEventHandler(OnRdoStoreMessageCopied);
+                    m_rdoStore.OnMessageDeletedEx -= new IRDOStoreEvents_OnMessageDeletedExEventHandler(OnRdoStoreMessageDeletedEx);
+                    m_rdoStore.OnFolderCreated -= new IRDOStoreEvents_OnFolderCreatedEventHandler(OnRdoStoreFolderCreated);
+                    m_rdoStore.OnFolderCopied -= new IRDOStoreEvents_OnFolderCopiedEventHandler(OnRdoStoreOnFolderCopied);
+                    m_rdoStore.OnFolderModified -= new IRDOStoreEvents_OnFolderModifiedEventHandler(OnRdoStoreOnFolderModified);
+                    m_rdoStore.OnFolderMoved -= new IRDOStoreEvents_OnFolderMovedEventHandler(OnRdoStoreOnFolderMoved);
+                    m_rdoStore.OnFolderMovedEx -= new IRDOStoreEvents_OnFolderMovedExEventHandler(OnRdoStoreOnFolderMovedEx);
+                    m_rdoStore.OnFolderMoved3 -= new IRDOStoreEvents_OnFolderMoved3EventHandler(OnRdoStoreOnFolderMoved3);
+                    m_rdoStore.OnFolderDeleted -= new IRDOStoreEvents_OnFolderDeletedEventHandler(OnRdoStoreOnFolderDeleted);
+                    if (m_rdoStore != null && Marshal.IsComObject(m_rdoStore))
+                    {
+                        Marshal.ReleaseComObject(m_rdoStore);
+                    }
+                    m_rdoStore = null;
+                }
+                if (m_rdoSessionHandle != null)
+                {
+                    m_rdoSessionHandle.OnOfflineStateChange -= new IRDOSessionEvents_OnOfflineStateChangeEventHandler(OnRdoSessionOnOfflineStateChange);
+                    m_rdoSessionHandle = null;
+                }
+                foreach (var folderHandler in m_olHandlers)
+                {
+                    folderHandler.Release();
+                }
+                m_olHandlers.Clear();
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to uninstall handlers", ex);
+            }
+        }
 
         #region RDO
         private void OnRdoStoreMessageModifiedEx(string EntryID, string ParentEntryID)
@@ -1350,7 +1460,10 @@ namespace DeployOutlookAddIn
                                         db.ReadReceiptSolve(EntryID);
                                         rr.AddReadReceipt(new ReadReceipt(ConnectorSettings.Instance.Email, email.SenderEmailAddress, email.Subject, Localizer.Instance.GetText("SET_APP_SUBJECT_TEXT_RR"), ReadReceiptsSender.EvaluateText(ConnectorSettings.Instance.ReadReceiptText, email.Subject, string.Format("{0} {1}", email.SentOn.ToLongDateString(), email.SentOn.ToLongTimeString()), email.To, string.Format("{0} {1}", DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString())), email.EntryID));
                                     }
-                                    Marshal.ReleaseComObject(email);
+                                    if (email != null && Marshal.IsComObject(email))
+                                    {
+                                        Marshal.ReleaseComObject(email);
+                                    }
                                 }
                             }
                             catch (Exception ex)
@@ -1359,7 +1472,10 @@ namespace DeployOutlookAddIn
                             }
                         }
                     }
-                    Marshal.ReleaseComObject(folder);
+                    if (folder != null && Marshal.IsComObject(folder))
+                    {
+                        Marshal.ReleaseComObject(folder);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1384,7 +1500,10 @@ namespace DeployOutlookAddIn
                         m_syncerCore.EnqueuePriorityRequest(new HandleEvent(EventType.ItemCreated, ParentEntryID, EntryID, ""));
                     }
 
-                    Marshal.ReleaseComObject(folder);
+                    if (folder != null && Marshal.IsComObject(folder))
+                    {
+                        Marshal.ReleaseComObject(folder);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1414,7 +1533,10 @@ namespace DeployOutlookAddIn
                 if (email != null)
                 {
                     m_syncerCore.EnqueuePriorityRequest(new HandleEvent(EventType.ItemCopied, ((RDOFolder)(email.Parent)).EntryID, EntryID, ""));
-                    Marshal.ReleaseComObject(email);
+                    if (email != null && Marshal.IsComObject(email))
+                    {
+                        Marshal.ReleaseComObject(email);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1534,9 +1656,15 @@ namespace DeployOutlookAddIn
                         {
                             Logger.Instance.WriteLog("NewInspector Queuing download of item:" + emailItem.EntryID);
                             m_syncerCore.EnqueuePriorityRequest(new PropertySynchronization(emailItem.EntryID));
-                            Marshal.ReleaseComObject(emailItem);
+                            if (emailItem != null && Marshal.IsComObject(emailItem))
+                            {
+                                Marshal.ReleaseComObject(emailItem);
+                            }
                         }
-                        Marshal.ReleaseComObject(item);
+                        if (item != null && Marshal.IsComObject(item))
+                        {
+                            Marshal.ReleaseComObject(item);
+                        }
                     }
                 }
                 else
@@ -1733,6 +1861,156 @@ namespace DeployOutlookAddIn
             {
                 LogError("Unable to update category", ex);
                 return false;
+            }
+        }
+        public void AddFolderGroup(Folder folder)
+        {
+            if (m_dummyControl.InvokeRequired)
+            {
+                if (ConnectorSettings.Instance.IsAborting)
+                {
+                    return;
+                }
+                m_dummyControl.Invoke(new Action<Folder>((s) =>
+                {
+                    AddFolderGroup(s);
+                }), new object[] { folder });
+                return;
+            }
+
+            Outlook.Explorer explorer = null;
+            Outlook.MAPIFolder outlookFolder = null;
+            try
+            {
+                explorer = Application.ActiveExplorer();
+                if ((explorer == null) || string.IsNullOrEmpty(folder.OutlookId) || string.IsNullOrEmpty(folder.Owner))
+                {
+                    return;
+                }
+                outlookFolder = Application.Session.GetFolderFromID(folder.OutlookId, DefaultStoreId);
+                var groups = GetNavigationGroups(explorer, outlookFolder.DefaultItemType);
+                if (groups != null)
+                {
+                    Outlook.NavigationGroup group = null;
+                    foreach (Outlook.NavigationGroup navigationGroup in groups)
+                    {
+                        if (navigationGroup.Name == folder.Owner)
+                        {
+                            group = navigationGroup;
+                            break;
+                        }
+                    }
+                    if (group == null)
+                    {
+                        DoLog(LogLevel.InfoLevel, string.Format("Creating folder group {0}", folder.Owner));
+                        group = groups.Create(folder.Owner);
+                    }
+                    foreach (Outlook.NavigationFolder navigationFolder in group.NavigationFolders)
+                    {
+                        if (navigationFolder.Folder.EntryID == outlookFolder.EntryID)
+                        {
+                            return;
+                        }
+                    }
+                    DoLog(LogLevel.InfoLevel, string.Format("Adding folder {0} to folder group {1}", folder.Name, folder.Owner));
+                    group.NavigationFolders.Add(outlookFolder);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to add folder group", ex);
+            }
+            finally
+            {
+                if (outlookFolder != null && Marshal.IsComObject(outlookFolder))
+                {
+                    Marshal.ReleaseComObject(outlookFolder);
+                    outlookFolder = null;
+                }
+                if (explorer != null && Marshal.IsComObject(explorer))
+                {
+                    Marshal.ReleaseComObject(explorer);
+                    explorer = null;
+                }
+            }
+        }
+
+        public void DeleteEmptyFolderGroups()
+        {
+            if (m_dummyControl.InvokeRequired)
+            {
+                if (ConnectorSettings.Instance.IsAborting)
+                {
+                    return;
+                }
+                m_dummyControl.Invoke(new Action(() =>
+                {
+                    DeleteEmptyFolderGroups();
+                }));
+                return;
+            }
+
+            Outlook.Explorer explorer = null;
+            try
+            {
+                explorer = Application.ActiveExplorer();
+                if (explorer == null)
+                {
+                    return;
+                }
+                var itemTypes = new[] { Outlook.OlItemType.olAppointmentItem, Outlook.OlItemType.olContactItem, Outlook.OlItemType.olTaskItem, Outlook.OlItemType.olNoteItem, Outlook.OlItemType.olJournalItem };
+                foreach (var itemType in itemTypes)
+                {
+                    var groups = GetNavigationGroups(explorer, itemType);
+                    if (groups != null)
+                    {
+                        var emptyGroups = new List<Outlook.NavigationGroup>();
+                        foreach (Outlook.NavigationGroup navigationGroup in groups)
+                        {
+                            if ((navigationGroup.GroupType == Outlook.OlGroupType.olCustomFoldersGroup) && (navigationGroup.NavigationFolders.Count == 0))
+                            {
+                                emptyGroups.Add(navigationGroup);
+                            }
+                        }
+                        foreach (var emptyGroup in emptyGroups)
+                        {
+                            DoLog(LogLevel.InfoLevel, string.Format("Deleting empty folder group {0}", emptyGroup.Name));
+                            groups.Delete(emptyGroup);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to delete empty folder groups", ex);
+            }
+            finally
+            {
+                if (explorer != null && Marshal.IsComObject(explorer))
+                {
+                    Marshal.ReleaseComObject(explorer);
+                    explorer = null;
+                }
+            }
+        }
+
+        private static Outlook.NavigationGroups GetNavigationGroups(Outlook.Explorer explorer, Outlook.OlItemType itemType)
+        {
+            var modules = explorer.NavigationPane.Modules;
+            switch (itemType)
+            {
+                case Outlook.OlItemType.olAppointmentItem:
+                    return ((Outlook.CalendarModule)modules.GetNavigationModule(Outlook.OlNavigationModuleType.olModuleCalendar)).NavigationGroups;
+                case Outlook.OlItemType.olContactItem:
+                    return ((Outlook.ContactsModule)modules.GetNavigationModule(Outlook.OlNavigationModuleType.olModuleContacts)).NavigationGroups;
+                case Outlook.OlItemType.olTaskItem:
+                    return ((Outlook.TasksModule)modules.GetNavigationModule(Outlook.OlNavigationModuleType.olModuleTasks)).NavigationGroups;
+                case Outlook.OlItemType.olNoteItem:
+                    return ((Outlook.NotesModule)modules.GetNavigationModule(Outlook.OlNavigationModuleType.olModuleNotes)).NavigationGroups;
+                case Outlook.OlItemType.olJournalItem:
+                    return ((Outlook.JournalModule)modules.GetNavigationModule(Outlook.OlNavigationModuleType.olModuleJournal)).NavigationGroups;
+                default:
+                    return null;
             }
         }
 
@@ -1939,7 +2217,10 @@ namespace DeployOutlookAddIn
                 try
                 {
                     var adodbTest = new ADODB.RecordsetClass();
-                    Marshal.FinalReleaseComObject(adodbTest);
+                    if (adodbTest != null && Marshal.IsComObject(adodbTest))
+                    {
+                        Marshal.FinalReleaseComObject(adodbTest);
+                    }
                     adodbTest = null;
                 }
                 catch(Exception ex)
@@ -3812,6 +4093,16 @@ namespace DeployOutlookAddIn
         }
         #endregion
         #region VSTO generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(LoaderStartup);
+            this.Shutdown += new System.EventHandler(LoaderShutdown);
+        }
 
         [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
         private object missing = System.Type.Missing;

@@ -57,7 +57,7 @@ namespace Setup.Forms.WizardPages
 		private void OnCbSelectLanguageSelectedIndexChanged(object sender, EventArgs e)
 		{
 			// Select Language
-			Localizer.Instance.CallForLocalization(this.m_indexes[this.cbSelectLanguage.SelectedIndex]);
+			Localizer.Instance.SetLanguage(this.m_indexes[this.cbSelectLanguage.SelectedIndex]);
 
 			// Store Selected Language
 			Installer.Instance.InstallLanguage = Localizer.Instance.CurrentLang;

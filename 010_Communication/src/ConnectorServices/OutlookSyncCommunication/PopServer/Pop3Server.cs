@@ -7,14 +7,11 @@ using System.Text;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Threads;
 using Zaltavex.OutlookConnectorCommunication.Core;
-using Zaltavex.OutlookConnectorCommunication.Requests.Exceptions;
 using Zaltavex.OutlookConnectorCommunication.Imap;
 using Zaltavex.OutlookConnectorStorage;
 using System.Runtime.CompilerServices;
 using Zaltavex.OutlookConnectorDefs.Services;
-using Zaltavex.GarviTra.Log.Logger;
-using Zaltavex.OutlookConnectorCommunication.Imap.Commands;
-using Zaltavex.OutlookConnectorCommunication.Imap.Responses;
+using static Zaltavex.GarviTra.Log.Logger;
 
 namespace Zaltavex.OutlookConnectorCommunication.PopServer
 {

@@ -12,12 +12,10 @@ using System.IO;
 
 using Zaltavex.OutlookConnectorCommunication.Utils;
 using ZaltaVex.OutlookConnectorTools.Version;
-using Zaltavex.GarviTra.Synchronization;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Threads;
 using Zaltavex.OutlookConnectorCommunication.Core.Base;
 using Zaltavex.OutlookConnectorCommunication.Commands;
-using Zaltavex.OutlookConnectorCommunication.Commands.Appointment;
 using Zaltavex.OutlookConnectorCommunication.Core;
 using Zaltavex.OutlookConnectorCommunication.Enums;
 using Zaltavex.OutlookConnectorCommunication.Requests;
@@ -26,10 +24,8 @@ using Zaltavex.OutlookConnectorCommunication.Requests.Batches;
 using Zaltavex.OutlookConnectorCommunication.RequestResults;
 using Zaltavex.OutlookConnectorDefs.Exceptions;
 using Zaltavex.OutlookConnectorDefs.Enums;
-using Zaltavex.OutlookConnectorDefs.Interfaces.Object;
 using Zaltavex.OutlookConnectorDefs.Objects;
 using Zaltavex.OutlookConnectorDefs.Services;
-using Zaltavex.OutlookConnectorDefs.Utils;
 using Zaltavex.OutlookConnectorObjects.Objects;
 using Zaltavex.OutlookConnectorStorage;
 
@@ -56,7 +52,12 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
             /// <summary>
             /// Commands are created and added to the inner queue. Client is running in the background all the time.
             /// </summary>
-            Asynchronous
+            Asynchronous,
+
+            Sync = Synchronous,
+            Async = Asynchronous,
+            SyncItems = Synchronous,
+            TemporaryOpen = Synchronous
         }
 
         /// <summary>

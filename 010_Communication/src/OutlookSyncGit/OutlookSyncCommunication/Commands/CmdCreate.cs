@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Reflection;
+using Zaltavex.OutlookConnectorDefs.Enums;
 using Zaltavex.OutlookConnectorCommunication.Enums;
 using Zaltavex.OutlookConnectorObjects.Objects;
 
@@ -23,7 +26,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 			else
 			{
 				// CREATE "mailbox name" (USE (\trash))
-				return TagCommand(m_commandString = string.Format("CREATE \"{0}\" (USE (\\{1}))", m_folder.FullPath, m_folder.DefaultFolderType.ToString().ToLowerInvariant()));
+				return TagCommand(m_commandString = string.Format("CREATE \"{0}\" (USE (\\{1}))", m_folder.FullPath, typeof(DefaultFolderType).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => f.GetValue(null).Equals(m_folder.DefaultFolderType)).Name.ToLowerInvariant()));
 			}
 		}
 

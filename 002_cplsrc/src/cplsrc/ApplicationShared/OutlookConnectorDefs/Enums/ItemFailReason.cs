@@ -10,6 +10,13 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
 		RegularReject,
 		ItemAlreadyExists,
 		MessageTooLarge,
-		MessageAlreadyDeleted
+		MessageAlreadyDeleted,
+		Quota,
+		ItemIsEmpty,
+
+		General = RegularReject,
+		UnknownReason = Unknown,
+		ItemIsTooLarge = MessageTooLarge,
+		TotalSize = MessageTooLarge
 	}
 }

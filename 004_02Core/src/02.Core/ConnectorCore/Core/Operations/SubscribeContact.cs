@@ -37,7 +37,7 @@ namespace Zaltavex.OutlookConnectorCore.Core.Operations
         foreach (var subscription in m_subscriptions)
         {
           args.Success &= Subscriber.PerformSubscribe(subscription.Email, subscription.Folder,
-            ConnectorSettings.Instance.LineSecured, m_unsubscribe ? Subscriber.Operation.UnSubscribe : Subscriber.Operation.Subscribe);
+            ConnectorSettings.Instance.LineSecured, m_unsubscribe ? Subscriber.Operation.Unsubscribe : Subscriber.Operation.Subscribe);
         }
       }
 

@@ -140,7 +140,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
         public enum TimerType
         {
             Outlook,
-            Sync
+            Sync,
+
+            ItemSync = Outlook,
+            FolderSync = Sync
         }
         #endregion
 
@@ -1617,7 +1620,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
             {
                 if(item.ParentFolder != null && item.ParentFolder.DefaultFolderType == DefaultFolderType.SentItems)
                 { 
-                    if(item.FailReason == ItemFailReason.ItemExists)
+                    if(item.FailReason == ItemFailReason.ItemAlreadyExists)
                     {
                         Logger.Instance.WriteLog(LogLevel.Info, string.Format("Item {0} deleted, UID: {1}, because it already exists on the server", item.EntryID, item.Uid));
                         this.m_itemSync.DeleteItem(item);
@@ -1690,7 +1693,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                                         case ItemFailReason.MessageTooLarge:
                                             m_itemSync.ItemFailed(item, Items.Enums.ItemSyncTaskFailureCode.MessageTooLarge);
                                             break;
-                                        case ItemFailReason.AlreadyDeleted:
+                                        case ItemFailReason.MessageAlreadyDeleted:
                                             m_itemSync.ItemFailed(item, Items.Enums.ItemSyncTaskFailureCode.MessageAlreadyDeleted);
                                             break;
                                         default:
@@ -1766,14 +1769,14 @@ namespace Zaltavex.OutlookConnectorCore.Core
         {
             try
             {
-                bool applyThresholdForAll = ConnectorSettings.Instance.DownloadThresholdSettings == ConnectorSettings.ThresholdSettings.AllItems;
+                bool applyThresholdForAll = ConnectorSettings.Instance.DownloadThresholdSettings == ConnectorSettings.ThresholdSettings.Custom;
                 int downloadThreshold = ConnectorSettings.Instance.MessageSyncThreshold;
 
                 List<string> notDownloadedOutlookIds = m_database.GetNotDownloadedItems(applyThresholdForAll, downloadThreshold);
 
                 if(notDownloadedOutlookIds.Count > 0)
                 {
-                    NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Setup.Core.Tools.SafeStringFormat(Localizer.Instance.GetText("NOTIFICATION_INFO_APPLY_THRESHOLD"), notDownloadedOutlookIds.Count), null, NotificationLog.NotificationTypes.Message));
+                    NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Setup.Core.Tools.SafeStringFormat(Localizer.Instance.GetText("NOTIFICATION_INFO_APPLY_THRESHOLD"), notDownloadedOutlookIds.Count), null, NotificationLog.NotificationTypes.Information));
 
                     foreach(string outlookId in notDownloadedOutlookIds)
                     {
@@ -1782,7 +1785,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 }
                 else
                 {
-                    NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Localizer.Instance.GetText("NOTIFICATION_INFO_APPLY_THRESHOLD_NONE"), null, NotificationLog.NotificationTypes.Message));
+                    NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Localizer.Instance.GetText("NOTIFICATION_INFO_APPLY_THRESHOLD_NONE"), null, NotificationLog.NotificationTypes.Information));
                 }
             }
             catch(Exception e)
@@ -1809,7 +1812,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
                     Logger.Instance.WriteLog(LogLevel.Info, string.Format("[INTEGRITY CHECK] Step 0"));
                     string parentFolder = ((RDOFolder) mail.Parent).EntryID;
                     long newFlags = m_itemManager.GetItemFlag(mail);
-                    Marshal.ReleaseComObject(mail);
+                    if(mail != null && Marshal.IsComObject(mail))
+                    {
+                        Marshal.ReleaseComObject(mail);
+                    }
 
                     if(item.Flags != newFlags)
                     {
@@ -1881,7 +1887,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                     {
                         if(folder.IsAutomaticallySynchronized || itemSync.FolderSyncType == ItemSynchronization.SyncType.Specified || folder.IsGal && ConnectorSettings.Instance.SynchronizeGals)
                         {
-                            m_itemSync.SyncItems(folder, itemSync.FullResync ? ItemSync.SynchronizationType.Full : ItemSync.SynchronizationType.Normal);
+                            m_itemSync.SyncItems(folder, itemSync.FullResync ? ItemSync.SynchronizationType.FullSync : ItemSync.SynchronizationType.NormalSync);
                             return;
                         }
                     }
@@ -2361,7 +2367,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                             ++count;
                         } // foreach item
 
-                        if(folder != null)
+                        if(folder != null && Marshal.IsComObject(folder))
                         {
                             Marshal.ReleaseComObject(folder);
                             folder = null;
@@ -2407,7 +2413,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 progress.RemoveAndDestroyImmediately();
             }
 
-            NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Localizer.Instance.GetText("NOTIFICATION_INFO_DATABASE_CHECK"), null, NotificationLog.NotificationTypes.Info));
+            NotificationCenter.Instance.AddNotificationLog(new NotificationLog(Localizer.Instance.GetText("NOTIFICATION_INFO_DATABASE_CHECK"), null, NotificationLog.NotificationTypes.Information));
         }
         #endregion
 

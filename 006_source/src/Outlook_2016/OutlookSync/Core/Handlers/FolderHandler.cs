@@ -13,9 +13,29 @@ namespace DeployOutlookAddIn.Core.Handlers
     public class FolderHandler
     {
         private SyncerCore m_syncerCore;
-        private Folder m_folder;
+        private Outlook.Folder m_folder;
         private bool m_isdefault;
         private ThisAddIn m_addin;
+
+        public FolderHandler(ThisAddIn addin, SyncerCore syncerCore, Outlook.Folder folder, bool isDefault)
+        {
+            m_addin = addin;
+            m_syncerCore = syncerCore;
+            m_folder = folder;
+            m_isdefault = isDefault;
+
+            m_folder.BeforeFolderMove += new Outlook.MAPIFolderEvents_12_BeforeFolderMoveEventHandler(OnFolderBeforeFolderMove);
+            m_folder.BeforeItemMove += new Outlook.MAPIFolderEvents_12_BeforeItemMoveEventHandler(OnFolderBeforeItemMove);
+        }
+
+        /// <summary>
+        /// Unhooks the folder events.
+        /// </summary>
+        public void Release()
+        {
+            m_folder.BeforeFolderMove -= new Outlook.MAPIFolderEvents_12_BeforeFolderMoveEventHandler(OnFolderBeforeFolderMove);
+            m_folder.BeforeItemMove -= new Outlook.MAPIFolderEvents_12_BeforeItemMoveEventHandler(OnFolderBeforeItemMove);
+        }
 
         /// <summary>
         /// Invoked before FolderMove.

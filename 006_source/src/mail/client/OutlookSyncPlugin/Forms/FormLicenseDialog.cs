@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using DeployOutlookAddIn.License;
-using Zaltavex.ExchangeMigratorConsole.Gui.Controls;
+using Setup.Controls;
 using Setup.Core;
 
 namespace DeployOutlookAddIn.Forms

@@ -1,9 +1,7 @@
-using DeployOutlookAddIn.Resources;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.OutlookConnectorDefs.Objects;
 using Zaltavex.OutlookConnectorObjects;
 using Zaltavex.OutlookConnectorStorage;
-using Zaltavex.OutlookConnectorStorage.Constants;
 using System;
 using System.ComponentModel;
 using System.Drawing;

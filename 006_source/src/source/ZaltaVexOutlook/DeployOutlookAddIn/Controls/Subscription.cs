@@ -1,4 +1,3 @@
-using DeployOutlookAddIn.Resources;
 using Zaltavex.OutlookConnectorObjects;
 using Zaltavex.OutlookConnectorObjects.Objects;
 using Zaltavex.OutlookConnectorStorage;

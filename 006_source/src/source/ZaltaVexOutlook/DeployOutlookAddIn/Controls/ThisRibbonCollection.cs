@@ -1,6 +1,8 @@
-namespace DeployOutlookAddIn.Controls
+using DeployOutlookAddIn.Controls;
+
+namespace DeployOutlookAddIn
 {
-    internal class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
+    internal partial class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
     {
         private ThisRibbonCollection()
             : base(Globals.Factory.GetRibbonFactory())

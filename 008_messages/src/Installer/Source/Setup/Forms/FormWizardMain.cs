@@ -203,7 +203,7 @@ namespace Setup.Forms
 			}
 			else
 			{
-				if(Installer.Instance.Installation.Result == Installation.InstallResult.Completed)
+				if(Installer.Instance.Installation.Result == InstallationResult.Success)
 				{
 
 					if((Installer.Instance.InitializeAs == Installer.Initialization.NewInstall) ||

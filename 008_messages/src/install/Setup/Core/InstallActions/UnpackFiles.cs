@@ -42,6 +42,7 @@ namespace Setup.Core.InstallActions
 					// Unpack install files into temp folder
 					m_selectedStream = Installer.Instance.DataStream;
 					installLocation = Installer.Instance.TempPath;
+					Directory.CreateDirectory(installLocation);
 				}
 
 				// Unpack files from above selected destination

@@ -1,8 +1,6 @@
 namespace Setup.Core.InstallActions
 {
     using Setup.Core;
-    using Setup.Core.Dialogs;
-    using Setup.Core.Windows.Forms;
     using System;
     using System.Diagnostics;
     using System.IO;
@@ -11,7 +9,6 @@ namespace Setup.Core.InstallActions
     using System.Security.Permissions;
     using System.Windows.Forms;
     using Microsoft.Win32;
-    using Setup.Core.Utils;
     using System.Drawing;
 
     public class Prerequisities

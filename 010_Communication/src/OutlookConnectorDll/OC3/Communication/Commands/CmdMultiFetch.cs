@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zaltavex.GarviTra.Log.Logger;
+using static Zaltavex.GarviTra.Log.Logger;
 using Zaltavex.OutlookConnectorCommunication.Commands.Base;
 using Zaltavex.OutlookConnectorCommunication.Enums;
 using Zaltavex.OutlookConnectorCommunication.Requests.Batches;

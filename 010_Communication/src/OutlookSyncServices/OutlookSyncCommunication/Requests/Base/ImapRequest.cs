@@ -1,5 +1,4 @@
 using Zaltavex.OutlookConnectorCommunication.Requests.Batches;
-using Zaltavex.OutlookConnectorCommunication.Requests.Exceptions;
 using Zaltavex.OutlookConnectorCommunication.Imap;
 using Zaltavex.OutlookConnectorDefs.Services;
 using Zaltavex.OutlookConnectorObjects.Objects;

@@ -1,4 +1,3 @@
-using Zaltavex.OutlookConnectorDefs.Enums.Metadata;
 using Zaltavex.OutlookConnectorDefs.Objects;
 using System;
 using System.Collections.Generic;

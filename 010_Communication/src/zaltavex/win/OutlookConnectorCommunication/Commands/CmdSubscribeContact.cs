@@ -1,5 +1,4 @@
 using System;
-using Zaltavex.OutlookConnectorCommunication.Constants;
 using Zaltavex.OutlookConnectorCommunication.Enums;
 using Zaltavex.OutlookConnectorCommunication.Interfaces;
 

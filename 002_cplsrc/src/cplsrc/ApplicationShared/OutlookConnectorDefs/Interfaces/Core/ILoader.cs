@@ -1,5 +1,5 @@
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Microsoft.Office.Interop.Outlook;
+using OlCategoryColor = Microsoft.Office.Interop.Outlook.OlCategoryColor;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -1,5 +1,5 @@
 using Zaltavex.OutlookConnectorCore.Core.Operations.Arguments;
-using ZaltaVex.OutlookConnectorTools.Threads;
+using Zaltavex.GarviTra.Threads;
 
 namespace Zaltavex.OutlookConnectorCore.Core.Operations.Base
 {

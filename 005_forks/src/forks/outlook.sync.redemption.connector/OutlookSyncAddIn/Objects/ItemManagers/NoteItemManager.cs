@@ -1,14 +1,8 @@
 using System;
 using System.Xml;
-using Zaltavex.OutlookConnectorDefs.Constants;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
-using Zaltavex.OutlookConnectorDefs.Communication;
-using Zaltavex.OutlookConnectorDefs.Communication.Messages;
-using Zaltavex.OutlookConnectorDefs.Common;
-using Zaltavex.OutlookConnectorAddIn.Core;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorAddIn.Configuration;
 using Zaltavex.GarviTra.Parsers;
 using System.Runtime.InteropServices;
 

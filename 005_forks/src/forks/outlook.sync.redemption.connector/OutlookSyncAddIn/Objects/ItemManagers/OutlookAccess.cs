@@ -1,19 +1,11 @@
 using System;
-using Zaltavex.OutlookConnectorDefs.Configuration;
-using Zaltavex.OutlookConnectorAddIn.Core;
-using Zaltavex.OutlookConnectorAddIn.Configuration;
-using Zaltavex.OutlookConnectorAddIn.Data;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
 using System.Diagnostics;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.OutlookConnectorDefs.Exceptions;
-using Zaltavex.OutlookConnectorAddIn.Ui.Wizard.Forms;
-using Zaltavex.OutlookConnectorDefs.Constants;
-using Zaltavex.OutlookConnectorAddIn.Forms;
 using System.Net.NetworkInformation;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorAddIn.Ui.Helpers;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
 
 namespace Zaltavex.OutlookConnectorAddIn
@@ -62,7 +54,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(defaultStore);
+                    if (defaultStore != null && System.Runtime.InteropServices.Marshal.IsComObject(defaultStore)) { System.Runtime.InteropServices.Marshal.ReleaseComObject(defaultStore); }
                     defaultStore = null;
                 }
             }

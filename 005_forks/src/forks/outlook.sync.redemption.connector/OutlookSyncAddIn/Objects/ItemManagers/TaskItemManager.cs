@@ -1,24 +1,14 @@
 using System;
 
-using Zaltavex.OutlookConnectorDefs.Configuration;
-using Zaltavex.OutlookConnectorDefs.Constants;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
-using Zaltavex.OutlookConnectorAddIn.Core;
 using System.Diagnostics;
 
-using Zaltavex.OutlookConnectorDefs.Communication.Messages;
-using Zaltavex.OutlookConnectorDefs.Communication;
-using Zaltavex.OutlookConnectorDefs.Common;
 using System.Xml;
-using Zaltavex.OutlookConnectorAddIn.Configuration;
-using Zaltavex.OutlookConnectorAddIn.Data;
 using Zaltavex.GarviTra.Log;
 using Zaltavex.GarviTra.Parsers;
 using Redemption;
 using Zaltavex.OutlookConnectorObjects.Objects;
-using Zaltavex.OutlookConnectorAddIn.Ui.Helpers;
 using Zaltavex.OutlookConnectorAddIn.Sessions;
-using Zaltavex.OutlookConnectorAddIn.Ui.Forms.Helper;
 using System.Runtime.InteropServices;
 using Zaltavex.OutlookConnectorDefs.Interfaces;
 using Zaltavex.OutlookConnectorAddIn.Tools;

@@ -6,7 +6,6 @@ namespace Setup.Core.InstallActions.Install
     using System.Security.Principal;
     using System.Windows.Forms;
     using Microsoft.Win32;
-    using Setup.Core.Dialogs;
     using Setup.Core.InstallActions.Base;
 
 

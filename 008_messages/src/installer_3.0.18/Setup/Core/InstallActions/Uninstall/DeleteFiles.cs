@@ -6,7 +6,6 @@ namespace Setup.Core.InstallActions.Uninstall
     using System;
     using System.Collections.Generic;
     using System.IO;
-	using Setup.Core.Utils;
 	using System.Security.Permissions;
 	using System.Windows.Forms;
 	using System.ServiceProcess;

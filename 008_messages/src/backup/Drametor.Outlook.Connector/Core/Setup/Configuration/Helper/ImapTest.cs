@@ -1,7 +1,7 @@
 using Zaltavex.OutlookConnectorCommunication.Core;
 using ZaltaVex.OutlookConnectorCommunication.Certificates;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Certificates;
-using Installer;
+using static Setup.Core.Installer;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -197,7 +197,7 @@ namespace Setup.Core
                         }
                         
                         m_streamOperator = new StreamOperator(stream);
-                        var responseBuffer = new ResponseBuffer(m_streamOperator);
+                        var responseBuffer = new ResponseBuffer(new Zaltavex.GarviTra.Log.Logger.Helper("ImapTest"), m_streamOperator);
                         string response = responseBuffer.GetLine();
 
                         if (ResponseIsValid(response, "* OK"))
@@ -393,7 +393,7 @@ namespace Setup.Core
                 m_isRunning = false;
 
                 ImapTestAsyncCompletedEventArgs e =
-                  new ImapTestAsyncCompletedEventArgs(new ImapTestResult(), false);
+                  new ImapTestAsyncCompletedEventArgs(new ImapTestResult(), false, m_error);
 
                 ((AsyncOperation)asyncResult.AsyncState).PostOperationCompleted(
                   delegate(object state)

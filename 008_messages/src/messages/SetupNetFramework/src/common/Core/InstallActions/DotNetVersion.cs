@@ -11,6 +11,7 @@ namespace Setup.Core.InstallActions
         DotNet462,
         DotNet47,
         DotNet471,
-        DotNetUnknown
+        DotNetUnknown,
+        DotNetNewer = DotNetUnknown
     }
 }
