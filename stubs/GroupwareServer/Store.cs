@@ -588,7 +588,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 account.RootId = NewId();
                 foreach (string[] def in DefaultFolders)
                 {
-                    CreateFolder(account, def[0], def[1]).IsDefault = true;
+                    CreateFolder(account, def[0], def[1]).IsDefault = def[1] != "files";
                 }
                 Save(account);
                 return;

@@ -80,9 +80,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Stores : IEnumerable
     {
-        int Count { get; }
-
-        Store this[object Index] { get; }
     }
 
     public interface Categories : IEnumerable
@@ -286,8 +283,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         int Count { get; }
 
-        MAPIFolder this[object Index] { get; }
-
         MAPIFolder Add(string Name, object Type = null);
 
         void Remove(int Index);
@@ -296,8 +291,6 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Items : IEnumerable
     {
         int Count { get; }
-
-        object this[object Index] { get; }
 
         object Add(object Type = null);
 
@@ -313,7 +306,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface UserProperties : IEnumerable
     {
-        int Count { get; }
 
         UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null);
 

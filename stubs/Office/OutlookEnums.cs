@@ -28,7 +28,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlCategoryColor
     {
-        olCategoryColorNone = 0,
+        olCategoryColorNone = -1,
         olCategoryColorRed = 1,
         olCategoryColorOrange = 2,
         olCategoryColorPeach = 3,

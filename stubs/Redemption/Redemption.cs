@@ -279,8 +279,6 @@ namespace Redemption
 
         void Save();
 
-        object get_Fields(object PropTag);
-
         void set_Fields(object PropTag, object value);
     }
 
@@ -734,7 +732,6 @@ namespace Redemption
 
     public interface RDOUserProperties : IEnumerable
     {
-        int Count { get; }
 
         RDOUserProperty Add(string Name, rdoUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null);
 
@@ -743,7 +740,6 @@ namespace Redemption
 
     public interface RDOUserProperty
     {
-        string Name { get; }
 
         bool Printable { get; set; }
 

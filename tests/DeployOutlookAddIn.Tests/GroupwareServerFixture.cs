@@ -82,6 +82,17 @@ namespace DeployOutlookAddIn.Tests
         }
 
         /// <summary>
+        /// Contents of the messages in a user's INBOX as the stand-in keeps them (users/&lt;email&gt;/index.txt, messages/&lt;key&gt;.eml).
+        /// </summary>
+        public List<string> InboxMessages(string email)
+        {
+            string[] index = File.ReadAllLines(Path.Combine(StateFolder, "users", email.ToLowerInvariant(), "index.txt"));
+            string inbox = index.Select(l => l.Split('\t')).Single(p => p[0] == "folder" && p[2] == "INBOX")[1];
+            return index.Select(l => l.Split('\t')).Where(p => p[0] == "msg" && p[1] == inbox)
+                .Select(p => File.ReadAllText(Path.Combine(StateFolder, "messages", p[4] + ".eml"))).ToList();
+        }
+
+        /// <summary>
         /// The repository root: found above the test assembly (CI) or above this source file (private builds).
         /// </summary>
         private static string ServerExe([CallerFilePath] string sourceFile = "")
@@ -116,7 +127,7 @@ namespace DeployOutlookAddIn.Tests
                     m_process.Kill();
                 }
             }
-            catch (InvalidOperationException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is IOException)
             {
             }
             m_process.Dispose();
@@ -140,7 +151,7 @@ namespace DeployOutlookAddIn.Tests
         private readonly Database m_database = new Database();
         private readonly RecordingLoader m_loader = new RecordingLoader();
 
-        public ConnectorSession(GroupwareServerFixture server, string password = GroupwareServerFixture.Password)
+        public ConnectorSession(GroupwareServerFixture server, string password = GroupwareServerFixture.Password, string email = GroupwareServerFixture.Email)
         {
             m_database.Initialize(m_file);
             m_database.Open();
@@ -153,10 +164,12 @@ namespace DeployOutlookAddIn.Tests
             settings.LineSecurityLevel = ConnectorSettings.LineSecurity.Plain;
             settings.SmtpLineSecurityLevel = ConnectorSettings.LineSecurity.Plain;
             settings.UseSso = false;
-            settings.Username = GroupwareServerFixture.Email;
-            settings.Email = GroupwareServerFixture.Email;
+            settings.Username = email;
+            settings.Email = email;
             settings.RememberPassword = false;
             settings.Password = password;
+            settings.DoNotShowLoginErrors = false;
+            settings.SyncForNDays = 0;
             ServiceProvider.Instance.Initialize((ILoader)m_loader.GetTransparentProxy());
         }
 

@@ -513,7 +513,7 @@ namespace DeployOutlookAddIn.Forms
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
             this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            this.tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 150F));
             this.tableLayoutPanel1.TabIndex = 0;
             // 
             // lbFolder
@@ -582,8 +582,6 @@ namespace DeployOutlookAddIn.Forms
             // 
             // tableLayoutPanel2
             // 
-            this.tableLayoutPanel2.AutoSize = true;
-            this.tableLayoutPanel2.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.tableLayoutPanel2.ColumnCount = 2;
             this.tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
             this.tableLayoutPanel2.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
@@ -593,12 +591,11 @@ namespace DeployOutlookAddIn.Forms
             this.tableLayoutPanel2.Margin = new Padding(0);
             this.tableLayoutPanel2.Name = "tableLayoutPanel2";
             this.tableLayoutPanel2.RowCount = 1;
-            this.tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            this.tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
             this.tableLayoutPanel2.TabIndex = 5;
             // 
             // gbItems
             // 
-            this.gbItems.AutoSize = true;
             this.gbItems.Controls.Add(this.flpItems);
             this.gbItems.Dock = DockStyle.Fill;
             this.gbItems.Enabled = false;
@@ -608,7 +605,6 @@ namespace DeployOutlookAddIn.Forms
             // 
             // flpItems
             // 
-            this.flpItems.AutoSize = true;
             this.flpItems.Controls.Add(this.cbItemsRead);
             this.flpItems.Controls.Add(this.cbItemsWrite);
             this.flpItems.Controls.Add(this.cbItemsModify);
@@ -661,7 +657,6 @@ namespace DeployOutlookAddIn.Forms
             // 
             // gbFolders
             // 
-            this.gbFolders.AutoSize = true;
             this.gbFolders.Controls.Add(this.flpFolders);
             this.gbFolders.Dock = DockStyle.Fill;
             this.gbFolders.Enabled = false;
@@ -671,7 +666,6 @@ namespace DeployOutlookAddIn.Forms
             // 
             // flpFolders
             // 
-            this.flpFolders.AutoSize = true;
             this.flpFolders.Controls.Add(this.cbFolderRead);
             this.flpFolders.Controls.Add(this.cbFolderWrite);
             this.flpFolders.Controls.Add(this.cbFolderDelete);

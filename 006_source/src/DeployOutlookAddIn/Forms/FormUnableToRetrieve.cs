@@ -116,6 +116,7 @@ namespace DeployOutlookAddIn.Forms
             this.flpButtons.Dock = DockStyle.Fill;
             this.flpButtons.FlowDirection = FlowDirection.RightToLeft;
             this.flpButtons.Name = "flpButtons";
+            this.flpButtons.WrapContents = false;
             this.flpButtons.TabIndex = 2;
             // 
             // btnOk

@@ -102,6 +102,7 @@ namespace Setup.Core
                 if (!m_pages.TryGetValue(pageType, out page))
                 {
                     page = CreatePage(pageType);
+                    page.Localize();
                     m_pages.Add(pageType, page);
                 }
                 return page;

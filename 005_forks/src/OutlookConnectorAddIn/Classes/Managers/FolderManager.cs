@@ -963,6 +963,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                         }
                     case DefaultFolderType.RSSSubcriptions:
                     case DefaultFolderType.Unknown:
+                    case DefaultFolderType.Mail:
+                    case DefaultFolderType.Files:
                         {
                             addedFolder = parentFolder.Folders.Add(
                                 childFolderName,

@@ -208,7 +208,7 @@ namespace Setup.Core.EccrHandler
                 foreach (string login in new string[] { m_emailAddress, GetLocalPart() })
                 {
                     error = RunImapTest(host, login, port, security);
-                    Log.Instance.Write(string.Format("SmartDiscover: IMAP {0}:{1} ({2}) as {3}: {4}", host, port, security, login, error));
+                    Log.Instance.Write(string.Format("SmartDiscover: IMAP {0}:{1} ({2}) as {3}: {4}", host, port, Installer.LineSecurityLevelString(security), login, error));
                     if (error == ImapTest.ImapTestError.None)
                     {
                         details.IncomingServer = host;
@@ -309,9 +309,9 @@ namespace Setup.Core.EccrHandler
                 using (TcpClient client = new TcpClient())
                 {
                     IAsyncResult connect = client.BeginConnect(host, port, null, null);
-                    if (!connect.AsyncWaitHandle.WaitOne(ProbeTimeout) || !client.Connected)
+                    if (!connect.AsyncWaitHandle.WaitOne(ProbeTimeout))
                     {
-                        return false;
+                        throw new TimeoutException("no answer");
                     }
                     client.EndConnect(connect);
                     client.ReceiveTimeout = ProbeTimeout;

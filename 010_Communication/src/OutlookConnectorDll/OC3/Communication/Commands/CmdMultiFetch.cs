@@ -143,6 +143,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                     case ItemPart.HeaderOnly:
                         m_requested = RequestedPart.HEADERS;
                         return TagCommand ( string.Format ( "UID FETCH {0} (BODY.PEEK[HEADER])", ConstructCompressedUidString ( m_tuples ) ) );
+                    case ItemPart.All:
                     case ItemPart.Full:
                         m_requested = RequestedPart.BODY;
                         return TagCommand ( string.Format ( "UID FETCH {0} (BODY.PEEK[])", ConstructCompressedUidString ( m_tuples ) ) );
@@ -160,6 +161,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                 case ItemPart.HeaderOnly:
                     m_requested = RequestedPart.HEADERS;
                     return TagCommand ( string.Format ( "UID FETCH {0} (BODY.PEEK[HEADER])", ConstructCompressedUidString ( m_tuples ) ) );
+                case ItemPart.All:
                 case ItemPart.Full:
                     m_requested = RequestedPart.IWVERSIT;
                     return TagCommand ( string.Format ( "UID FETCH {0} (IWVERSIT={1})", ConstructCompressedUidString ( m_tuples ), m_parentFolder.PreferedFetchVersitType ) );

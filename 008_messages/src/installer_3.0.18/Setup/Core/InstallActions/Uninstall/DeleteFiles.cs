@@ -59,6 +59,7 @@ namespace Setup.Core.InstallActions.Uninstall
 				DeleteFolder(string.Format("{0}\\Documentation\\en", installPath));
 				DeleteFolder(string.Format("{0}\\Documentation\\fr", installPath));
 				ClearFilesAndFolder(string.Format("{0}\\Documentation", installPath), ".lnk");
+				ClearFilesAndFolder(string.Format("{0}\\Profile Manager", installPath), ".dll");
 				ClearFilesAndFolder(string.Format("{0}\\Profile Manager", installPath), ".exe");
 				ClearFilesAndFolder(string.Format("{0}\\Profile Manager", installPath), ".lnk");
 				ClearFilesAndFolder(string.Format("{0}\\Sounds", installPath), ".wav");

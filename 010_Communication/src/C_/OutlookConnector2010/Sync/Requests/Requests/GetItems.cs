@@ -83,6 +83,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Requests
 							batchHeaders.AddItem(message);
 						}
 						break;
+					case ItemPart.Body:
 					case ItemPart.All:
 						if ((batchAll == null) ||
 							(batchAll.ParentFolder != message.ParentFolder))

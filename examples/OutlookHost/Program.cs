@@ -1,0 +1,303 @@
+// Outlook's part for the Zaltavex add-in on this machine, and no more: the stand-in Outlook over a profile folder
+// (stubs/Office), the add-in created and started as VSTO does, its ribbon and context menus (from GetCustomUI) as
+// buttons that call the add-in's callbacks by name, and Shutdown when the window closes.
+//
+// Usage:
+//   mono OutlookHost.exe <profile folder> [--account <email>] [--click <Form>.<button>]... [--press <control id> | --wait <seconds>]...
+//
+//   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
+//              "Connector" on 127.0.0.1
+//   --click    whenever a form of that type is open, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
+//   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
+//              the window closes
+//   --wait     waits that many seconds before the next step
+// The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using DeployOutlookAddIn;
+using Microsoft.Office.Core;
+using OfficeStandIn;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace OutlookHost
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0 || args[0].StartsWith("--"))
+            {
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--account <email>] [--click <Form>.<button>]... [--press <control id> | --wait <seconds>]...");
+                return 2;
+            }
+            var clicks = new List<string>();
+            var steps = new List<KeyValuePair<string, string>>();
+            string account = null;
+            for (int i = 1; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--account")
+                {
+                    account = args[i + 1];
+                }
+                else if (args[i] == "--click")
+                {
+                    clicks.Add(args[i + 1]);
+                }
+                else
+                {
+                    steps.Add(new KeyValuePair<string, string>(args[i], args[i + 1]));
+                }
+            }
+
+            Outlook.Application outlook = OutlookStandIn.CreateApplication(args[0]);
+            if (account != null)
+            {
+                OutlookStandIn.AddPop3Account(outlook, account, account, "Connector", "127.0.0.1", 5110, 5025);
+            }
+            using (var window = new HostWindow(outlook, clicks, steps))
+            {
+                window.StartAddIn();
+                Application.Run(window);
+                return window.ExitCode;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The explorer window: the add-in's ribbon and context-menu buttons.
+    /// </summary>
+    public sealed class HostWindow : Form
+    {
+        private static readonly XNamespace c_ui = "http://schemas.microsoft.com/office/2009/07/customui";
+        private readonly Outlook.Application m_outlook;
+        private readonly List<string> m_clicks;
+        private readonly Queue<KeyValuePair<string, string>> m_steps;
+        private readonly FlowLayoutPanel m_panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+        private readonly Timer m_dialogTimer = new Timer { Interval = 300 };
+        private readonly Timer m_stepTimer = new Timer { Interval = 500 };
+        private readonly Dictionary<Button, XElement> m_buttons = new Dictionary<Button, XElement>();
+        private ThisAddIn m_addIn;
+        private IRibbonExtensibility m_ribbon;
+        private DateTime m_stepStarted = DateTime.Now;
+
+        public HostWindow(Outlook.Application outlook, List<string> clicks, List<KeyValuePair<string, string>> steps)
+        {
+            m_outlook = outlook;
+            m_clicks = clicks;
+            m_steps = new Queue<KeyValuePair<string, string>>(steps);
+            Text = "Outlook (stand-in)";
+            Width = 900;
+            Height = 600;
+            Controls.Add(m_panel);
+            CreateHandle();
+            m_dialogTimer.Tick += (s, e) => AnswerDialogs();
+            m_dialogTimer.Start();
+            m_stepTimer.Tick += (s, e) => NextStep();
+        }
+
+        public int ExitCode { get; private set; }
+
+        /// <summary>
+        /// What VSTO does when Outlook loads the add-in, then the explorer's ribbon.
+        /// </summary>
+        public void StartAddIn()
+        {
+            m_addIn = new ThisAddIn(VstoStandIn.CreateFactory(), VstoStandIn.CreateServiceProvider(m_outlook));
+            m_ribbon = VstoStandIn.Start(m_addIn);
+            if (m_ribbon == null)
+            {
+                return;
+            }
+            XElement ui = XElement.Parse(m_ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
+            string onLoad = (string)ui.Attribute("onLoad");
+            if (onLoad != null)
+            {
+                m_ribbon.GetType().GetMethod(onLoad, new[] { typeof(IRibbonUI) }).Invoke(m_ribbon, new object[] { OutlookStandIn.CreateRibbonUI(OnInvalidate) });
+            }
+            foreach (XElement element in ui.Descendants().Where(x => x.Attribute("id") != null && x.Attribute("onAction") != null))
+            {
+                var button = new Button { AutoSize = true, Name = (string)element.Attribute("id") };
+                button.Click += (s, e) => Press(button);
+                m_buttons.Add(button, element);
+                m_panel.Controls.Add(button);
+            }
+            RefreshRibbon();
+            m_stepStarted = DateTime.Now;
+            m_stepTimer.Enabled = m_steps.Count > 0;
+        }
+
+        /// <summary>
+        /// Labels and visibility as Office asks for them (getLabel, getVisible of the control and its group and tab).
+        /// </summary>
+        private void RefreshRibbon()
+        {
+            foreach (var pair in m_buttons)
+            {
+                string label = (string)pair.Value.Attribute("getLabel") != null ? Call(pair.Value, "getLabel") as string : (string)pair.Value.Attribute("label");
+                pair.Key.Text = string.Format("{0}: {1}", Menu(pair.Value), string.IsNullOrEmpty(label) ? pair.Key.Name : label);
+                pair.Key.Visible = IsShown(pair.Value);
+            }
+        }
+
+        /// <summary>
+        /// IRibbonUI.Invalidate, from any thread.
+        /// </summary>
+        private void OnInvalidate()
+        {
+            try
+            {
+                BeginInvoke(new Action(RefreshRibbon));
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+
+        private bool IsShown(XElement element)
+        {
+            return element.AncestorsAndSelf().All(x => (string)x.Attribute("visible") != "false" && (x.Attribute("getVisible") == null || (bool)Call(x, "getVisible")));
+        }
+
+        private static string Menu(XElement element)
+        {
+            XElement menu = element.Ancestors().FirstOrDefault(x => x.Name == c_ui + "contextMenu" || x.Name == c_ui + "tab");
+            return (string)menu.Attribute("idMso") ?? (string)menu.Attribute("id");
+        }
+
+        /// <summary>
+        /// The context Office passes: the explorer on the ribbon, the folder, store or selection in a context menu.
+        /// </summary>
+        private object Context(XElement element)
+        {
+            Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            if (element.Ancestors(c_ui + "contextMenu").Any())
+            {
+                switch (Menu(element))
+                {
+                    case "ContextMenuFolder":
+                        return explorer.CurrentFolder;
+                    case "ContextMenuStore":
+                        return m_outlook.Session.DefaultStore;
+                    default:
+                        return explorer.Selection;
+                }
+            }
+            return explorer;
+        }
+
+        private object Call(XElement element, string callback)
+        {
+            string method = (string)element.Attribute(callback);
+            IRibbonControl control = OutlookStandIn.CreateRibbonControl((string)element.Attribute("id") ?? (string)element.Attribute("idMso"), Context(element));
+            return m_ribbon.GetType().GetMethod(method, new[] { typeof(IRibbonControl) }).Invoke(m_ribbon, new object[] { control });
+        }
+
+        private bool Press(Button button)
+        {
+            XElement element = m_buttons[button];
+            if (!IsShown(element))
+            {
+                return false;
+            }
+            Console.WriteLine("press " + button.Name);
+            try
+            {
+                Call(element, "onAction");
+            }
+            catch (TargetInvocationException ex)
+            {
+                Console.WriteLine("{0}: {1}", button.Name, ex.InnerException);
+                ExitCode = 1;
+            }
+            RefreshRibbon();
+            return true;
+        }
+
+        private void NextStep()
+        {
+            if (m_steps.Count == 0)
+            {
+                m_stepTimer.Stop();
+                Close();
+                return;
+            }
+            KeyValuePair<string, string> step = m_steps.Peek();
+            m_stepTimer.Stop();
+            bool done = true;
+            if (step.Key == "--wait")
+            {
+                done = (DateTime.Now - m_stepStarted).TotalSeconds >= double.Parse(step.Value);
+            }
+            else if (step.Key == "--press")
+            {
+                Button button = m_buttons.Keys.FirstOrDefault(x => x.Name == step.Value);
+                done = button != null && Press(button);
+                if (!done && (button == null || (DateTime.Now - m_stepStarted).TotalSeconds > 60))
+                {
+                    Console.WriteLine("not shown: " + step.Value);
+                    ExitCode = 1;
+                    done = true;
+                }
+            }
+            if (done)
+            {
+                m_steps.Dequeue();
+                m_stepStarted = DateTime.Now;
+            }
+            m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// Clicks the buttons named by --click on the open forms (the user's answers); closes when the add-in quit Outlook.
+        /// </summary>
+        private void AnswerDialogs()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")))
+                {
+                    Control found = form.Controls.Find(click.Substring(click.IndexOf('.') + 1), true).FirstOrDefault();
+                    if (found is Button button && button.Visible && button.Enabled)
+                    {
+                        Console.WriteLine("click " + click);
+                        button.PerformClick();
+                    }
+                }
+            }
+            if (OutlookStandIn.HasQuit(m_outlook) && Visible)
+            {
+                Close();
+            }
+        }
+
+        /// <summary>
+        /// Outlook closes: Quit, then the add-in's Shutdown; the store's folders are listed.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            m_dialogTimer.Stop();
+            m_stepTimer.Stop();
+            m_outlook.Quit();
+            if (m_addIn != null)
+            {
+                VstoStandIn.Shutdown(m_addIn);
+            }
+            PrintFolders(m_outlook.Session.DefaultStore.GetRootFolder(), "");
+            base.OnFormClosed(e);
+        }
+
+        private static void PrintFolders(Outlook.MAPIFolder folder, string indent)
+        {
+            Console.WriteLine("{0}{1} ({2})", indent, folder.Name, folder.Items.Count);
+            foreach (Outlook.MAPIFolder child in folder.Folders)
+            {
+                PrintFolders(child, indent + "  ");
+            }
+        }
+    }
+}
