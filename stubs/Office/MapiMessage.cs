@@ -184,7 +184,14 @@ namespace OfficeStandIn.Mapi
 
         public int TrackingStatus { get; set; }
 
-        public int MeetingResponseStatus { get; set; }
+        /// <summary>
+        /// As in MAPI, the same property as TrackingStatus (PR_RECIPIENT_TRACKSTATUS).
+        /// </summary>
+        public int MeetingResponseStatus
+        {
+            get { return TrackingStatus; }
+            set { TrackingStatus = value; }
+        }
 
         public PropertyBag Properties
         {

@@ -59,6 +59,11 @@ namespace OfficeStandIn.Mapi
             else if (format == OlMsg || format == OlMsgUnicode || format == OlRfc822 || LooksLikeMime(bytes))
             {
                 Mime.Read(bytes, message);
+                if (message.MessageClass == "IPM.Post")
+                {
+                    // MIME → MAPI conversion makes a message of a post item (Redemption's Import of olRFC822)
+                    message.MessageClass = "IPM.Note";
+                }
             }
             else
             {

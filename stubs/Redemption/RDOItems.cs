@@ -1100,14 +1100,20 @@ namespace RedemptionStandIn
             get { return ContactData.Get(Message, "Title"); }
             set { ContactData.Set(Message, "Title", value); }
         }
+        /// <summary>
+        /// As Outlook: the picture is also the contact's attachment "ContactPicture.jpg".
+        /// </summary>
         public void AddPicture(string Path)
         {
+            RemovePicture();
             Message.Picture = File.ReadAllBytes(Path);
+            Message.Attachments.Add(new MapiAttachment { FileName = "ContactPicture.jpg", DisplayName = "ContactPicture.jpg", Data = (byte[])Message.Picture.Clone() });
         }
 
         public void RemovePicture()
         {
             Message.Picture = null;
+            Message.Attachments.RemoveAll(a => a.FileName == "ContactPicture.jpg");
         }
     }
 

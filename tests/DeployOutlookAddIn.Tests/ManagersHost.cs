@@ -32,7 +32,11 @@ namespace DeployOutlookAddIn.Tests
 
         public ManagersHost()
         {
-            Localizer.Instance.InitialiseLangList("DeployOutlookAddIn.Lang", typeof(ThisAddIn).Assembly);
+            if (!Localizer.Instance.AvailableLangs.Contains("en"))
+            {
+                // once per process, as the add-in's start-up does
+                Localizer.Instance.InitialiseLangList("DeployOutlookAddIn.Lang", typeof(ThisAddIn).Assembly);
+            }
             Localizer.Instance.SetLanguage("en");
             Application = OutlookStandIn.CreateApplication(null);
             var loader = new ManagersLoader(Application);

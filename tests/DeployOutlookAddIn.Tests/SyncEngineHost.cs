@@ -22,6 +22,7 @@ using Zaltavex.OutlookConnectorAddIn.Sessions;
 using Zaltavex.OutlookConnectorAddIn.Tools;
 using Zaltavex.OutlookConnectorCore.ColorManagement;
 using Zaltavex.OutlookConnectorCore.Core;
+using Zaltavex.OutlookConnectorCore.Core.Items;
 using Zaltavex.OutlookConnectorCore.Notifications;
 using Zaltavex.OutlookConnectorCore.Requests;
 using Zaltavex.OutlookConnectorDefs.Enums;
@@ -108,7 +109,11 @@ namespace DeployOutlookAddIn.Tests
             }
 
             // LoaderStartup: localizer, install location, Outlook and Redemption
-            Localizer.Instance.InitialiseLangList("DeployOutlookAddIn.Lang", typeof(ThisAddIn).Assembly);
+            if (!Localizer.Instance.AvailableLangs.Contains("en"))
+            {
+                // once per process, as the add-in's start-up does
+                Localizer.Instance.InitialiseLangList("DeployOutlookAddIn.Lang", typeof(ThisAddIn).Assembly);
+            }
             Localizer.Instance.SetLanguage("en");
             ConnectorSettings.Instance.InstallLocation = m_installFolder;
             ConnectorSettings.Instance.IsAborting = false;
@@ -292,6 +297,12 @@ namespace DeployOutlookAddIn.Tests
             return list;
         }
 
+        public List<RDOMail> Messages(string folderPath)
+        {
+            RDOFolder folder = RdoFolder(folderPath);
+            return folder == null ? new List<RDOMail>() : Messages(folder);
+        }
+
         public RDOMail Message(string folderPath, Func<RDOMail, bool> match)
         {
             RDOFolder folder = RdoFolder(folderPath);
@@ -370,6 +381,8 @@ namespace DeployOutlookAddIn.Tests
     {
         private const int DialogOk = 1;
         private const int DialogCancel = 2;
+        private const int DialogYes = 6;
+        private const int DialogNo = 7;
         private readonly List<string> m_calls = new List<string>();
         private SyncerCore m_core;
         private RDOStore m_store;
@@ -388,7 +401,7 @@ namespace DeployOutlookAddIn.Tests
         public ItemManager ItemManager { get; set; }
 
         /// <summary>
-        /// What the user answers to questions (AskQuestion, AskReadReceipts, RespondToError): OK, else Cancel.
+        /// What the user answers to questions (AskQuestion, RespondToError: OK, else Cancel; AskReadReceipts: Yes, else No).
         /// </summary>
         public bool AnswerOk { get; set; } = true;
 
@@ -470,7 +483,11 @@ namespace DeployOutlookAddIn.Tests
                     }
                     break;
             }
-            Record(name, string.Join(" ", args.Select(a => Convert.ToString(a))));
+            Record(name, string.Join(" ", args.Select(a => a is Folder ? ((Folder)a).FullPath : Convert.ToString(a))));
+            if (name == "AskReadReceipts")
+            {
+                return Enum.ToObject(returnType, AnswerOk ? DialogYes : DialogNo);
+            }
             if (returnType.IsEnum)
             {
                 m_lastAnswer = AnswerOk ? DialogOk : DialogCancel;
@@ -573,9 +590,25 @@ namespace DeployOutlookAddIn.Tests
 
         private void OnMessageModifiedEx(string entryId, string parentEntryId)
         {
-            if (!IsSkipped(parentEntryId))
+            if (IsSkipped(parentEntryId))
             {
-                m_core.EnqueuePriorityRequest(new HandleEvent(EventType.ItemModified, parentEntryId, entryId, ""));
+                return;
+            }
+            m_core.EnqueuePriorityRequest(new HandleEvent(EventType.ItemModified, parentEntryId, entryId, ""));
+
+            // a read receipt for a mail read now that asked for one and came unread (as ThisAddIn's handler queues it)
+            if (ConnectorSettings.Instance.ReadReceiptHandle && ConnectorSettings.Instance.ReadReceiptSendingMethod != ConnectorSettings.ReadReceiptHandling.DoNotSend)
+            {
+                Database db = m_core.GetDatabase();
+                RDOMail email = RdoSessionManager.Instance.GetSession().GetMessageFromID(entryId);
+                if (email != null && email.ReadReceiptRequested && !email.UnRead && db.ItemInitiallyUnread(entryId) && !db.ReadReceiptSolved(entryId))
+                {
+                    db.ItemUnreadStatusSolve(entryId);
+                    db.ReadReceiptSolve(entryId);
+                    m_core.GetReadReceiptSender().AddReadReceipt(new ReadReceipt(ConnectorSettings.Instance.Email, email.SenderEmailAddress, email.Subject,
+                        Localizer.Instance.GetText("SET_APP_SUBJECT_TEXT_RR"),
+                        ReadReceiptsSender.EvaluateText(ConnectorSettings.Instance.ReadReceiptText, email.Subject, email.SentOn.ToString(), email.To, DateTime.Now.ToString()), email.EntryID));
+                }
             }
         }
 

@@ -2894,7 +2894,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 						{
 							if (item.Value.Item2 > itemInDB.LastModificationTime || evChange.ContainsKey(item.Key))
 							{
-								listOfMessagesToCheck.Add(itemInDB);
+								listOfMessagesToCheck2.Add(itemInDB);
 							}
 						} 
 						else
@@ -2916,7 +2916,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 							// Read status modified OR LastModificationTime modified
 							else if (item.Value.Item1 != !itemInDB.IsSeen || item.Value.Item2 > itemInDB.LastModificationTime || evChange.ContainsKey(item.Key))
 							{       
-								listOfMessagesToCheck.Add(itemInDB);
+								listOfMessagesToCheck2.Add(itemInDB);
 							}
 						}
 					}

@@ -528,7 +528,8 @@ namespace OutlookConnector.Forms
                 if (member != null)
                 {
                     AddAddressBookContact(addedDistLists, member);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(member);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(member))
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(member);
                 }
             }
         }
@@ -572,9 +573,11 @@ namespace OutlookConnector.Forms
                             if (entry != null)
                             {
                                 AddAddressBookContact(addedDistLists, entry);
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(entry);
+                                if (System.Runtime.InteropServices.Marshal.IsComObject(entry))
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(entry);
                             }
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(recipient))
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
                         }
                     }
                 }
@@ -585,9 +588,9 @@ namespace OutlookConnector.Forms
             }
             finally
             {
-                if (addrBook != null)
+                if (addrBook != null && System.Runtime.InteropServices.Marshal.IsComObject(addrBook))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(addrBook);
-                if (recipients != null)
+                if (recipients != null && System.Runtime.InteropServices.Marshal.IsComObject(recipients))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(recipients);
             }
         }

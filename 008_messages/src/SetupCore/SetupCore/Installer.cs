@@ -3,6 +3,7 @@ using Setup.Core.InstallActions.Base;
 using Setup.Core.InstallActions.Install;
 using Setup.Core.InstallActions.Uninstall;
 using Setup.Enums;
+using ZaltaVex.OutlookConnectorTools.License;
 using ZaltaVex.OutlookConnectorTools.Version;
 using Microsoft.Win32;
 using System;
@@ -524,7 +525,7 @@ namespace Setup.Core
         /// <summary>
         /// Values registered for the installed product (Programs and Features, install key)
         /// </summary>
-        public RegistryOperations.RegistryInformation GetRegistryInformation()
+        private RegistryOperations.RegistryInformation GetRegistryInformation()
         {
             string installedPlatform = null;
             switch (DetectedOutlookType)

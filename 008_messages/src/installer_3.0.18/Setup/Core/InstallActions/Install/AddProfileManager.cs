@@ -1,6 +1,7 @@
 namespace Setup.Core.InstallActions.Install
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Reflection;
     using Setup.Core.InstallActions.CommonActions;
@@ -58,7 +59,7 @@ namespace Setup.Core.InstallActions.Install
         }
 
         /// <summary>
-        /// Copies the running setup, with the assemblies beside it that it references, into the profile manager folder
+        /// Copies the running setup, with the assemblies beside it that it needs, into the profile manager folder
         /// </summary>
         private string CopyProfileManager()
         {
@@ -75,12 +76,20 @@ namespace Setup.Core.InstallActions.Install
             m_fsManip.CopyFile(source, target);
 
             string sourceFolder = Path.GetDirectoryName(source);
-            foreach (AssemblyName reference in Assembly.GetEntryAssembly().GetReferencedAssemblies())
+            List<string> copied = new List<string>();
+            Queue<Assembly> assemblies = new Queue<Assembly>();
+            assemblies.Enqueue(Assembly.ReflectionOnlyLoadFrom(source));
+            while (assemblies.Count > 0)
             {
-                string library = Path.Combine(sourceFolder, reference.Name + ".dll");
-                if (File.Exists(library))
+                foreach (AssemblyName reference in assemblies.Dequeue().GetReferencedAssemblies())
                 {
-                    m_fsManip.CopyFile(library, String.Format(@"{0}\{1}", folder, Path.GetFileName(library)));
+                    string library = Path.Combine(sourceFolder, reference.Name + ".dll");
+                    if (!copied.Contains(library) && File.Exists(library))
+                    {
+                        copied.Add(library);
+                        m_fsManip.CopyFile(library, String.Format(@"{0}\{1}", folder, Path.GetFileName(library)));
+                        assemblies.Enqueue(Assembly.ReflectionOnlyLoadFrom(library));
+                    }
                 }
             }
 

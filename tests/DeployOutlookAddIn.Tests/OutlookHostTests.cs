@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Mail;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Threading;
+using DeployOutlookAddIn.License;
+using Microsoft.Win32;
+using Xunit;
+using Zaltavex.OutlookConnectorCommunication.PopServer;
+using Zaltavex.OutlookConnectorCommunication.SmtpServer;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace DeployOutlookAddIn.Tests
+{
+    /// <summary>
+    /// The add-in as Outlook loads it (the OutlookHost example's path) against the groupware server stand-in: settings
+    /// from the setup wizard's profile file in the install location the registry names, its own trial licence answered
+    /// by the licence dialogs' buttons.
+    /// </summary>
+    public sealed class OutlookHostTests : IDisposable
+    {
+        private const string InstallKey = @"Software\ZaltaVex Ltd\Outlook Sync";
+        private static readonly string[] ServerFolders = { "Inbox", "Drafts", "Sent", "Trash", "Spam", "Calendar", "Contacts", "Tasks", "Notes", "Journal", "Files" };
+
+        private readonly GroupwareServerFixture m_server = new GroupwareServerFixture();
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "zhost" + Guid.NewGuid().ToString("N"));
+        private readonly object m_previousInstallLocation;
+        private readonly int m_pop3Port = FreePort();
+        private readonly int m_smtpPort = FreePort();
+        private readonly string m_profileFile;
+        private HostedOutlook m_host;
+
+        public OutlookHostTests()
+        {
+            string install = Path.Combine(m_root, "install");
+            Directory.CreateDirectory(install);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InstallKey))
+            {
+                m_previousInstallLocation = key.GetValue("InstallLocation");
+                key.SetValue("InstallLocation", install);
+            }
+            // what the setup wizard leaves for the add-in's first start: <install>\Profiles\<profile>.zaltavexosp
+            // (SyncerCore builds the path with backslashes; under Mono that names one file beside the install folder)
+            m_profileFile = string.Format("{0}\\Profiles\\{1}.zaltavexosp", install, "anna");
+            File.WriteAllLines(m_profileFile, new[]
+            {
+                "Lang:en", "InUsername:" + GroupwareServerFixture.Email,
+                "InPassword:" + Setup.Core.DataResponder.EncryptPassword(GroupwareServerFixture.Password),
+                "OutPassword:" + Setup.Core.DataResponder.EncryptPassword(GroupwareServerFixture.Password),
+                "InHostname:127.0.0.1", "InPort:" + m_server.ImapPort, "ServerSmtpPort:" + m_server.SmtpPort,
+                "Pop3Port:" + m_pop3Port, "SmtpPort:" + m_smtpPort, "EmailAddress:" + GroupwareServerFixture.Email,
+                "DisplayName:Anna", "LineSecurityLevel:plain", "SmtpLineSecurityLevel:plain", "UseSSO:0", "GroupwareOnly:0"
+            });
+        }
+
+        [Fact]
+        public void StartsInTrialSyncsFoldersSynchronizeBringsNewMailAndShutdownStopsEngine()
+        {
+            m_host = new HostedOutlook(Path.Combine(m_root, "anna"), GroupwareServerFixture.Email,
+                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk");
+
+            // started in its trial: the licence notice was answered "Continue", the trial is the add-in's own
+            Assert.Contains("FormLicenseExpired.btnOk", m_host.Answered);
+            var licence = new LicensePlugin();
+            licence.Parse(new LicenseActions(licence.ProductCode).LicenseXml);
+            Assert.False(licence.IsActivated);
+            Assert.InRange(licence.ExpiredDay, 1, 14);
+
+            // fully functional: the profile file is consumed, the connector's tab and settings button are shown
+            Assert.False(File.Exists(m_profileFile));
+            Assert.Contains("ZaltaVex_ribbon_tabmail_sync_synchronize", m_host.CustomUI);
+            Assert.True((bool)m_host.Call("OnMainRibbonGetVisibility", "ZaltaVex_ribbon"));
+            Assert.True((bool)m_host.Call("OnGetVisibility", "ZaltaVex_ribbon_maintenance_settings"));
+            Assert.True(Pop3Server.Instance.IsRunning);
+            Assert.True(SmtpServer.Instance.IsRunning);
+
+            // the first folder sync brings the server's folders into the store
+            Assert.True(WaitFor(() => ServerFolders.All(StoreFolderNames().Contains), 60), "store folders: " + string.Join(", ", StoreFolderNames()));
+
+            // a new mail on the server; Synchronize (shown for the inbox) brings it
+            using (var smtp = new SmtpClient("127.0.0.1", m_server.SmtpPort))
+            {
+                smtp.Send(GroupwareServerFixture.OtherEmail, GroupwareServerFixture.Email, "Hello from Bob", "Hi Anna.");
+            }
+            Assert.True((bool)m_host.Call("OnGetVisibility", "ZaltaVex_ribbon_tabmail_sync"));
+            m_host.Call("OnRibbonSynchronizeClick", "ZaltaVex_ribbon_tabmail_sync_synchronize");
+            Assert.True(WaitFor(() => InboxSubjects().Contains("Hello from Bob"), 30), "inbox: " + string.Join(", ", InboxSubjects()));
+            Assert.True(WaitFor(() => EngineConnections() > 0, 5));
+
+            // shutdown stops the engine (its IMAP connections end) and the local POP3 and SMTP servers
+            m_host.ShutDown();
+            Assert.False(Pop3Server.Instance.IsRunning);
+            Assert.False(SmtpServer.Instance.IsRunning);
+            Assert.False(Accepts(m_pop3Port));
+            Assert.False(Accepts(m_smtpPort));
+            Assert.True(WaitFor(() => EngineConnections() == 0, 15), "IMAP connections left: " + EngineConnections());
+        }
+
+        private List<string> StoreFolderNames()
+        {
+            return m_host.Invoke(() => m_host.Outlook.Session.DefaultStore.GetRootFolder().Folders.Cast<Outlook.MAPIFolder>().Select(x => x.Name).ToList());
+        }
+
+        private List<string> InboxSubjects()
+        {
+            return m_host.Invoke(() => m_host.Outlook.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items.OfType<Outlook.MailItem>().Select(x => x.Subject).ToList());
+        }
+
+        /// <summary>
+        /// Connections from this process to the server's IMAP port.
+        /// </summary>
+        private int EngineConnections()
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(x => x.State == TcpState.Established && x.RemoteEndPoint.Port == m_server.ImapPort);
+        }
+
+        private static bool Accepts(int port)
+        {
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
+                Thread.Sleep(250);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            m_host?.Dispose();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InstallKey))
+            {
+                if (m_previousInstallLocation != null)
+                {
+                    key.SetValue("InstallLocation", m_previousInstallLocation);
+                }
+                else
+                {
+                    key.DeleteValue("InstallLocation", false);
+                }
+            }
+            m_server.Dispose();
+            File.Delete(m_profileFile);
+            try
+            {
+                Directory.Delete(m_root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
