@@ -7,7 +7,7 @@
 //
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
-//   --click    whenever a form of that type is open, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
+//   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
 //   --wait     waits that many seconds before the next step
@@ -81,6 +81,7 @@ namespace OutlookHost
         private readonly Timer m_dialogTimer = new Timer { Interval = 300 };
         private readonly Timer m_stepTimer = new Timer { Interval = 500 };
         private readonly Dictionary<Button, XElement> m_buttons = new Dictionary<Button, XElement>();
+        private readonly Dictionary<Form, DateTime> m_seen = new Dictionary<Form, DateTime>();
         private ThisAddIn m_addIn;
         private IRibbonExtensibility m_ribbon;
         private DateTime m_stepStarted = DateTime.Now;
@@ -253,12 +254,25 @@ namespace OutlookHost
         }
 
         /// <summary>
-        /// Clicks the buttons named by --click on the open forms (the user's answers); closes when the add-in quit Outlook.
+        /// Clicks the buttons named by --click on the forms open for a second (the user's answers); closes when the add-in quit Outlook.
         /// </summary>
         private void AnswerDialogs()
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                if (!m_seen.ContainsKey(form))
+                {
+                    m_seen[form] = DateTime.Now;
+                }
+                if ((DateTime.Now - m_seen[form]).TotalSeconds < 1 || form == this)
+                {
+                    continue;
+                }
+                if (m_seen[form] != DateTime.MinValue)
+                {
+                    Console.WriteLine("dialog {0} \"{1}\"", form.GetType().Name, form.Text);
+                    m_seen[form] = DateTime.MinValue;
+                }
                 foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")))
                 {
                     Control found = form.Controls.Find(click.Substring(click.IndexOf('.') + 1), true).FirstOrDefault();

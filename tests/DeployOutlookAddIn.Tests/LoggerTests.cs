@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Zaltavex.GarviTra.Log;
 
@@ -9,6 +10,12 @@ namespace DeployOutlookAddIn.Tests
     public class LoggerTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "zlog" + Guid.NewGuid().ToString("N"));
+
+        public LoggerTests()
+        {
+            Logger.Instance.RotateBySize = 0;
+            Logger.Instance.Rotate = true;
+        }
 
         public void Dispose()
         {
@@ -48,8 +55,12 @@ namespace DeployOutlookAddIn.Tests
             log.WriteLog(LogLevel.Info, "second file");
             Logger.Instance.Close();
 
-            Assert.Contains(new string('a', 150), File.ReadAllText(Path.Combine(m_dir, "00001.rot.txt")));
-            Assert.Contains("second file", File.ReadAllText(Path.Combine(m_dir, "00002.rot.txt")));
+            // the logger is one per process: numbering and template go on from any earlier size-rotated log
+            string[] files = Directory.GetFiles(m_dir).Where(f => new FileInfo(f).Length > 0).OrderBy(f => f).ToArray();
+            Assert.Equal(2, files.Length);
+            Assert.All(files, f => Assert.Matches(@"^\d{5}\.", Path.GetFileName(f)));
+            Assert.Contains(new string('a', 150), File.ReadAllText(files[0]));
+            Assert.Contains("second file", File.ReadAllText(files[1]));
         }
 
         [Fact]

@@ -301,7 +301,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 
                 if (recurrencePattern.NoEndDate)
                 {
-                    AddXmlTextElement(xmlDocument, recurrenceNode, "Occurences", recurrencePattern.Occurrences.ToString());
+                    AddXmlTextElement(xmlDocument, recurrenceNode, "Occurrences", recurrencePattern.Occurrences.ToString());
                 }
                 else
                 {

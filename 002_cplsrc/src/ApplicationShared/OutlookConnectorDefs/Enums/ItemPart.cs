@@ -10,7 +10,7 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
 
         HEADER = Headers,
         HeaderOnly = Headers,
-        PartHeader = Headers,
+        PartHeader = All,
         BODY = Body,
         Full = Body
     }

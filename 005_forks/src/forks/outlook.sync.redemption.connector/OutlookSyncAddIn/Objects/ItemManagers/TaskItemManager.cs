@@ -194,7 +194,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 AddXmlTextElement(doc, xmlRecurrence, "Interval", oRecurrencePattern.Interval.ToString());
                 AddXmlTextElement(doc, xmlRecurrence, "Instance", oRecurrencePattern.Instance.ToString());
                 AddXmlTextElement(doc, xmlRecurrence, "MonthOfYear", oRecurrencePattern.MonthOfYear.ToString());
-                AddXmlTextElement(doc, xmlRecurrence, "Occurences", oRecurrencePattern.Occurrences.ToString());
+                AddXmlTextElement(doc, xmlRecurrence, "Occurrences", oRecurrencePattern.Occurrences.ToString());
 
                 AddXmlTextElement(doc, xmlRecurrence, "Start", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternStartDate).ToString(strDateFormat));
                 AddXmlTextElement(doc, xmlRecurrence, "Until", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternEndDate).ToString(strDateFormat));
@@ -392,7 +392,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                             DateTime reminderTime = DateTime.Parse(node.FirstChild.Value);
                             outlookTask.ReminderTime = CalendarConvert.ConvertToAlternativeCalendar(reminderTime);
                             break;
-                        case "Tasks:Senstivity":
+                        case "Tasks:Sensitivity":
                             outlookTask.Sensitivity = Convert.ToInt32(node.FirstChild.Value);
                             break;
                         case "Status":
