@@ -37,7 +37,8 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace DeployOutlookAddIn.Tests
 {
     /// <summary>
-    /// Polls a condition with a bound (the engine works on its own threads).
+    /// Polls a condition with a bound (the engine works on its own threads; a condition that meets the store or the
+    /// server in the middle of a change counts as not met yet).
     /// </summary>
     public static class Wait
     {
@@ -59,6 +60,12 @@ namespace DeployOutlookAddIn.Tests
                 {
                 }
                 catch (InvalidOperationException)
+                {
+                }
+                catch (NullReferenceException)
+                {
+                }
+                catch (KeyNotFoundException)
                 {
                 }
                 if (DateTime.UtcNow > end)
@@ -83,7 +90,7 @@ namespace DeployOutlookAddIn.Tests
     /// the connector's database beside the profile's store bound to a groupware server stand-in on 127.0.0.1, then
     /// SyncerCore.Initialize(loader, FolderManager, ItemManager) and Start, and the initial folder synchronisation.
     /// The ILoader is <see cref="OutlookLoader"/>: ThisAddIn can't serve as one without its VSTO start-up, whose licence
-    /// check shows modal dialogs.
+    /// check shows modal dialogs. With ZTEST_LOG=&lt;folder&gt; the product's log is written there.
     /// </summary>
     public sealed class SyncEngineHost : IDisposable
     {
@@ -208,6 +215,7 @@ namespace DeployOutlookAddIn.Tests
             settings.SetAddedFolderAutoSync = true;
             settings.SyncSignatures = false;
             settings.CheckForUpdates = false;
+            settings.SyncForNDays = 0;
             configure?.Invoke(settings);
             settings.Save();
             binder.DestroyDatabase();

@@ -76,6 +76,15 @@ namespace DeployOutlookAddIn.Tests
             }
         }
 
+        /// <summary>
+        /// The flags of one item on the server, null when it is not there.
+        /// </summary>
+        private static string FlagsOf(ServerMailbox mailbox, string folder, long uid)
+        {
+            string flags;
+            return mailbox.Flags(folder).TryGetValue(uid, out flags) ? flags : null;
+        }
+
         #region Folder synchronisation
 
         [Fact]
@@ -280,7 +289,7 @@ namespace DeployOutlookAddIn.Tests
                 mail.UnRead = false;
                 mail.Save();
 
-                Assert.True(Wait.Until(() => mailbox.Flags("INBOX").ContainsKey(uid) && mailbox.Flags("INBOX")[uid].Contains("\\Seen")),
+                Assert.True(Wait.Until(() => (FlagsOf(mailbox, "INBOX", uid) ?? string.Empty).Contains("\\Seen")),
                             "server flags: " + string.Join(", ", mailbox.Flags("INBOX").Select(f => f.Key + "=" + f.Value)));
             }
         }
@@ -322,7 +331,7 @@ namespace DeployOutlookAddIn.Tests
 
                 mail.Delete();
 
-                Assert.True(Wait.Until(() => !mailbox.Flags("INBOX").ContainsKey(uid) || mailbox.Flags("INBOX")[uid].Contains("\\Deleted")));
+                Assert.True(Wait.Until(() => (FlagsOf(mailbox, "INBOX", uid) ?? "\\Deleted").Contains("\\Deleted")));
             }
         }
 
@@ -403,6 +412,29 @@ namespace DeployOutlookAddIn.Tests
                 RDOMail full = host.Message("INBOX", m => m.Subject == "big one");
                 Assert.True(Wait.Until(() => host.DbItem("INBOX", full.EntryID) != null && host.DbItem("INBOX", full.EntryID).FullyDownloaded));
                 Assert.True(host.Core.ItemsFullyDownloaded(new List<string> { full.EntryID }));
+            }
+        }
+
+        [Fact]
+        public void ApplyingTheThresholdDownloadsMailsKeptAsHeaders()
+        {
+            using (var server = new GroupwareServerFixture())
+            using (var mailbox = new ServerMailbox(server))
+            using (var host = new SyncEngineHost(server))
+            {
+                mailbox.Append("INBOX", Mail("first", body: "First full text"));
+                mailbox.Append("INBOX", Mail("second", body: "Second full text"));
+                host.StartSynchronized(settings => settings.DownloadThresholdSettings = ConnectorSettings.ThresholdSettings.Headers);
+                host.SyncFolder("INBOX");
+                Assert.True(Wait.Until(() => host.Messages("INBOX").Count == 2 && host.Messages("INBOX").All(m => host.DbItem("INBOX", m.EntryID) != null)));
+                Assert.Equal(2, host.Database.GetNotDownloadedItems(false, 0).Count);
+
+                // the settings dialog: download everything now
+                ConnectorSettings.Instance.DownloadThresholdSettings = ConnectorSettings.ThresholdSettings.Full;
+                host.Core.EnqueueRequest(new ApplyThreshold());
+
+                Assert.True(Wait.Until(() => host.Messages("INBOX").Any(m => m.Body.Contains("First full text")) && host.Messages("INBOX").Any(m => m.Body.Contains("Second full text"))));
+                Assert.True(Wait.Until(() => host.Database.GetNotDownloadedItems(false, 0).Count == 0));
             }
         }
 
@@ -704,6 +736,37 @@ namespace DeployOutlookAddIn.Tests
                 host.Core.EnqueueRequest(new ItemSynchronization(ItemSynchronization.SyncType.Priority));
 
                 Assert.True(Wait.Until(() => bobBox.Contents("INBOX").Values.Any(c => c.Contains("please confirm"))), "no receipt in Bob's inbox");
+                Assert.Empty(host.Database.PendingReadReceipts());
+            }
+        }
+
+        [Fact]
+        public void ReadReceiptRefusedByTheUserIsNotSent()
+        {
+            using (var server = new GroupwareServerFixture())
+            using (var mailbox = new ServerMailbox(server))
+            using (var bobBox = new ServerMailbox(server, GroupwareServerFixture.OtherEmail, "bobpass"))
+            using (var host = new SyncEngineHost(server))
+            {
+                mailbox.Append("INBOX", Mail("confirm maybe", extraHeaders: "Disposition-Notification-To: bob@example.test\r\n"));
+                host.StartSynchronized(settings =>
+                {
+                    settings.ReadReceiptHandle = true;
+                    settings.ReadReceiptSendingMethod = ConnectorSettings.ReadReceiptHandling.Ask;
+                });
+                host.Loader.AnswerOk = false;
+                host.SyncFolder("INBOX");
+                RDOMail mail = Wait.For(() => host.Message("INBOX", m => m.Subject == "confirm maybe"));
+                Assert.NotNull(mail);
+                Assert.True(Wait.Until(() => host.DbItem("INBOX", mail.EntryID) != null));
+
+                mail.UnRead = false;
+                mail.Save();
+
+                // the user is asked and says no
+                Assert.True(Wait.Until(() => host.Loader.Called("AskReadReceipts")));
+                host.Core.EnqueueRequest(new ItemSynchronization(ItemSynchronization.SyncType.Priority));
+                Assert.False(Wait.Until(() => bobBox.Contents("INBOX").Count > 0, 3000));
                 Assert.Empty(host.Database.PendingReadReceipts());
             }
         }
