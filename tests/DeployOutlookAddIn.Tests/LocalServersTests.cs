@@ -171,5 +171,34 @@ namespace DeployOutlookAddIn.Tests
                 }
             }
         }
-    }
+    
+        [Fact]
+        public void Pop3ServerOnAnOccupiedPortMovesToAFreeOneSavesItAndServes()
+        {
+            using (new ConnectorSession(m_server))
+            {
+                var occupier = new TcpListener(IPAddress.Loopback, 0);
+                occupier.Start();
+                int occupied = ((IPEndPoint)occupier.LocalEndpoint).Port;
+                ConnectorSettings.Instance.Pop3Port = occupied;
+                Pop3Server.Instance.Port = occupied;
+                try
+                {
+                    Pop3Server.Instance.Start();
+                    Assert.True(Pop3Server.Instance.IsRunning);
+                    Assert.NotEqual(occupied, ConnectorSettings.Instance.Pop3Port);
+                    Assert.Equal(ConnectorSettings.Instance.Pop3Port, Pop3Server.Instance.Port);
+                    using (var client = new LineClient(ConnectorSettings.Instance.Pop3Port))
+                    {
+                        Assert.StartsWith("+OK", client.Read());
+                    }
+                }
+                finally
+                {
+                    Pop3Server.Instance.Stop();
+                    occupier.Stop();
+                }
+            }
+        }
+}
 }

@@ -146,6 +146,8 @@ namespace Zaltavex.OutlookConnectorCommunication.PopServer
                 {
                     ConnectorSettings.Instance.Pop3Port = m_port;
                     ConnectorSettings.Instance.Save();
+                    m_isRunning = true;
+                    base.Start();
                 }
                 else
                 {

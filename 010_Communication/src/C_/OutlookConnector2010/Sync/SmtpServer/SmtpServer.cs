@@ -139,6 +139,8 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 				{
 					OutlookConnectorStorage.ConnectorSettings.Instance.SmtpPort = m_port;
 					OutlookConnectorStorage.ConnectorSettings.Instance.Save();
+					m_isRunning = true;
+					base.Start();
 				}
 				else
 				{
