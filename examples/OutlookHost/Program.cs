@@ -185,6 +185,11 @@ namespace OutlookHost
                     case "ContextMenuStore":
                         return m_outlook.Session.DefaultStore;
                     default:
+                        if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
+                        {
+                            // right-clicking an item selects it
+                            OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
+                        }
                         return explorer.Selection;
                 }
             }

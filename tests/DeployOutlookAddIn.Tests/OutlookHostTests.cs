@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using Xunit;
 using Zaltavex.OutlookConnectorCommunication.PopServer;
 using Zaltavex.OutlookConnectorCommunication.SmtpServer;
+using Zaltavex.OutlookConnectorStorage;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace DeployOutlookAddIn.Tests
@@ -19,14 +20,14 @@ namespace DeployOutlookAddIn.Tests
     /// <summary>
     /// The add-in as Outlook loads it (the OutlookHost example's path) against the groupware server stand-in: settings
     /// from the setup wizard's profile file in the install location the registry names, its own trial licence answered
-    /// by the licence dialogs' buttons.
+    /// by the licence dialogs' buttons; the server offers a newer version, which the user postpones.
     /// </summary>
     public sealed class OutlookHostTests : IDisposable
     {
         private const string InstallKey = @"Software\ZaltaVex Ltd\Outlook Sync";
         private static readonly string[] ServerFolders = { "Inbox", "Drafts", "Sent", "Trash", "Spam", "Calendar", "Contacts", "Tasks", "Notes", "Journal", "Files" };
 
-        private readonly GroupwareServerFixture m_server = new GroupwareServerFixture();
+        private readonly GroupwareServerFixture m_server = GroupwareServerFixture.With("--update.version", "10.4.6.1");
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "zhost" + Guid.NewGuid().ToString("N"));
         private readonly object m_previousInstallLocation;
         private readonly int m_pop3Port = FreePort();
@@ -36,6 +37,7 @@ namespace DeployOutlookAddIn.Tests
 
         public OutlookHostTests()
         {
+            ConnectorSettings.Instance.IsAborting = false; // as in a new Outlook process
             string install = Path.Combine(m_root, "install");
             Directory.CreateDirectory(install);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InstallKey))
@@ -61,7 +63,7 @@ namespace DeployOutlookAddIn.Tests
         public void StartsInTrialSyncsFoldersSynchronizeBringsNewMailAndShutdownStopsEngine()
         {
             m_host = new HostedOutlook(Path.Combine(m_root, "anna"), GroupwareServerFixture.Email,
-                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk");
+                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk", "FormUpdateAvailable.btnRemindLater");
 
             // started in its trial: the licence notice was answered "Continue", the trial is the add-in's own
             Assert.Contains("FormLicenseExpired.btnOk", m_host.Answered);
@@ -90,6 +92,9 @@ namespace DeployOutlookAddIn.Tests
             m_host.Call("OnRibbonSynchronizeClick", "ZaltaVex_ribbon_tabmail_sync_synchronize");
             Assert.True(WaitFor(() => InboxSubjects().Contains("Hello from Bob"), 30), "inbox: " + string.Join(", ", InboxSubjects()));
             Assert.True(WaitFor(() => EngineConnections() > 0, 5));
+
+            // the update check at start offered the server's newer version
+            Assert.True(WaitFor(() => m_host.Answered.Contains("FormUpdateAvailable.btnRemindLater"), 30), "answered: " + string.Join(", ", m_host.Answered));
 
             // shutdown stops the engine (its IMAP connections end) and the local POP3 and SMTP servers
             m_host.ShutDown();

@@ -4026,6 +4026,7 @@ namespace DeployOutlookAddIn
                     m_shutdownProceeded = true;
                     DoLog(LogLevel.SystemLevel, "Shutting down internal components");
                     ConnectorSettings.Instance.IsAborting = true;
+                    System.Windows.Forms.Application.DoEvents();
                     CertificateManager.Instance.Uninitialize();
                     if (m_syncerCore != null)
                     {
@@ -4048,6 +4049,7 @@ namespace DeployOutlookAddIn
                     }
                     DoLog(LogLevel.SystemLevel, "Destroying icon");
                     DestroyIcon();
+                    DestroyUpdateIcon();
                     DoLog(LogLevel.SystemLevel, "Destroying progress");
                     DestroyProgress();
                     DoLog(LogLevel.SystemLevel, "Destroying RDO session");
