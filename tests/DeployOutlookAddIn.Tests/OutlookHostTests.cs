@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using DeployOutlookAddIn.License;
 using Microsoft.Win32;
@@ -37,7 +38,10 @@ namespace DeployOutlookAddIn.Tests
 
         public OutlookHostTests()
         {
-            ConnectorSettings.Instance.IsAborting = false; // as in a new Outlook process
+            // as in a new Outlook process: not aborting, the settings' defaults in memory (earlier tests leave theirs)
+            ConnectorSettings.Instance.IsAborting = false;
+            FieldInfo settings = typeof(ConnectorSettings).GetField("m_settings", BindingFlags.NonPublic | BindingFlags.Instance);
+            settings.SetValue(ConnectorSettings.Instance, settings.GetValue(Activator.CreateInstance(typeof(ConnectorSettings), true)));
             string install = Path.Combine(m_root, "install");
             Directory.CreateDirectory(install);
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InstallKey))
