@@ -31,6 +31,7 @@ namespace Zaltavex.Stubs.GroupwareServer
         private Account m_user;
         private MailFolder m_selected;
         private bool m_readOnly;
+        private bool m_secured;
         private List<long> m_view = new List<long>();
 
         public ImapSession(Store store, ServerInfo info, LineConnection conn)
@@ -105,7 +106,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 switch (name)
                 {
                     case "CAPABILITY":
-                        Send("* CAPABILITY " + Capabilities);
+                        Send("* CAPABILITY " + Capabilities + (m_info.Certificate != null && !m_secured ? " STARTTLS" : string.Empty));
                         Ok(tag, "CAPABILITY completed");
                         return true;
                     case "LOGOUT":
@@ -117,7 +118,15 @@ namespace Zaltavex.Stubs.GroupwareServer
                         Ok(tag, "ID completed");
                         return true;
                     case "STARTTLS":
-                        No(tag, "TLS is not available on this server");
+                        if (m_info.Certificate == null || m_secured)
+                        {
+                            No(tag, "TLS is not available on this server");
+                            return true;
+                        }
+                        Ok(tag, "Begin TLS negotiation now");
+                        Flush();
+                        m_conn.StartTls(m_info.Certificate);
+                        m_secured = true;
                         return true;
                     case "LOGIN":
                         Login(tag, args);
@@ -1625,7 +1634,7 @@ namespace Zaltavex.Stubs.GroupwareServer
 
         private MailFolder AclFolder(string tag, string path, bool administer)
         {
-            MailFolder folder = m_store.FindFolder(m_user, path);
+            MailFolder folder = path == "." ? m_store.AccountRoot(m_user) : m_store.FindFolder(m_user, path);
             if (folder == null || !m_store.Can(m_user, folder, 'l'))
             {
                 No(tag, "[NONEXISTENT] Mailbox does not exist");

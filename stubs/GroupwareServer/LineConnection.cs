@@ -1,7 +1,10 @@
 // Stand-in for the Zaltavex groupware server: line and byte I/O over one accepted TCP connection (IMAP, SMTP, HTTP).
 using System;
 using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace Zaltavex.Stubs.GroupwareServer
@@ -11,7 +14,7 @@ namespace Zaltavex.Stubs.GroupwareServer
         private const int MaxLine = 16 * 1024 * 1024;
 
         private readonly TcpClient m_client;
-        private readonly Stream m_stream;
+        private Stream m_stream;
         private readonly byte[] m_buffer = new byte[16384];
         private int m_pos;
         private int m_len;
@@ -93,6 +96,18 @@ namespace Zaltavex.Stubs.GroupwareServer
                 done += n;
             }
             return data;
+        }
+
+        /// <summary>
+        /// STARTTLS: the server side of the TLS handshake on this connection; everything after it goes through TLS.
+        /// </summary>
+        public void StartTls(X509Certificate2 certificate)
+        {
+            SslStream ssl = new SslStream(m_stream, false);
+            ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
+            m_stream = ssl;
+            m_pos = 0;
+            m_len = 0;
         }
 
         public void Write(byte[] data)

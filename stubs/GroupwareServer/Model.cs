@@ -157,6 +157,11 @@ namespace Zaltavex.Stubs.GroupwareServer
 
         public List<MailFolder> Folders { get; set; } = new List<MailFolder>();
 
+        /// <summary>
+        /// The account itself as the client's ACL commands name it ("."): its own access list; see Store.AccountRoot.
+        /// </summary>
+        public MailFolder Root { get; set; }
+
         public List<string> Subscriptions { get; set; } = new List<string>();
 
         public List<TagColor> Tags { get; set; } = new List<TagColor>();

@@ -22,6 +22,8 @@
 //   passwordexpired = <email> <text>                              *  "* PASSWORDEXPIRED (text)" in x-zaltavex-server
 //   provision = <name> <type 0|1> <unix timestamp> <value>        *  "* PROVISION name=..&value=..&type=..&timestamp=.."
 //   signature = <email> <name> <html>                             *  for /webmail/server/signature.php
+//   tls.cert = <file.pfx>         PKCS#12 certificate with its key (tls.password = <password>): IMAP offers STARTTLS
+//                                 (in CAPABILITY only then); without it STARTTLS is refused
 //   exit.after = 0                seconds until the server stops by itself (0 = never)
 //   log = 1                       0 turns server.log off
 //

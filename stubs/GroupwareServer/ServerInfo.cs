@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace Zaltavex.Stubs.GroupwareServer
@@ -33,6 +35,11 @@ namespace Zaltavex.Stubs.GroupwareServer
         /// </summary>
         public List<string[]> Provisions { get; } = new List<string[]>();
 
+        /// <summary>
+        /// The server certificate (tls.cert, a PKCS#12 file with its key; tls.password); null: no STARTTLS.
+        /// </summary>
+        public X509Certificate2 Certificate { get; set; }
+
         public static ServerInfo FromConfig(Config config)
         {
             ServerInfo info = new ServerInfo();
@@ -41,6 +48,22 @@ namespace Zaltavex.Stubs.GroupwareServer
             info.ServerDate = config.Get("server.date", null);
             info.UpdateVersion = config.Get("update.version", null);
             info.UpdateUrl = config.Get("update.url", null);
+            string certificate = config.Get("tls.cert", null);
+            if (!string.IsNullOrEmpty(certificate))
+            {
+                if (!File.Exists(certificate))
+                {
+                    throw new FileNotFoundException("tls.cert: no such file: " + certificate);
+                }
+                try
+                {
+                    info.Certificate = new X509Certificate2(certificate, config.Get("tls.password", string.Empty), X509KeyStorageFlags.Exportable);
+                }
+                catch (CryptographicException ex)
+                {
+                    throw new FormatException("tls.cert: " + ex.Message);
+                }
+            }
             foreach (string line in config.GetAll("provision"))
             {
                 string[] parts = Config.SplitWords(line, 4);

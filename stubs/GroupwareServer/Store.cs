@@ -371,6 +371,18 @@ namespace Zaltavex.Stubs.GroupwareServer
             return null;
         }
 
+        /// <summary>
+        /// The account-level access list ("." in GETACL/SETACL/MYRIGHTS), a folder of no parent that is not listed.
+        /// </summary>
+        public MailFolder AccountRoot(Account account)
+        {
+            if (account.Root == null)
+            {
+                account.Root = new MailFolder { Owner = account, Id = account.RootId, Name = ".", Acl = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
+            }
+            return account.Root;
+        }
+
         public Dictionary<string, string> EffectiveAcl(MailFolder folder)
         {
             for (MailFolder f = folder; f != null; f = Parent(f))
@@ -542,6 +554,10 @@ namespace Zaltavex.Stubs.GroupwareServer
             {
                 sb.Append("meta\t").Append(E(meta.Key)).Append('\t').Append(E(meta.Value)).Append('\n');
             }
+            foreach (KeyValuePair<string, string> ace in AccountRoot(account).Acl)
+            {
+                sb.Append("acl\t").Append(account.RootId).Append('\t').Append(E(ace.Key)).Append('\t').Append(ace.Value).Append('\n');
+            }
             foreach (MailFolder f in account.Folders)
             {
                 sb.Append("folder\t").Append(f.Id).Append('\t').Append(E(f.Name)).Append('\t').Append(f.Type).Append('\t')
@@ -601,6 +617,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 {
                     case "root":
                         account.RootId = p[1];
+                        byId[p[1]] = AccountRoot(account);
                         break;
                     case "password":
                         account.Password = U(p[1]);

@@ -67,7 +67,8 @@ namespace DeployOutlookAddIn.Tests
         public void StartsInTrialSyncsFoldersSynchronizeBringsNewMailAndShutdownStopsEngine()
         {
             m_host = new HostedOutlook(Path.Combine(m_root, "anna"), GroupwareServerFixture.Email,
-                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk", "FormUpdateAvailable.btnRemindLater");
+                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk", "FormUpdateAvailable.btnRemindLater",
+                                       "FormFolderRights.btnOk", "FormCustomMessageBox.btnOk", "FormCallContact.btnCall");
 
             // started in its trial: the licence notice was answered "Continue", the trial is the add-in's own
             Assert.Contains("FormLicenseExpired.btnOk", m_host.Answered);
@@ -99,6 +100,41 @@ namespace DeployOutlookAddIn.Tests
 
             // the update check at start offered the server's newer version
             Assert.True(WaitFor(() => m_host.Answered.Contains("FormUpdateAvailable.btnRemindLater"), 30), "answered: " + string.Join(", ", m_host.Answered));
+
+            // account access rights: the server answers the account's ACL ("."), the dialog loads it (OK enabled) and no error is shown
+            Outlook.Store store = m_host.Invoke(() => m_host.Outlook.Session.DefaultStore);
+            Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_store_access_rights", store));
+            m_host.Call("OnContextMenuAccountAccessRights", "ZaltaVex_cxmenu_store_access_rights", store);
+            Assert.Contains("FormFolderRights.btnOk", m_host.Answered);
+            Assert.DoesNotContain("FormCustomMessageBox.btnOk", m_host.Answered);
+
+            // show in suggestions switches the contacts folder into the address book and out again
+            Outlook.MAPIFolder contacts = m_host.Invoke(() => m_host.Outlook.Session.DefaultStore.GetRootFolder().Folders.Cast<Outlook.MAPIFolder>().First(x => x.Name == "Contacts"));
+            Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_folder_show_in_suggestions", contacts));
+            bool shown = m_host.Invoke(() => contacts.ShowAsOutlookAB);
+            m_host.Call("OnContextMenuShowInSuggestions", "ZaltaVex_cxmenu_folder_show_in_suggestions", contacts);
+            Assert.Equal(!shown, m_host.Invoke(() => contacts.ShowAsOutlookAB));
+            Assert.Equal(shown ? null : "TagMarkComplete", m_host.Call("OnGetImage", "ZaltaVex_cxmenu_folder_show_in_suggestions", contacts));
+            m_host.Call("OnContextMenuShowInSuggestions", "ZaltaVex_cxmenu_folder_show_in_suggestions", contacts);
+            Assert.Equal(shown, m_host.Invoke(() => contacts.ShowAsOutlookAB));
+
+            // call contact on a selected contact: the dialog's Call has the server dial its number, then the dialog closes
+            m_host.Invoke(() =>
+            {
+                var item = (Outlook.ContactItem)contacts.Items.Add(Outlook.OlItemType.olContactItem);
+                item.FullName = "Bob Builder";
+                item.BusinessTelephoneNumber = "+420 123";
+                item.Save();
+                OfficeStandIn.OutlookStandIn.SwitchFolder(m_host.Outlook.ActiveExplorer(), contacts);
+                OfficeStandIn.OutlookStandIn.Select(m_host.Outlook.ActiveExplorer(), item);
+                return item;
+            });
+            Outlook.Selection selection = m_host.Invoke(() => m_host.Outlook.ActiveExplorer().Selection);
+            Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_mail_call-4", selection));
+            m_host.Call("OnContextMenuCallContact", "ZaltaVex_cxmenu_mail_call-4", selection);
+            Assert.Contains("FormCallContact.btnCall", m_host.Answered);
+            string dialLog = Path.Combine(m_server.StateFolder, "dial.log");
+            Assert.True(File.Exists(dialLog) && File.ReadAllText(dialLog).Contains(GroupwareServerFixture.Email + "\t+420 123"), "no call was dialled");
 
             // shutdown stops the engine (its IMAP connections end) and the local POP3 and SMTP servers
             m_host.ShutDown();

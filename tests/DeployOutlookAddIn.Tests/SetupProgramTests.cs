@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using Setup.Core;
 using Xunit;
 
@@ -97,7 +98,12 @@ namespace DeployOutlookAddIn.Tests
             Assert.True(MachineKey(InstallKey));
             Assert.True(MachineKey(AddInKey));
 
-            Assert.Equal(InstallationResult.Success, Run(Arguments.Silent, Arguments.Uninstall));
+            // the registered uninstall command: "<install>\Uninstall\OutlookSync.exe" --uninstall
+            string uninstallString = XDocument.Load(Path.Combine(RegistryFolder("LocalMachine", UninstallKey), "values.xml")).Root
+                .Elements("value").Single(x => (string)x.Attribute("name") == "UninstallString").Value;
+            string program = uninstallString.Substring(1, uninstallString.IndexOf('"', 1) - 1);
+            Assert.Equal(Path.Combine(m_install, "Uninstall", "OutlookSync.exe"), program.Replace('\\', Path.DirectorySeparatorChar));
+            Assert.Equal(InstallationResult.Success, RunProgram(program.Replace('\\', Path.DirectorySeparatorChar), uninstallString.Substring(program.Length + 2).Trim(), Arguments.Silent));
             Assert.Equal("Uninstall", LastMode());
             Assert.Empty(Directory.GetFileSystemEntries(m_programFiles));
             Assert.False(MachineKey(UninstallKey));
@@ -194,9 +200,17 @@ namespace DeployOutlookAddIn.Tests
         /// </summary>
         private int Run(params string[] arguments)
         {
-            var startInfo = new ProcessStartInfo("mono", string.Join(" ", new[] { "\"" + Path.Combine(m_setup, "ProfileManager.exe") + "\"" }.Concat(arguments)))
+            return RunProgram(Path.Combine(m_setup, "ProfileManager.exe"), arguments);
+        }
+
+        /// <summary>
+        /// Starts a copy of the setup program (working in the temp folder when it is not the setup folder's) and waits for its exit code
+        /// </summary>
+        private int RunProgram(string program, params string[] arguments)
+        {
+            var startInfo = new ProcessStartInfo("mono", string.Join(" ", new[] { "\"" + program + "\"" }.Concat(arguments)))
             {
-                WorkingDirectory = m_setup,
+                WorkingDirectory = Path.GetDirectoryName(program) == m_setup ? m_setup : m_temp,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true

@@ -26,12 +26,14 @@ using Zaltavex.OutlookConnectorCore.Core.Items;
 using Zaltavex.OutlookConnectorCore.Notifications;
 using Zaltavex.OutlookConnectorCore.Requests;
 using Zaltavex.OutlookConnectorDefs.Enums;
+using Zaltavex.OutlookConnectorDefs.Interfaces.Certificates;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Core;
 using Zaltavex.OutlookConnectorDefs.Interfaces.Notifications;
 using Zaltavex.OutlookConnectorDefs.Objects;
 using Zaltavex.OutlookConnectorDefs.Services;
 using Zaltavex.OutlookConnectorObjects.Objects;
 using Zaltavex.OutlookConnectorStorage;
+using ZaltaVex.OutlookConnectorCommunication.Certificates;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace DeployOutlookAddIn.Tests
@@ -235,6 +237,7 @@ namespace DeployOutlookAddIn.Tests
             TimezonesManager.Instance.Initialize(Application);
             Core.ResetPop3Port();
             Core.ResetSmtpPort();
+            CertificateManager.Instance.Initialize(Loader);
             ConnectorSettings.Instance.Save();
             TempFolderManager.Initialize(Application, Core.GetDatabase());
             ConnectorSettings.Instance.TempFolderCreated = true;
@@ -353,6 +356,7 @@ namespace DeployOutlookAddIn.Tests
             }
             finally
             {
+                CertificateManager.Instance.Uninitialize();
                 ConnectorSettings.Instance.IsAborting = false;
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ZTEST_LOG")))
                 {
@@ -385,7 +389,7 @@ namespace DeployOutlookAddIn.Tests
     /// ThisAddIn.InstallHandlers wires them); dialogs and GUI notices are recorded and answered with
     /// <see cref="AnswerOk"/> instead of being shown. (A proxy, so that the tests need no WinForms reference.)
     /// </summary>
-    public sealed class OutlookLoader : RealProxy
+    public sealed class OutlookLoader : RealProxy, ICertificateValidation
     {
         private const int DialogOk = 1;
         private const int DialogCancel = 2;
@@ -427,6 +431,15 @@ namespace DeployOutlookAddIn.Tests
         public bool Called(string name)
         {
             return Calls.Any(c => c == name || c.StartsWith(name + ":"));
+        }
+
+        /// <summary>
+        /// ThisAddIn.TrustCertificate (FormInvalidCertificate): the user trusts the server's certificate when AnswerOk.
+        /// </summary>
+        public CertificateValidationResult TrustCertificate(CertificateInfo certificateInfo)
+        {
+            Record("TrustCertificate", string.Empty);
+            return new CertificateValidationResult { IsTrusted = AnswerOk, RememberChoice = AnswerOk };
         }
 
         public override IMessage Invoke(IMessage msg)

@@ -687,6 +687,65 @@ namespace DeployOutlookAddIn.Tests
         }
 
         [Fact]
+        public void PasswordIsChangedOverASecuredLine()
+        {
+            // a self-signed certificate for the stand-in's STARTTLS (PKCS#12 with 3DES/SHA1, which Mono reads)
+            string folder = Path.Combine(Path.GetTempPath(), "zcert" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string pfx = Path.Combine(folder, "server.pfx");
+            foreach (string args in new[]
+            {
+                "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=groupware.example.test -keyout key.pem -out cert.pem",
+                "pkcs12 -export -inkey key.pem -in cert.pem -out server.pfx -passout pass:pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1"
+            })
+            {
+                var start = new System.Diagnostics.ProcessStartInfo("openssl", args) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true };
+                using (var openssl = System.Diagnostics.Process.Start(start))
+                {
+                    string error = openssl.StandardError.ReadToEnd();
+                    openssl.WaitForExit();
+                    Assert.True(openssl.ExitCode == 0, "openssl " + args + ": " + error);
+                }
+            }
+            string thumbprint = new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "pfx").Thumbprint;
+            try
+            {
+                using (var server = GroupwareServerFixture.With("--tls.cert", pfx, "--tls.password", "pfx"))
+                using (var host = new SyncEngineHost(server))
+                {
+                    host.StartSynchronized(settings => settings.LineSecurityLevel = ConnectorSettings.LineSecurity.StartTls);
+                    Assert.True(ConnectorSettings.Instance.LineSecured);
+                    Assert.True(host.Loader.Called("TrustCertificate"), "calls: " + string.Join(", ", host.Loader.Calls));
+
+                    var changed = Run<ChangePasswordArgs>(new ChangePassword(GroupwareServerFixture.Password, "n3w-secret"));
+
+                    Assert.True(changed.Success);
+                    Assert.Contains(ServerLog(server), l => l.Contains("X-ZALTAVEX-CHANGEPASSWORD"));
+                    using (var withNew = new ServerMailbox(server, password: "n3w-secret"))
+                    {
+                        Assert.NotEmpty(withNew.FolderNames());
+                    }
+                    Assert.ThrowsAny<Xunit.Sdk.XunitException>(() => new ServerMailbox(server).Dispose());
+
+                    // FormSettings.OnBtnChangePasswordClick keeps the new password; the next operation logs in with it
+                    ConnectorSettings.Instance.Password = "n3w-secret";
+                    ConnectorSettings.Instance.Save();
+                    Assert.Equal("n3w-secret", ConnectorSettings.Instance.Password);
+                    Assert.True(Run<CallContactEventArgs>(new CallContact("+420123456789", "")).Success);
+                    Assert.False(host.Loader.Called("ChangePassword"), "calls: " + string.Join(", ", host.Loader.Calls));
+                }
+            }
+            finally
+            {
+                foreach (var stored in ZaltaVex.OutlookConnectorCommunication.Certificates.CertificateManager.Instance.StoredCertificates.Where(c => c != null && c.Certificate.Thumbprint == thumbprint))
+                {
+                    ZaltaVex.OutlookConnectorCommunication.Certificates.CertificateManager.Instance.RemoveCertificate(stored);
+                }
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void CallContactReachesTheServer()
         {
             using (var server = new GroupwareServerFixture())

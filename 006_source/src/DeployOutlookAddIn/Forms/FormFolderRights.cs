@@ -228,6 +228,10 @@ namespace DeployOutlookAddIn.Forms
 
         private void OnFetchAclCompleted(object sender, ThreadOperationCompletedEventArgs e)
         {
+            if (IsDisposed)
+            {
+                return;
+            }
             if (InvokeRequired)
             {
                 if (ConnectorSettings.Instance.IsAborting)

@@ -294,7 +294,7 @@ namespace DeployOutlookAddIn
             try
             {
                 var folder = m_syncerCore.GetFolderFromEntryId(m_lastPopupFolder);
-                if ((folder != null) && (folder.DefaultFolderType == DefaultFolderType.ServergroupContacts))
+                if ((folder != null) && (folder.DefaultFolderType == DefaultFolderType.Contacts))
                 {
                     FolderManager.SwitchShowInSuggestions(folder);
                 }

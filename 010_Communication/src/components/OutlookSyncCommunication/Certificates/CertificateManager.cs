@@ -211,7 +211,7 @@ namespace ZaltaVex.OutlookConnectorCommunication.Certificates
         {
             RegistryKey registry = RegistryStorage.ConfigurationRegistry("Certificates");
 
-            if (registry != null && registry.GetSubKeyNames().Contains(certificate.UniqueId))
+            if (registry != null && registry.GetSubKeyNames().Contains(certificate.UniqueId, StringComparer.OrdinalIgnoreCase))
             {
                 registry.DeleteSubKey(certificate.UniqueId);
             }

@@ -188,6 +188,8 @@ namespace DeployOutlookAddIn.Forms
 				return;
 			}
 
+			// a disabled form is not closed under Mono (the form is disabled while calling)
+			this.Enabled = true;
 			this.Close( );
 		}
 

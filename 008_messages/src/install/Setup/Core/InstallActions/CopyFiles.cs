@@ -112,6 +112,7 @@ namespace Setup.Core.InstallActions
 					}
 
 					CopyItself("Uninstall", Installer.Instance.ExeName, "OutlookSync.exe");
+					CopySetupData("Uninstall");
 				}
 			}
 			catch (DirectoryNotFoundException exc)
@@ -164,6 +165,33 @@ namespace Setup.Core.InstallActions
 			string targetSetup = String.Format(@"{0}\{1}", setupFolder, targetFilename ?? Path.GetFileName(exeName));
 
 			fsManip.CopyFile(Installer.Instance.ExeName, targetSetup);
+			Install.AddProfileManager.CopyAssemblies(fsManip, Installer.Instance.ExeName, setupFolder);
+		}
+
+		/// <summary>
+		/// Copies the setup data of a setup started from an administrative install folder (setup.files and the packed files
+		/// it lists, read by UnpackedSetupDatStream) beside the copy of the setup, where its uninstall finds the installed files
+		/// </summary>
+		private void CopySetupData(string targetFolder)
+		{
+			string folder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+			string listFile = String.Format(@"{0}\{1}", folder, UnpackedFileList.ListFileName);
+
+			if (File.Exists(listFile))
+			{
+				var setupFolder = fsManip.CreateDir(Installer.Instance.SelectedFolder, targetFolder);
+				foreach (string line in File.ReadAllLines(listFile))
+				{
+					string[] columns = line.Split(UnpackedFileList.Separator);
+					if (columns.Length < 3)
+					{
+						continue;
+					}
+					fsManip.CreateDir(setupFolder, columns[0].Substring(0, Math.Max(columns[0].LastIndexOf('\\'), 0)));
+					fsManip.CopyFile(String.Format(@"{0}\{1}", folder, columns[0]), String.Format(@"{0}\{1}", setupFolder, columns[0]));
+				}
+				fsManip.CopyFile(listFile, String.Format(@"{0}\{1}", setupFolder, UnpackedFileList.ListFileName));
+			}
 		}
 	}
 }

@@ -74,7 +74,16 @@ namespace Setup.Core.InstallActions.Install
             }
 
             m_fsManip.CopyFile(source, target);
+            CopyAssemblies(m_fsManip, source, folder);
 
+            return target;
+        }
+
+        /// <summary>
+        /// Copies the assemblies beside the program that it needs (those it references, and theirs) into the folder of its copy
+        /// </summary>
+        internal static void CopyAssemblies(FsManip fsManip, string source, string folder)
+        {
             string sourceFolder = Path.GetDirectoryName(source);
             List<string> copied = new List<string>();
             Queue<Assembly> assemblies = new Queue<Assembly>();
@@ -87,13 +96,11 @@ namespace Setup.Core.InstallActions.Install
                     if (!copied.Contains(library) && File.Exists(library))
                     {
                         copied.Add(library);
-                        m_fsManip.CopyFile(library, String.Format(@"{0}\{1}", folder, Path.GetFileName(library)));
+                        fsManip.CopyFile(library, String.Format(@"{0}\{1}", folder, Path.GetFileName(library)));
                         assemblies.Enqueue(Assembly.ReflectionOnlyLoadFrom(library));
                     }
                 }
             }
-
-            return target;
         }
 
         /// <summary>

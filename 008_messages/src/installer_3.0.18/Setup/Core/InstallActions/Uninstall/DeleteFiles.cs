@@ -108,7 +108,7 @@ namespace Setup.Core.InstallActions.Uninstall
                 {
                     string tmp = string.Format("{0}\\Uninstall", installPath);
                     Log.Instance.Write(String.Format("Delete directory: {0}", tmp));
-                    Directory.Delete(tmp);
+                    Directory.Delete(tmp, true);
                 }
                 catch (Exception e)
                 {
