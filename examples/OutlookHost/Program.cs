@@ -3,13 +3,18 @@
 // buttons that call the add-in's callbacks by name, and Shutdown when the window closes.
 //
 // Usage:
-//   mono OutlookHost.exe <profile folder> [--account <email>] [--click <Form>.<button>]... [--press <control id> | --wait <seconds>]...
+//   mono OutlookHost.exe <profile folder> [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>]
+//                        [--press <control id> | --folder <name> | --wait <seconds>]...
 //
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
+//   --type     types the text into that control of a form of that type (true/false for a check box), before its
+//              buttons are clicked
 //   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
+//   --file     the file the user picks in an open-file dialog
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
+//   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
@@ -32,21 +37,26 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--account <email>] [--click <Form>.<button>]... [--press <control id> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
             var steps = new List<KeyValuePair<string, string>>();
             string account = null;
+            string file = null;
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--account")
                 {
                     account = args[i + 1];
                 }
-                else if (args[i] == "--click")
+                else if (args[i] == "--click" || args[i] == "--type")
                 {
                     clicks.Add(args[i + 1]);
+                }
+                else if (args[i] == "--file")
+                {
+                    file = args[i + 1];
                 }
                 else
                 {
@@ -59,7 +69,7 @@ namespace OutlookHost
             {
                 OutlookStandIn.AddPop3Account(outlook, account, account, "Connector", "127.0.0.1", 5110, 5025);
             }
-            using (var window = new HostWindow(outlook, clicks, steps))
+            using (var window = new HostWindow(outlook, clicks, steps) { FileToOpen = file })
             {
                 window.StartAddIn();
                 Application.Run(window);
@@ -82,6 +92,7 @@ namespace OutlookHost
         private readonly Timer m_stepTimer = new Timer { Interval = 500 };
         private readonly Dictionary<Button, XElement> m_buttons = new Dictionary<Button, XElement>();
         private readonly Dictionary<Form, DateTime> m_seen = new Dictionary<Form, DateTime>();
+        private readonly HashSet<Control> m_typed = new HashSet<Control>();
         private ThisAddIn m_addIn;
         private IRibbonExtensibility m_ribbon;
         private DateTime m_stepStarted = DateTime.Now;
@@ -102,6 +113,8 @@ namespace OutlookHost
         }
 
         public int ExitCode { get; private set; }
+
+        public string FileToOpen { get; set; }
 
         /// <summary>
         /// What VSTO does when Outlook loads the add-in, then the explorer's ribbon.
@@ -239,6 +252,22 @@ namespace OutlookHost
             {
                 done = (DateTime.Now - m_stepStarted).TotalSeconds >= double.Parse(step.Value);
             }
+            else if (step.Key == "--folder")
+            {
+                Outlook.MAPIFolder folder = FindFolder(m_outlook.Session.DefaultStore.GetRootFolder(), step.Value);
+                if (folder != null)
+                {
+                    Console.WriteLine("folder " + step.Value);
+                    OutlookStandIn.SwitchFolder(m_outlook.ActiveExplorer(), folder);
+                    RefreshRibbon();
+                }
+                else if ((DateTime.Now - m_stepStarted).TotalSeconds > 60)
+                {
+                    Console.WriteLine("no folder: " + step.Value);
+                    ExitCode = 1;
+                }
+                done = folder != null || ExitCode != 0;
+            }
             else if (step.Key == "--press")
             {
                 Button button = m_buttons.Keys.FirstOrDefault(x => x.Name == step.Value);
@@ -273,6 +302,14 @@ namespace OutlookHost
                 {
                     continue;
                 }
+                if (FileToOpen != null && form.GetType().Name == "DialogForm")
+                {
+                    // Mono's file dialog: the file name box, then Open
+                    Console.WriteLine("open " + FileToOpen);
+                    form.Controls.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = FileToOpen;
+                    FileToOpen = null;
+                    form.Controls.OfType<Button>().First(x => x.Text == "Open").PerformClick();
+                }
                 if (m_seen[form] != DateTime.MinValue)
                 {
                     Console.WriteLine("dialog {0} \"{1}\"", form.GetType().Name, form.Text);
@@ -280,8 +317,24 @@ namespace OutlookHost
                 }
                 foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")))
                 {
-                    Control found = form.Controls.Find(click.Substring(click.IndexOf('.') + 1), true).FirstOrDefault();
-                    if (found is Button button && button.Visible && button.Enabled)
+                    string[] typed = click.Substring(click.IndexOf('.') + 1).Split(new[] { '=' }, 2);
+                    Control found = form.Controls.Find(typed[0], true).FirstOrDefault();
+                    if (found != null && typed.Length == 2)
+                    {
+                        if (m_typed.Add(found))
+                        {
+                            Console.WriteLine("type " + typed[0]);
+                            if (found is CheckBox box)
+                            {
+                                box.Checked = bool.Parse(typed[1]);
+                            }
+                            else
+                            {
+                                found.Text = typed[1];
+                            }
+                        }
+                    }
+                    else if (found is Button button && button.Visible && button.Enabled)
                     {
                         Console.WriteLine("click " + click);
                         button.PerformClick();
@@ -308,6 +361,19 @@ namespace OutlookHost
             }
             PrintFolders(m_outlook.Session.DefaultStore.GetRootFolder(), "");
             base.OnFormClosed(e);
+        }
+
+        private static Outlook.MAPIFolder FindFolder(Outlook.MAPIFolder parent, string name)
+        {
+            foreach (Outlook.MAPIFolder child in parent.Folders)
+            {
+                Outlook.MAPIFolder found = child.Name == name ? child : FindFolder(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
         }
 
         private static void PrintFolders(Outlook.MAPIFolder folder, string indent)

@@ -770,6 +770,10 @@ namespace Zaltavex.Stubs.GroupwareServer
                     {
                         attributes.Add("\\" + type);
                     }
+                    if (entry.Owner != m_user && m_user.Subscriptions.Contains(entry.Path, StringComparer.OrdinalIgnoreCase))
+                    {
+                        attributes.Add("\\Link");
+                    }
                     string rights = entry.Folder == null ? "iaclLookup" : Store.RightsWords(m_store.Rights(m_user, entry.Folder));
                     Send("* XLIST (" + string.Join(" ", attributes) + ") \"/\" " + ImapParser.Quote(entry.Path)
                         + " (FOLDERID " + ImapParser.Quote(entry.Folder == null ? entry.Owner.RootId : entry.Folder.Id)

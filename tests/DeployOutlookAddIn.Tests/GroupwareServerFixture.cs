@@ -53,7 +53,7 @@ namespace DeployOutlookAddIn.Tests
             Directory.CreateDirectory(StateFolder);
             var args = new List<string>
             {
-                ServerExe(), StateFolder, "--imap.port", "0", "--smtp.port", "0", "--http.port", "0",
+                BuiltProgram("stubs/GroupwareServer/bin/Debug/net48/GroupwareServer.exe"), StateFolder, "--imap.port", "0", "--smtp.port", "0", "--http.port", "0",
                 "--user", Email + " " + Password + " Anna", "--user", OtherEmail + " bobpass Bob",
                 "--quota", Email + " " + QuotaKb
             };
@@ -93,11 +93,10 @@ namespace DeployOutlookAddIn.Tests
         }
 
         /// <summary>
-        /// The repository root: found above the test assembly (CI) or above this source file (private builds).
+        /// A program built in the repository, whose root is found above the test assembly (CI) or above this source file (private builds).
         /// </summary>
-        private static string ServerExe([CallerFilePath] string sourceFile = "")
+        internal static string BuiltProgram(string relative, [CallerFilePath] string sourceFile = "")
         {
-            const string relative = "stubs/GroupwareServer/bin/Debug/net48/GroupwareServer.exe";
             foreach (string start in new[] { Path.GetDirectoryName(typeof(GroupwareServerFixture).Assembly.Location), Path.GetDirectoryName(sourceFile) })
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
@@ -112,7 +111,7 @@ namespace DeployOutlookAddIn.Tests
             throw new FileNotFoundException("Build the solution first: " + relative);
         }
 
-        private static string Quote(string arg)
+        internal static string Quote(string arg)
         {
             return "\"" + arg.Replace("\"", "\\\"") + "\"";
         }

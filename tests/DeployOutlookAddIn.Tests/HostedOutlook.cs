@@ -75,6 +75,11 @@ namespace DeployOutlookAddIn.Tests
         public string CustomUI { get; private set; }
 
         /// <summary>
+        /// The file the user picks in the next open-file dialog.
+        /// </summary>
+        public string FileToOpen { get; set; }
+
+        /// <summary>
         /// The answers given so far ("Form.button").
         /// </summary>
         public List<string> Answered
@@ -146,6 +151,13 @@ namespace DeployOutlookAddIn.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                if (FileToOpen != null && form.GetType().Name == "DialogForm")
+                {
+                    // Mono's file dialog: the file name box, then Open
+                    form.Controls.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = FileToOpen;
+                    FileToOpen = null;
+                    form.Controls.OfType<Button>().First(x => x.Text == "Open").PerformClick();
+                }
                 foreach (string answer in m_answers.Where(x => x.StartsWith(form.GetType().Name + ".")))
                 {
                     var button = form.Controls.Find(answer.Substring(answer.IndexOf('.') + 1), true).FirstOrDefault() as Button;

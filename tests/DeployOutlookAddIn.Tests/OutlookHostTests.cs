@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -61,6 +62,14 @@ namespace DeployOutlookAddIn.Tests
                 "Pop3Port:" + m_pop3Port, "SmtpPort:" + m_smtpPort, "EmailAddress:" + GroupwareServerFixture.Email,
                 "DisplayName:Anna", "LineSecurityLevel:plain", "SmtpLineSecurityLevel:plain", "UseSSO:0", "GroupwareOnly:0"
             });
+            // Bob's folder Team, which Anna subscribed by itself (a link folder)
+            using (var bob = new ServerMailbox(m_server, GroupwareServerFixture.OtherEmail, "bobpass"))
+            using (var anna = new ServerMailbox(m_server))
+            {
+                bob.CreateFolder("Team");
+                ServerMailbox.Ok(bob.Command("SETACL \"Team\" anyone lr"));
+                ServerMailbox.Ok(anna.Command("SUBSCRIBE \"~" + GroupwareServerFixture.OtherEmail + "/Team\""));
+            }
         }
 
         [Fact]
@@ -136,6 +145,33 @@ namespace DeployOutlookAddIn.Tests
             string dialLog = Path.Combine(m_server.StateFolder, "dial.log");
             Assert.True(File.Exists(dialLog) && File.ReadAllText(dialLog).Contains(GroupwareServerFixture.Email + "\t+420 123"), "no call was dialled");
 
+            // add file, shown for the Files folder: the file picked becomes a document there, which the folder's
+            // synchronisation uploads to the server
+            Outlook.MAPIFolder files = FindFolder("Files");
+            Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_folder_add_file", files));
+            m_host.FileToOpen = Path.Combine(m_root, "report.txt");
+            File.WriteAllText(m_host.FileToOpen, "quarterly numbers");
+            m_host.Call("OnContextMenuAddFile", "ZaltaVex_cxmenu_folder_add_file", files);
+            Assert.Equal(1, m_host.Invoke(() => files.Items.Count));
+            m_host.Call("OnRibbonSynchronizeClick", "ZaltaVex_cxmenu_folder_sync", files);
+            using (var anna = new ServerMailbox(m_server))
+            {
+                Assert.True(WaitFor(() => anna.Contents("Files").Values.Any(c => c.Contains("report.txt")), 30), "the file was not uploaded");
+            }
+
+            // unsubscribe folder, shown for the link folder once a folder sync has marked it: the server drops the
+            // subscription and the folder sync that follows removes the folder
+            m_host.Call("OnRibbonFolderSyncClick", "ZaltaVex_ribbon_tabmail_sync_foldersync");
+            Outlook.MAPIFolder team = null;
+            Assert.True(WaitFor(() => (team = FindFolder("Team")) != null && (bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_folder_unsubscribe", team), 60), "Team is not an unsubscribable link folder");
+            Assert.False((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_folder_remove_shared_account", team));
+            m_host.Call("OnContextMenuUnsubscribeFolder", "ZaltaVex_cxmenu_folder_unsubscribe", team);
+            Assert.True(WaitFor(() => FindFolder("Team") == null, 60), "Team is still in the store");
+            using (var anna = new ServerMailbox(m_server))
+            {
+                Assert.DoesNotContain(anna.Command("LSUB \"\" \"*\""), l => l.Contains("Team"));
+            }
+
             // shutdown stops the engine (its IMAP connections end) and the local POP3 and SMTP servers
             m_host.ShutDown();
             Assert.False(Pop3Server.Instance.IsRunning);
@@ -145,9 +181,74 @@ namespace DeployOutlookAddIn.Tests
             Assert.True(WaitFor(() => EngineConnections() == 0, 15), "IMAP connections left: " + EngineConnections());
         }
 
+        [Fact]
+        public void BindProfileInBindOnlyStateMakesTheNextStartSynchronize()
+        {
+            // no wizard profile: Outlook has only the POP3 account, the add-in offers to bind it; the user fills in the
+            // server's settings (line security first: choosing it resets the port)
+            File.Delete(m_profileFile);
+            string profile = Path.Combine(m_root, "bound");
+            string output = RunHost(profile, "--account", GroupwareServerFixture.Email,
+                "--type", "FormSettings.comboLineSecurityLevel=None", "--type", "FormSettings.tbLogCredUsername=" + GroupwareServerFixture.Email,
+                "--type", "FormSettings.tbLogCredPassword=" + GroupwareServerFixture.Password, "--type", "FormSettings.cbLogCredRememberPassword=true",
+                "--type", "FormSettings.tbLogCredPort=" + m_server.ImapPort, "--click", "FormSettings.btnOk", "--click", "FormCustomMessageBox.btnOk",
+                "--press", "ZaltaVex_ribbon_maintenance_bind");
+            Assert.Contains("dialog FormCustomMessageBox \"Profile bound\"", output);
+
+            // the next start is fully functional (its trial licence answered) and its folder sync brings the server's Files folder
+            RunHost(profile, "--click", "FormLicenseDialog.btnLicenseCancel", "--click", "FormLicenseExpired.btnOk",
+                "--click", "FormUpdateAvailable.btnRemindLater", "--folder", "Files");
+        }
+
+        /// <summary>
+        /// Runs the OutlookHost example on a profile folder; it must end with exit code 0 (each step done).
+        /// </summary>
+        private static string RunHost(string profileFolder, params string[] args)
+        {
+            string exe = GroupwareServerFixture.BuiltProgram("examples/OutlookHost/bin/Debug/net48/OutlookHost.exe");
+            var start = new ProcessStartInfo("mono", string.Join(" ", new[] { exe, profileFolder }.Concat(args).Select(GroupwareServerFixture.Quote)))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (Process host = Process.Start(start))
+            {
+                var output = new System.Text.StringBuilder();
+                host.OutputDataReceived += (s, e) => output.AppendLine(e.Data);
+                host.BeginOutputReadLine();
+                if (!host.WaitForExit(120000))
+                {
+                    host.Kill();
+                }
+                host.WaitForExit();
+                Assert.True(host.ExitCode == 0, "OutlookHost failed:\n" + output);
+                return output.ToString();
+            }
+        }
+
         private List<string> StoreFolderNames()
         {
             return m_host.Invoke(() => m_host.Outlook.Session.DefaultStore.GetRootFolder().Folders.Cast<Outlook.MAPIFolder>().Select(x => x.Name).ToList());
+        }
+
+        private Outlook.MAPIFolder FindFolder(string name)
+        {
+            return m_host.Invoke(() =>
+            {
+                var folders = new Stack<Outlook.MAPIFolder>(new[] { m_host.Outlook.Session.DefaultStore.GetRootFolder() });
+                while (folders.Count > 0)
+                {
+                    foreach (Outlook.MAPIFolder child in folders.Pop().Folders)
+                    {
+                        if (child.Name == name)
+                        {
+                            return child;
+                        }
+                        folders.Push(child);
+                    }
+                }
+                return null;
+            });
         }
 
         private List<string> InboxSubjects()

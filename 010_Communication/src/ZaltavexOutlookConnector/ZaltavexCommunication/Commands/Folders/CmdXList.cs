@@ -156,7 +156,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
         }
 
         /// <summary>
-        /// Mailbox attributes: \Noselect, \Default and the folder type named as in CREATE "x" (USE (\type)); no type is a mail folder.
+        /// Mailbox attributes: \Noselect, \Default, \Link (a folder of another user subscribed by itself) and the folder type named as in CREATE "x" (USE (\type)); no type is a mail folder.
         /// </summary>
         private static void ParseAttributes(Folder folder, string attributes)
         {
@@ -174,6 +174,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                 else if (word.Equals("Default", StringComparison.OrdinalIgnoreCase))
                 {
                     folder.IsDefault = true;
+                }
+                else if (word.Equals("Link", StringComparison.OrdinalIgnoreCase))
+                {
+                    folder.IsLinkFolder = true;
                 }
                 else if (word.Length > 0 && char.IsLetter(word[0]) && Enum.TryParse(word, true, out type) && type != DefaultFolderType.None)
                 {
