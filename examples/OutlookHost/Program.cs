@@ -261,12 +261,13 @@ namespace OutlookHost
                     OutlookStandIn.SwitchFolder(m_outlook.ActiveExplorer(), folder);
                     RefreshRibbon();
                 }
-                else if ((DateTime.Now - m_stepStarted).TotalSeconds > 60)
+                bool late = folder == null && (DateTime.Now - m_stepStarted).TotalSeconds > 60;
+                if (late)
                 {
                     Console.WriteLine("no folder: " + step.Value);
                     ExitCode = 1;
                 }
-                done = folder != null || ExitCode != 0;
+                done = folder != null || late;
             }
             else if (step.Key == "--press")
             {
@@ -304,11 +305,10 @@ namespace OutlookHost
                 }
                 if (FileToOpen != null && form.GetType().Name == "DialogForm")
                 {
-                    // Mono's file dialog: the file name box, then Open
                     Console.WriteLine("open " + FileToOpen);
-                    form.Controls.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = FileToOpen;
+                    string file = FileToOpen;
                     FileToOpen = null;
-                    form.Controls.OfType<Button>().First(x => x.Text == "Open").PerformClick();
+                    PickFile(form, file);
                 }
                 if (m_seen[form] != DateTime.MinValue)
                 {
@@ -363,7 +363,19 @@ namespace OutlookHost
             base.OnFormClosed(e);
         }
 
-        private static Outlook.MAPIFolder FindFolder(Outlook.MAPIFolder parent, string name)
+        /// <summary>
+        /// Picks a file in Mono's open-file dialog: the file name box, then Open.
+        /// </summary>
+        public static void PickFile(Form dialog, string file)
+        {
+            dialog.Controls.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+            dialog.Controls.OfType<Button>().First(x => x.Text == "Open").PerformClick();
+        }
+
+        /// <summary>
+        /// The first folder of that name below the parent, depth first.
+        /// </summary>
+        public static Outlook.MAPIFolder FindFolder(Outlook.MAPIFolder parent, string name)
         {
             foreach (Outlook.MAPIFolder child in parent.Folders)
             {

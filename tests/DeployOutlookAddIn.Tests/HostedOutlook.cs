@@ -153,10 +153,9 @@ namespace DeployOutlookAddIn.Tests
             {
                 if (FileToOpen != null && form.GetType().Name == "DialogForm")
                 {
-                    // Mono's file dialog: the file name box, then Open
-                    form.Controls.OfType<ComboBox>().First(x => x.GetType() == typeof(ComboBox) && x.DropDownStyle == ComboBoxStyle.DropDown).Text = FileToOpen;
+                    string file = FileToOpen;
                     FileToOpen = null;
-                    form.Controls.OfType<Button>().First(x => x.Text == "Open").PerformClick();
+                    OutlookHost.HostWindow.PickFile(form, file);
                 }
                 foreach (string answer in m_answers.Where(x => x.StartsWith(form.GetType().Name + ".")))
                 {

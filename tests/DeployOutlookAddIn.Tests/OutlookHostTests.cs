@@ -233,22 +233,7 @@ namespace DeployOutlookAddIn.Tests
 
         private Outlook.MAPIFolder FindFolder(string name)
         {
-            return m_host.Invoke(() =>
-            {
-                var folders = new Stack<Outlook.MAPIFolder>(new[] { m_host.Outlook.Session.DefaultStore.GetRootFolder() });
-                while (folders.Count > 0)
-                {
-                    foreach (Outlook.MAPIFolder child in folders.Pop().Folders)
-                    {
-                        if (child.Name == name)
-                        {
-                            return child;
-                        }
-                        folders.Push(child);
-                    }
-                }
-                return null;
-            });
+            return m_host.Invoke(() => OutlookHost.HostWindow.FindFolder(m_host.Outlook.Session.DefaultStore.GetRootFolder(), name));
         }
 
         private List<string> InboxSubjects()
