@@ -3,9 +3,12 @@
 // buttons that call the add-in's callbacks by name, and Shutdown when the window closes.
 //
 // Usage:
-//   mono OutlookHost.exe <profile folder> [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>]
-//                        [--press <control id> | --folder <name> | --wait <seconds>]...
+//   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
+//                        [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...
 //
+//   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
+//              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
+//              "Store:<caption>" or "Item:<caption>" in the context menu of the open folder, the store or the selection
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
 //   --type     types the text into that control of a form of that type (true/false for a check box), before its
@@ -37,13 +40,14 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
             var steps = new List<KeyValuePair<string, string>>();
             string account = null;
             string file = null;
+            uint version = 16;
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--account")
@@ -58,13 +62,17 @@ namespace OutlookHost
                 {
                     file = args[i + 1];
                 }
+                else if (args[i] == "--outlook")
+                {
+                    version = uint.Parse(args[i + 1]);
+                }
                 else
                 {
                     steps.Add(new KeyValuePair<string, string>(args[i], args[i + 1]));
                 }
             }
 
-            Outlook.Application outlook = OutlookStandIn.CreateApplication(args[0]);
+            Outlook.Application outlook = OutlookStandIn.CreateApplication(args[0], version);
             if (account != null)
             {
                 OutlookStandIn.AddPop3Account(outlook, account, account, "Connector", "127.0.0.1", 5110, 5025);
@@ -123,10 +131,16 @@ namespace OutlookHost
         {
             m_addIn = new ThisAddIn(VstoStandIn.CreateFactory(), VstoStandIn.CreateServiceProvider(m_outlook));
             m_ribbon = VstoStandIn.Start(m_addIn);
-            if (m_ribbon == null)
+            if (m_ribbon != null)
             {
-                return;
+                ShowRibbon();
             }
+            m_stepStarted = DateTime.Now;
+            m_stepTimer.Enabled = m_steps.Count > 0;
+        }
+
+        private void ShowRibbon()
+        {
             XElement ui = XElement.Parse(m_ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
             string onLoad = (string)ui.Attribute("onLoad");
             if (onLoad != null)
@@ -141,8 +155,6 @@ namespace OutlookHost
                 m_panel.Controls.Add(button);
             }
             RefreshRibbon();
-            m_stepStarted = DateTime.Now;
-            m_stepTimer.Enabled = m_steps.Count > 0;
         }
 
         /// <summary>
@@ -188,25 +200,28 @@ namespace OutlookHost
         /// </summary>
         private object Context(XElement element)
         {
+            return element.Ancestors(c_ui + "contextMenu").Any() ? Context(Menu(element)) : m_outlook.ActiveExplorer();
+        }
+
+        private object Context(string menu)
+        {
             Outlook.Explorer explorer = m_outlook.ActiveExplorer();
-            if (element.Ancestors(c_ui + "contextMenu").Any())
+            switch (menu)
             {
-                switch (Menu(element))
-                {
-                    case "ContextMenuFolder":
-                        return explorer.CurrentFolder;
-                    case "ContextMenuStore":
-                        return m_outlook.Session.DefaultStore;
-                    default:
-                        if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
-                        {
-                            // right-clicking an item selects it
-                            OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
-                        }
-                        return explorer.Selection;
-                }
+                case "ContextMenuFolder":
+                case "Folder":
+                    return explorer.CurrentFolder;
+                case "ContextMenuStore":
+                case "Store":
+                    return m_outlook.Session.DefaultStore;
+                default:
+                    if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
+                    {
+                        // right-clicking an item selects it
+                        OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
+                    }
+                    return explorer.Selection;
             }
-            return explorer;
         }
 
         private object Call(XElement element, string callback)
@@ -269,6 +284,16 @@ namespace OutlookHost
                 }
                 done = folder != null || late;
             }
+            else if (step.Key == "--press" && m_ribbon == null)
+            {
+                done = PressCommandBarButton(step.Value);
+                if (!done && (DateTime.Now - m_stepStarted).TotalSeconds > 60)
+                {
+                    Console.WriteLine("not shown: " + step.Value);
+                    ExitCode = 1;
+                    done = true;
+                }
+            }
             else if (step.Key == "--press")
             {
                 Button button = m_buttons.Keys.FirstOrDefault(x => x.Name == step.Value);
@@ -286,6 +311,39 @@ namespace OutlookHost
                 m_stepStarted = DateTime.Now;
             }
             m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// Outlook without the ribbon: the button of that caption in the explorer's command bars, or, for
+        /// "Folder:", "Store:" or "Item:", in the context menu Outlook shows for the open folder, the store or the selection.
+        /// </summary>
+        private bool PressCommandBarButton(string name)
+        {
+            string[] menu = name.Split(new[] { ':' }, 2);
+            IEnumerable<CommandBar> bars = menu.Length == 2 ? new[] { OutlookStandIn.ShowContextMenu(m_outlook, Context(menu[0])) } : m_outlook.ActiveExplorer().CommandBars.Cast<CommandBar>();
+            CommandBarButton button = bars.SelectMany(x => Buttons(x.Controls)).FirstOrDefault(x => x.Caption == menu.Last() && x.Visible && x.Enabled);
+            if (button == null)
+            {
+                return false;
+            }
+            Console.WriteLine("press " + name);
+            button.Execute();
+            return true;
+        }
+
+        /// <summary>
+        /// The buttons of a command bar, those in its pop-ups included.
+        /// </summary>
+        public static IEnumerable<CommandBarButton> Buttons(CommandBarControls controls)
+        {
+            foreach (CommandBarControl control in controls)
+            {
+                IEnumerable<CommandBarButton> inner = control is CommandBarPopup popup ? Buttons(popup.Controls) : new[] { control as CommandBarButton };
+                foreach (CommandBarButton button in inner.Where(x => x != null))
+                {
+                    yield return button;
+                }
+            }
         }
 
         /// <summary>

@@ -6,6 +6,12 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public delegate void ApplicationEvents_11_QuitEventHandler();
 
+    public delegate void ApplicationEvents_11_ItemContextMenuDisplayEventHandler(Microsoft.Office.Core.CommandBar CommandBar, Selection Selection);
+
+    public delegate void ApplicationEvents_11_FolderContextMenuDisplayEventHandler(Microsoft.Office.Core.CommandBar CommandBar, MAPIFolder Folder);
+
+    public delegate void ApplicationEvents_11_StoreContextMenuDisplayEventHandler(Microsoft.Office.Core.CommandBar CommandBar, Store Store);
+
     public delegate void ExplorersEvents_NewExplorerEventHandler(Explorer Explorer);
 
     public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
@@ -44,6 +50,12 @@ namespace Microsoft.Office.Interop.Outlook
     public interface ApplicationEvents_11_Event
     {
         event ApplicationEvents_11_QuitEventHandler Quit;
+
+        event ApplicationEvents_11_ItemContextMenuDisplayEventHandler ItemContextMenuDisplay;
+
+        event ApplicationEvents_11_FolderContextMenuDisplayEventHandler FolderContextMenuDisplay;
+
+        event ApplicationEvents_11_StoreContextMenuDisplayEventHandler StoreContextMenuDisplay;
     }
 
     public interface Application : _Application, ApplicationEvents_11_Event

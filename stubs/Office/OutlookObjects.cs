@@ -17,10 +17,12 @@ namespace OfficeStandIn.Outlook
         private readonly StandInInspectors m_inspectors = new StandInInspectors();
         private readonly StandInTimeZones m_timeZones = new StandInTimeZones();
         private readonly Dictionary<OlNavigationModuleType, List<NavigationGroupData>> m_navigationGroups = new Dictionary<OlNavigationModuleType, List<NavigationGroupData>>();
+        private readonly uint m_version;
         private ApplicationEvents_11_QuitEventHandler m_quit;
 
-        public StandInApplication(string profileFolder)
+        public StandInApplication(string profileFolder, uint version)
         {
+            m_version = version;
             m_session = new MapiSession(profileFolder);
             if (!string.IsNullOrEmpty(profileFolder))
             {
@@ -72,7 +74,7 @@ namespace OfficeStandIn.Outlook
 
         public string Version
         {
-            get { return "16.0.0.0"; }
+            get { return m_version + ".0.0.0"; }
         }
 
         public Explorers Explorers
@@ -90,10 +92,42 @@ namespace OfficeStandIn.Outlook
             get { return m_timeZones; }
         }
 
+        public uint MajorVersion
+        {
+            get { return m_version; }
+        }
+
         event ApplicationEvents_11_QuitEventHandler ApplicationEvents_11_Event.Quit
         {
             add { m_quit += value; }
             remove { m_quit -= value; }
+        }
+
+        public event ApplicationEvents_11_ItemContextMenuDisplayEventHandler ItemContextMenuDisplay;
+
+        public event ApplicationEvents_11_FolderContextMenuDisplayEventHandler FolderContextMenuDisplay;
+
+        public event ApplicationEvents_11_StoreContextMenuDisplayEventHandler StoreContextMenuDisplay;
+
+        /// <summary>
+        /// A new context menu for the selection, folder or store, after the add-ins have added their buttons to it.
+        /// </summary>
+        internal Microsoft.Office.Core.CommandBar ShowContextMenu(object context)
+        {
+            var menu = new OfficeStandIn.Office.StandInCommandBar("Context Menu");
+            if (context is Selection selection)
+            {
+                ItemContextMenuDisplay?.Invoke(menu, selection);
+            }
+            else if (context is MAPIFolder folder)
+            {
+                FolderContextMenuDisplay?.Invoke(menu, folder);
+            }
+            else if (context is Store store)
+            {
+                StoreContextMenuDisplay?.Invoke(menu, store);
+            }
+            return menu;
         }
 
         public Explorer ActiveExplorer()

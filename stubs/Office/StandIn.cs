@@ -22,10 +22,11 @@ namespace OfficeStandIn
         /// PstPath) by Application.Quit() or SaveProfile, and loaded from there when the file exists. A null or empty
         /// folder gives a profile "Outlook" that is never saved. One explorer shows the Inbox.
         /// Application.Session.MAPIOBJECT attaches Redemption's stand-in RDOSession to the same store.
+        /// The major version is the one VSTO reports to the add-in (14 is Outlook 2010, 16 Outlook 2016 and later).
         /// </summary>
-        public static Application CreateApplication(string profileFolder)
+        public static Application CreateApplication(string profileFolder, uint version = 16)
         {
-            return new StandInApplication(profileFolder);
+            return new StandInApplication(profileFolder, version);
         }
 
         /// <summary>
@@ -119,6 +120,15 @@ namespace OfficeStandIn
         public static void CloseInspector(Application application, Inspector inspector)
         {
             App(application).InspectorList.Close((StandInInspector)inspector);
+        }
+
+        /// <summary>
+        /// The user right-clicks a selection, folder or store: Outlook raises ItemContextMenuDisplay,
+        /// FolderContextMenuDisplay or StoreContextMenuDisplay with a new menu, which it then shows.
+        /// </summary>
+        public static Microsoft.Office.Core.CommandBar ShowContextMenu(Application application, object context)
+        {
+            return App(application).ShowContextMenu(context);
         }
 
         /// <summary>

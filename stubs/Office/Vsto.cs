@@ -441,6 +441,10 @@ namespace OfficeStandIn.Vsto
         public StandInHostItemProvider(object application)
         {
             m_application = application;
+            if (application is OfficeStandIn.Outlook.StandInApplication standIn)
+            {
+                _officeVersion = standIn.MajorVersion;
+            }
         }
 
         public object GetHostObject(Type primaryType, string primaryCookie)

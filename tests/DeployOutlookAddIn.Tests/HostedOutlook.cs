@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,6 +26,14 @@ namespace DeployOutlookAddIn.Tests
         private bool m_shutDown;
 
         public HostedOutlook(string profileFolder, string accountEmail, params string[] answers)
+            : this(16, profileFolder, accountEmail, answers)
+        {
+        }
+
+        /// <summary>
+        /// As an Outlook of that major version: before 15 the add-in has command bars and context menus, no ribbon.
+        /// </summary>
+        public HostedOutlook(uint outlookVersion, string profileFolder, string accountEmail, params string[] answers)
         {
             m_answers = answers;
             Exception error = null;
@@ -38,13 +47,21 @@ namespace DeployOutlookAddIn.Tests
                     var timer = new System.Windows.Forms.Timer { Interval = 200 };
                     timer.Tick += (s, e) => AnswerDialogs();
                     timer.Start();
-                    Outlook = OutlookStandIn.CreateApplication(profileFolder);
+                    // as in a new Outlook process: VSTO's Globals hold no add-in yet
+                    foreach (FieldInfo field in typeof(ThisAddIn).Assembly.GetType("DeployOutlookAddIn.Globals").GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                    {
+                        field.SetValue(null, null);
+                    }
+                    Outlook = OutlookStandIn.CreateApplication(profileFolder, outlookVersion);
                     OutlookStandIn.AddPop3Account(Outlook, accountEmail, accountEmail, "Connector", "127.0.0.1", 5110, 5025);
                     AddIn = new ThisAddIn(VstoStandIn.CreateFactory(), VstoStandIn.CreateServiceProvider(Outlook));
                     Ribbon = VstoStandIn.Start(AddIn);
-                    CustomUI = Ribbon.GetCustomUI("Microsoft.Outlook.Explorer");
-                    string onLoad = Regex.Match(CustomUI, "onLoad=\"([^\"]+)\"").Groups[1].Value;
-                    Ribbon.GetType().GetMethod(onLoad, new[] { typeof(IRibbonUI) }).Invoke(Ribbon, new object[] { OutlookStandIn.CreateRibbonUI(() => { }) });
+                    if (Ribbon != null)
+                    {
+                        CustomUI = Ribbon.GetCustomUI("Microsoft.Outlook.Explorer");
+                        string onLoad = Regex.Match(CustomUI, "onLoad=\"([^\"]+)\"").Groups[1].Value;
+                        Ribbon.GetType().GetMethod(onLoad, new[] { typeof(IRibbonUI) }).Invoke(Ribbon, new object[] { OutlookStandIn.CreateRibbonUI(() => { }) });
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -200,6 +200,67 @@ namespace DeployOutlookAddIn.Tests
                 "--click", "FormUpdateAvailable.btnRemindLater", "--folder", "Files");
         }
 
+        [Fact]
+        public void WithoutTheRibbonGuiCommandBarsAndContextMenusRunTheCommands()
+        {
+            // Outlook 2010: the add-in has no ribbon, its buttons are on a toolbar and in Outlook's context menus
+            m_host = new HostedOutlook(14, Path.Combine(m_root, "anna"), GroupwareServerFixture.Email,
+                                       "FormLicenseDialog.btnLicenseCancel", "FormLicenseExpired.btnOk", "FormUpdateAvailable.btnRemindLater");
+            Assert.Null(m_host.Ribbon);
+            Assert.True(WaitFor(() => ServerFolders.All(StoreFolderNames().Contains), 60), "store folders: " + string.Join(", ", StoreFolderNames()));
+
+            // the toolbar's Synchronize brings a new mail into the open inbox
+            using (var smtp = new SmtpClient("127.0.0.1", m_server.SmtpPort))
+            {
+                smtp.Send(GroupwareServerFixture.OtherEmail, GroupwareServerFixture.Email, "Hello from Bob", "Hi Anna.");
+            }
+            Press(null, "Synchronize");
+            Assert.True(WaitFor(() => InboxSubjects().Contains("Hello from Bob"), 30), "inbox: " + string.Join(", ", InboxSubjects()));
+
+            // the inbox's context menu has the folder commands, not those of a contacts folder
+            Outlook.MAPIFolder inbox = FindFolder("Inbox");
+            List<string> captions = m_host.Invoke(() => OutlookHost.HostWindow.Buttons(OfficeStandIn.OutlookStandIn.ShowContextMenu(m_host.Outlook, inbox).Controls).Select(x => x.Caption).ToList());
+            Assert.Contains("Folder access rights", captions);
+            Assert.DoesNotContain("Show in address book", captions);
+
+            // the store's Synchronize synchronises every automatically synchronised folder: with the contacts open, a new mail reaches the inbox
+            Outlook.MAPIFolder contacts = FindFolder("Contacts");
+            m_host.Invoke(() => OfficeStandIn.OutlookStandIn.SwitchFolder(m_host.Outlook.ActiveExplorer(), contacts));
+            using (var smtp = new SmtpClient("127.0.0.1", m_server.SmtpPort))
+            {
+                smtp.Send(GroupwareServerFixture.OtherEmail, GroupwareServerFixture.Email, "Second from Bob", "Hi again.");
+            }
+            Press(m_host.Invoke(() => m_host.Outlook.Session.DefaultStore), "Synchronize");
+            Assert.True(WaitFor(() => InboxSubjects().Contains("Second from Bob"), 30), "inbox: " + string.Join(", ", InboxSubjects()));
+
+            // Download again on the mail: the copy changed in Outlook is replaced by the server's
+            Outlook.Selection selection = m_host.Invoke(() =>
+            {
+                Outlook.MailItem mail = inbox.Items.OfType<Outlook.MailItem>().First(x => x.Subject == "Hello from Bob");
+                mail.Body = "changed in Outlook";
+                mail.Save();
+                OfficeStandIn.OutlookStandIn.SwitchFolder(m_host.Outlook.ActiveExplorer(), inbox);
+                OfficeStandIn.OutlookStandIn.Select(m_host.Outlook.ActiveExplorer(), mail);
+                return m_host.Outlook.ActiveExplorer().Selection;
+            });
+            Press(selection, "Download again");
+            Assert.True(WaitFor(() => m_host.Invoke(() => inbox.Items.OfType<Outlook.MailItem>().Any(x => x.Subject == "Hello from Bob" && x.Body.Contains("Hi Anna."))), 30), "the mail was not downloaded again");
+        }
+
+        /// <summary>
+        /// Clicks the button of that caption in the context menu Outlook shows for the context, or without one on the explorer's command bars.
+        /// </summary>
+        private void Press(object context, string caption)
+        {
+            m_host.Invoke(() =>
+            {
+                IEnumerable<Microsoft.Office.Core.CommandBar> bars = context == null ? m_host.Outlook.ActiveExplorer().CommandBars.Cast<Microsoft.Office.Core.CommandBar>()
+                    : new[] { OfficeStandIn.OutlookStandIn.ShowContextMenu(m_host.Outlook, context) };
+                bars.SelectMany(x => OutlookHost.HostWindow.Buttons(x.Controls)).First(x => x.Caption == caption).Execute();
+                return true;
+            });
+        }
+
         /// <summary>
         /// Runs the OutlookHost example on a profile folder; it must end with exit code 0 (each step done).
         /// </summary>

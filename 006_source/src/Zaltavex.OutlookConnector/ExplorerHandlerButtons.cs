@@ -252,12 +252,12 @@ namespace DeployOutlookAddIn
             return button;
         }
 
-        private void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler)
+        internal static void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler)
         {
             SetupCommandBarPopupButton(button, faceId, beginGroup, caption, handler, null);
         }
 
-        private void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler, string iconName)
+        internal static void SetupCommandBarPopupButton(Office.CommandBarButton button, int faceId, bool beginGroup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler, string iconName)
         {
             button.Style = Office.MsoButtonStyle.msoButtonIconAndCaption;
             button.Caption = caption;

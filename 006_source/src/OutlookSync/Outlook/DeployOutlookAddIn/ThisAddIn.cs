@@ -1259,6 +1259,96 @@ namespace DeployOutlookAddIn
         {
             ActionItemToCopy();
         }
+        private Microsoft.Office.Core.CommandBarButton AddContextButton(Microsoft.Office.Core.CommandBar commandBar, string textId, bool beginGroup, Microsoft.Office.Core._CommandBarButtonEvents_ClickEventHandler handler)
+        {
+            var button = (Microsoft.Office.Core.CommandBarButton)commandBar.Controls.Add(Microsoft.Office.Core.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            ExplorerHandlerButtons.SetupCommandBarPopupButton(button, 0, beginGroup, Localizer.Instance.GetText(textId), handler);
+            return button;
+        }
+        private void OnApplicationItemContextMenuDisplay(Microsoft.Office.Core.CommandBar commandBar, Outlook.Selection selection)
+        {
+            try
+            {
+                var explorer = Application.ActiveExplorer();
+                if (CurrentFolderIsOurs(explorer))
+                {
+                    SetLastPopupFolder(explorer);
+                    SetLastSelection(selection);
+                    m_btnContextMoveToFolder = AddContextButton(commandBar, "RIBBON_CONTEXT_MOVE_TO", true, RequestMoveItems);
+                    m_btnContextCopyToFolder = AddContextButton(commandBar, "RIBBON_CONTEXT_COPY_TO", false, OnItemToCopyContextClick);
+                    if (selection.Count == 1 && CurrentFolderIsContactsFolder(explorer))
+                    {
+                        m_btnContextCallContact = AddContextButton(commandBar, "RIBBON_CONTEXT_CALL_CONTACT", false, RequestCallContact);
+                    }
+                    if (explorer.CurrentFolder.DefaultItemType == Outlook.OlItemType.olMailItem)
+                    {
+                        m_btnContextRedownload = AddContextButton(commandBar, "RIBBON_CONTEXT_REDOWNLOAD", false, RequestRedownloadItems);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to add the item context menu buttons", ex);
+            }
+        }
+        private void OnApplicationFolderContextMenuDisplay(Microsoft.Office.Core.CommandBar commandBar, Outlook.MAPIFolder mapiFolder)
+        {
+            try
+            {
+                Folder folder;
+                if (FolderIsOurs(mapiFolder))
+                {
+                    SetLastPopupFolder(mapiFolder.EntryID);
+                    if ((folder = GetFolderFromEntryId(mapiFolder.EntryID)) != null)
+                    {
+                        if (!(folder.IsDefault && (folder.DefaultFolderType == DefaultFolderType.Unread || folder.DefaultFolderType == DefaultFolderType.SearchFolder || folder.DefaultFolderType == DefaultFolderType.Group)))
+                        {
+                            m_btnContextSynchronize = AddContextButton(commandBar, "RIBBON_SYNCHRONIZE", true, OnBtnContextSynchronizationClick);
+                            m_btnContextFullSync = AddContextButton(commandBar, "RIBBON_RESYNCHRONIZE", false, OnBtnContextFullSyncClick);
+                            m_btnContextFolderSync = AddContextButton(commandBar, "RIBBON_FOLDER_SYNC", false, OnBtnContextFolderSyncClick);
+                            m_btnContextFolderRights = AddContextButton(commandBar, "RIBBON_CONTEXT_FOLDER_ACCESS_RIGHTS", false, OnBtnContextFolderRightsClick);
+                            m_btnContextClearIgnoreList = AddContextButton(commandBar, "RIBBON_CONTEXT_CLEAR_IGNORE_LIST", false, OnBtnClearIgnoreListClick);
+                        }
+                        if (FolderCanAddFile())
+                        {
+                            m_btnContextAddFile = AddContextButton(commandBar, "RIBBON_CONTEXT_ADD_FILE", false, OnBtnContextAddFileClick);
+                        }
+                        if (folder.DefaultFolderType == DefaultFolderType.Contacts)
+                        {
+                            m_btnContextFolderShowInSuggestions = AddContextButton(commandBar, "RIBBON_CONTEXT_FOLDER_IN_SUGGESTIONS", false, OnBtnContextShowInSuggestions);
+                        }
+                        if (folder.ShareType == ShareType.Subscribe && !folder.IsLinkFolder)
+                        {
+                            m_btnContextFolderUnsubscribe = AddContextButton(commandBar, "RIBBON_CONTEXT_REMOVE_SHARED_ACCOUNT", false, OnBtnContextFolderUnsubscribeClick);
+                        }
+                        else if (folder.ShareType == ShareType.Subscribe && ConnectorSettings.Instance.CommandSubscribeAllowed)
+                        {
+                            m_btnContextFolderUnsubscribe = AddContextButton(commandBar, "RIBBON_CONTEXT_REMOVE_SHARED_FOLDER", false, OnBtnContextFolderUnsubscribeFolderClick);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to add the folder context menu buttons", ex);
+            }
+        }
+        private void OnApplicationStoreContextMenuDisplay(Microsoft.Office.Core.CommandBar commandBar, Outlook.Store store)
+        {
+            try
+            {
+                if (StoreIsOurs(store))
+                {
+                    m_btnContextAllItemSync = AddContextButton(commandBar, "RIBBON_SYNCHRONIZE", true, OnBtnContextAllItemSyncClick);
+                    m_btnContextAddShared = AddContextButton(commandBar, "RIBBON_CONTEXT_ADD_SHARED_ACCOUNT", false, OnBtnContextAddSharedClick);
+                    m_btnContextMainFolderRights = AddContextButton(commandBar, "RIBBON_CONTEXT_ACCOUNT_ACCESS_RIGHTS", false, OnBtnContextAccountRightsClick);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError("Unable to add the store context menu buttons", ex);
+            }
+        }
 
         #endregion
         #region IControllerInterface
@@ -1352,6 +1442,13 @@ namespace DeployOutlookAddIn
                     m_rdoStore.OnFolderDeleted += new IRDOStoreEvents_OnFolderDeletedEventHandler(OnRdoStoreOnFolderDeleted);
 
                     InstallFolderHandlers();
+
+                    if (!ConnectorSettings.Instance.IsRibbonGui)
+                    {
+                        ((Outlook.ApplicationEvents_11_Event)Application).ItemContextMenuDisplay += new Outlook.ApplicationEvents_11_ItemContextMenuDisplayEventHandler(OnApplicationItemContextMenuDisplay);
+                        ((Outlook.ApplicationEvents_11_Event)Application).FolderContextMenuDisplay += new Outlook.ApplicationEvents_11_FolderContextMenuDisplayEventHandler(OnApplicationFolderContextMenuDisplay);
+                        ((Outlook.ApplicationEvents_11_Event)Application).StoreContextMenuDisplay += new Outlook.ApplicationEvents_11_StoreContextMenuDisplayEventHandler(OnApplicationStoreContextMenuDisplay);
+                    }
                 }
                 DoLog(LogLevel.DebugLevel, "InstallHandlers END");
             }
@@ -1367,6 +1464,9 @@ namespace DeployOutlookAddIn
                 if (Application != null)
                 {
                     ((Outlook.ApplicationEvents_11_Event)Application).Quit -= new Outlook.ApplicationEvents_11_QuitEventHandler(OnApplicationQuit);
+                    ((Outlook.ApplicationEvents_11_Event)Application).ItemContextMenuDisplay -= new Outlook.ApplicationEvents_11_ItemContextMenuDisplayEventHandler(OnApplicationItemContextMenuDisplay);
+                    ((Outlook.ApplicationEvents_11_Event)Application).FolderContextMenuDisplay -= new Outlook.ApplicationEvents_11_FolderContextMenuDisplayEventHandler(OnApplicationFolderContextMenuDisplay);
+                    ((Outlook.ApplicationEvents_11_Event)Application).StoreContextMenuDisplay -= new Outlook.ApplicationEvents_11_StoreContextMenuDisplayEventHandler(OnApplicationStoreContextMenuDisplay);
                 }
                 if (m_explorers != null)
                 {
