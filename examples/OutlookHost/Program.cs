@@ -320,8 +320,7 @@ namespace OutlookHost
         private bool PressCommandBarButton(string name)
         {
             string[] menu = name.Split(new[] { ':' }, 2);
-            IEnumerable<CommandBar> bars = menu.Length == 2 ? new[] { OutlookStandIn.ShowContextMenu(m_outlook, Context(menu[0])) } : m_outlook.ActiveExplorer().CommandBars.Cast<CommandBar>();
-            CommandBarButton button = bars.SelectMany(x => Buttons(x.Controls)).FirstOrDefault(x => x.Caption == menu.Last() && x.Visible && x.Enabled);
+            CommandBarButton button = FindButton(m_outlook, menu.Length == 2 ? Context(menu[0]) : null, menu.Last());
             if (button == null)
             {
                 return false;
@@ -329,6 +328,16 @@ namespace OutlookHost
             Console.WriteLine("press " + name);
             button.Execute();
             return true;
+        }
+
+        /// <summary>
+        /// The shown and enabled button of that caption in the context menu Outlook shows for the context (a selection,
+        /// folder or store), or without a context on the explorer's command bars; null when there is none.
+        /// </summary>
+        public static CommandBarButton FindButton(Outlook.Application outlook, object context, string caption)
+        {
+            IEnumerable<CommandBar> bars = context != null ? new[] { OutlookStandIn.ShowContextMenu(outlook, context) } : outlook.ActiveExplorer().CommandBars.Cast<CommandBar>();
+            return bars.SelectMany(x => Buttons(x.Controls)).FirstOrDefault(x => x.Caption == caption && x.Visible && x.Enabled);
         }
 
         /// <summary>

@@ -254,9 +254,7 @@ namespace DeployOutlookAddIn.Tests
         {
             m_host.Invoke(() =>
             {
-                IEnumerable<Microsoft.Office.Core.CommandBar> bars = context == null ? m_host.Outlook.ActiveExplorer().CommandBars.Cast<Microsoft.Office.Core.CommandBar>()
-                    : new[] { OfficeStandIn.OutlookStandIn.ShowContextMenu(m_host.Outlook, context) };
-                bars.SelectMany(x => OutlookHost.HostWindow.Buttons(x.Controls)).First(x => x.Caption == caption).Execute();
+                OutlookHost.HostWindow.FindButton(m_host.Outlook, context, caption).Execute();
                 return true;
             });
         }
