@@ -574,6 +574,28 @@ namespace OfficeStandIn.Mapi
         }
 
         /// <summary>
+        /// The user property of that name (names compare without case, as in Outlook), or null.
+        /// </summary>
+        public MapiUserProperty FindUserProperty(string name)
+        {
+            return m_userProperties.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// UserProperties.Add: the existing property of that name, else a new one of the type with its default value.
+        /// </summary>
+        public MapiUserProperty AddUserProperty(string name, int type)
+        {
+            var property = FindUserProperty(name);
+            if (property == null)
+            {
+                property = new MapiUserProperty { Name = name, Type = type, Value = MapiUserProperty.DefaultValue(type) };
+                m_userProperties.Add(property);
+            }
+            return property;
+        }
+
+        /// <summary>
         /// Distribution list members.
         /// </summary>
         public List<MapiAddressEntry> Members

@@ -775,18 +775,12 @@ namespace OfficeStandIn.Outlook
 
         public UserProperty Add(string Name, OlUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null)
         {
-            var property = m_message.UserProperties.Find(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
-            if (property == null)
-            {
-                property = new MapiUserProperty { Name = Name, Type = (int)Type, Value = MapiUserProperty.DefaultValue((int)Type) };
-                m_message.UserProperties.Add(property);
-            }
-            return new StandInUserProperty(property);
+            return new StandInUserProperty(m_message.AddUserProperty(Name, (int)Type));
         }
 
         public UserProperty Find(string Name, object Custom = null)
         {
-            var property = m_message.UserProperties.Find(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
+            var property = m_message.FindUserProperty(Name);
             return property == null ? null : new StandInUserProperty(property);
         }
 

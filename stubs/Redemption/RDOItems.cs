@@ -1426,18 +1426,12 @@ namespace RedemptionStandIn
 
         public RDOUserProperty Add(string Name, rdoUserPropertyType Type, object AddToFolderFields = null, object DisplayFormat = null)
         {
-            var property = m_message.UserProperties.Find(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
-            if (property == null)
-            {
-                property = new MapiUserProperty { Name = Name, Type = (int)Type, Value = MapiUserProperty.DefaultValue((int)Type) };
-                m_message.UserProperties.Add(property);
-            }
-            return new RdoUserProperty(property);
+            return new RdoUserProperty(m_message.AddUserProperty(Name, (int)Type));
         }
 
         public RDOUserProperty Find(string Name, object Custom = null)
         {
-            var property = m_message.UserProperties.Find(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
+            var property = m_message.FindUserProperty(Name);
             return property == null ? null : new RdoUserProperty(property);
         }
 
