@@ -14,13 +14,11 @@ namespace Zaltavex.OutlookConnectorAddIn.Sessions
         private const string c_tempFolderName = "ZaltaVex Outlook Sync Temporary";
 
         private static readonly object m_locker = new object();
-        private static Database m_database;
 
         public static void Initialize(Outlook.Application application, Database database)
         {
             lock (m_locker)
             {
-                m_database = database;
                 RootObjectsManagerOOM.Instance.Database = database;
             }
 
@@ -38,7 +36,8 @@ namespace Zaltavex.OutlookConnectorAddIn.Sessions
         {
             lock (m_locker)
             {
-                string folderId = m_database.GetTempFolderId();
+                Database database = RootObjectsManagerOOM.Instance.Database;
+                string folderId = database.GetTempFolderId();
                 RDOFolder folder = string.IsNullOrEmpty(folderId) ? null : FolderManager.GetFolderFromID(folderId);
 
                 if (folder == null)
@@ -46,7 +45,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Sessions
                     folder = RootObjectsManagerOOM.Instance.FolderManager.CreateHiddenFolder(c_tempFolderName);
                     if (folder != null)
                     {
-                        m_database.UpdateTempFolderId(folder.EntryID);
+                        database.UpdateTempFolderId(folder.EntryID);
                         Logger.Instance.WriteLog(LogLevel.Info, string.Format("Temporary folder created: {0}", folder.EntryID));
                     }
                     else

@@ -22,7 +22,6 @@ namespace DeployOutlookAddIn.Forms
         #region Fields
 
         private readonly List<SynchronizationEvent> m_progresses = new List<SynchronizationEvent>();
-        private readonly Dictionary<string, FolderIgnoreListContent> m_ignoreList = new Dictionary<string, FolderIgnoreListContent>();
 
         private IContainer components = null;
         private TableLayoutPanel tableLayoutPanel1;
@@ -156,7 +155,6 @@ namespace DeployOutlookAddIn.Forms
             }
 
             string key = GetIgnoreListKey(content);
-            m_ignoreList[key] = content;
 
             ListViewItem item = lvIgnoreList.Items[key];
             if (item == null)
@@ -187,7 +185,7 @@ namespace DeployOutlookAddIn.Forms
                 return;
             }
 
-            if (folderEntryId != null && m_ignoreList.Remove(folderEntryId))
+            if (folderEntryId != null)
             {
                 lvIgnoreList.Items.RemoveByKey(folderEntryId);
             }

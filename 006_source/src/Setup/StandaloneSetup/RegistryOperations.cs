@@ -28,6 +28,8 @@ namespace Setup.Core
         private const string ProductKey = "ZaltaVex Outlook Sync";
         private const string OutlookAddInsKey = @"Software\Microsoft\Office\Outlook\Addins";
         private const string AddInName = "DeployOutlookAddIn";
+        private const string ProductUninstallKey = UninstallKey + @"\" + ProductKey;
+        private const string AddInKey = OutlookAddInsKey + @"\" + AddInName;
 
         /// <summary>
         /// Values the setup registers for the installed product; the installer supplies them
@@ -82,10 +84,10 @@ namespace Setup.Core
         {
             foreach (Location location in new[] { Location.CurrentUser, Location.LocalMachine })
             {
-                foreach (RegistryView view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
+                foreach (bool x64 in new[] { true, false })
                 {
-                    using (RegistryKey hive = RegistryKey.OpenBaseKey(location == Location.CurrentUser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine, view))
-                    using (RegistryKey key = hive.OpenSubKey(String.Format(@"{0}\{1}", UninstallKey, ProductKey), false))
+                    using (RegistryKey hive = OpenHive(location, x64))
+                    using (RegistryKey key = hive.OpenSubKey(ProductUninstallKey, false))
                     {
                         if (key != null && !String.IsNullOrEmpty(key.GetValue("InstallLocation") as string))
                         {
@@ -119,7 +121,7 @@ namespace Setup.Core
         {
             RegistryInformation values = InstallerValues();
             using (RegistryKey hive = OpenHive(location, x64))
-            using (RegistryKey key = hive.CreateSubKey(String.Format(@"{0}\{1}", UninstallKey, ProductKey)))
+            using (RegistryKey key = hive.CreateSubKey(ProductUninstallKey))
             {
                 key.SetValue("DisplayName", values.DisplayName ?? ProductKey);
                 key.SetValue("HelpLink", values.HelpLink ?? String.Empty);
@@ -138,13 +140,7 @@ namespace Setup.Core
 
         public static void DeregisterInstaller(Location location)
         {
-            foreach (bool x64 in new[] { true, false })
-            {
-                using (RegistryKey hive = OpenHive(location, x64))
-                {
-                    hive.DeleteSubKeyTree(String.Format(@"{0}\{1}", UninstallKey, ProductKey), false);
-                }
-            }
+            DeleteKeyInBothViews(location, ProductUninstallKey);
         }
 
         /// <summary>
@@ -209,7 +205,7 @@ namespace Setup.Core
             }
 
             using (RegistryKey hive = OpenHive(location, IsX64Platform(values.InstalledPlatform)))
-            using (RegistryKey key = hive.CreateSubKey(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName)))
+            using (RegistryKey key = hive.CreateSubKey(AddInKey))
             {
                 if (key == null)
                 {
@@ -225,13 +221,7 @@ namespace Setup.Core
 
         public static void DeregisterOutlookAddIn(Location location)
         {
-            foreach (bool x64 in new[] { true, false })
-            {
-                using (RegistryKey hive = OpenHive(location, x64))
-                {
-                    hive.DeleteSubKeyTree(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName), false);
-                }
-            }
+            DeleteKeyInBothViews(location, AddInKey);
         }
 
         /// <summary>
@@ -244,7 +234,7 @@ namespace Setup.Core
                 foreach (Location location in new[] { Location.LocalMachine, Location.CurrentUser })
                 {
                     using (RegistryKey hive = OpenHive(location, x64))
-                    using (RegistryKey key = hive.OpenSubKey(String.Format(@"{0}\{1}", OutlookAddInsKey, AddInName), true))
+                    using (RegistryKey key = hive.OpenSubKey(AddInKey, true))
                     {
                         if (key != null)
                         {
@@ -369,6 +359,17 @@ namespace Setup.Core
         {
             return RegistryKey.OpenBaseKey(location == Location.CurrentUser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine,
                 x64 ? RegistryView.Registry64 : RegistryView.Registry32);
+        }
+
+        private static void DeleteKeyInBothViews(Location location, string subKey)
+        {
+            foreach (bool x64 in new[] { true, false })
+            {
+                using (RegistryKey hive = OpenHive(location, x64))
+                {
+                    hive.DeleteSubKeyTree(subKey, false);
+                }
+            }
         }
 
         private static bool IsX64Platform(string installedPlatform)

@@ -15,7 +15,6 @@ namespace Zaltavex.GarviTra.Other
         private const int c_checkPeriod = 1000;
 
         private readonly int m_expiration;
-        private readonly Dictionary<ExpirableItem, bool> m_dictionary;
         private readonly List<KeyValuePair<ExpirableItem, DateTime>> m_list;
         private readonly object m_locker = new object();
         private Timer m_timer;
@@ -26,7 +25,6 @@ namespace Zaltavex.GarviTra.Other
         public ExpirableDictionaryWithSearch(int expiration)
         {
             m_expiration = expiration;
-            m_dictionary = new Dictionary<ExpirableItem, bool>();
             m_list = new List<KeyValuePair<ExpirableItem, DateTime>>();
             m_timer = new Timer(OnTimer, null, c_checkPeriod, c_checkPeriod);
         }
@@ -35,11 +33,7 @@ namespace Zaltavex.GarviTra.Other
         {
             lock (m_locker)
             {
-                if (!m_dictionary.ContainsKey(key))
-                {
-                    m_list.Add(new KeyValuePair<ExpirableItem, DateTime>(key, DateTime.Now));
-                    m_dictionary.Add(key, value);
-                }
+                m_list.Add(new KeyValuePair<ExpirableItem, DateTime>(key, DateTime.Now));
             }
         }
 
@@ -62,7 +56,7 @@ namespace Zaltavex.GarviTra.Other
         {
             lock (m_locker)
             {
-                return m_dictionary.Count == 0;
+                return m_list.Count == 0;
             }
         }
 
@@ -84,7 +78,6 @@ namespace Zaltavex.GarviTra.Other
                 for (int i = 0; i < removeCount; i++)
                 {
                     expired.Add(m_list[i].Key);
-                    m_dictionary.Remove(m_list[i].Key);
                 }
                 m_list.RemoveRange(0, removeCount);
             }
@@ -121,7 +114,6 @@ namespace Zaltavex.GarviTra.Other
                     m_timer.Dispose();
                     m_timer = null;
                 }
-                m_dictionary.Clear();
                 m_list.Clear();
             }
         }

@@ -1280,7 +1280,7 @@ namespace DeployOutlookAddIn
                     {
                         m_btnContextCallContact = AddContextButton(commandBar, "RIBBON_CONTEXT_CALL_CONTACT", false, RequestCallContact);
                     }
-                    if (explorer.CurrentFolder.DefaultItemType == Outlook.OlItemType.olMailItem)
+                    if (CurrentFolderIsMailFolder(explorer))
                     {
                         m_btnContextRedownload = AddContextButton(commandBar, "RIBBON_CONTEXT_REDOWNLOAD", false, RequestRedownloadItems);
                     }
