@@ -127,8 +127,8 @@ namespace Zaltavex.Stubs.GroupwareServer
             }
             lock (m_store.Sync)
             {
-                Account account = m_store.Find(owner);
-                if (account == null || !string.Equals(account.Email, owner, StringComparison.OrdinalIgnoreCase))
+                Account account = m_store.FindByEmail(owner);
+                if (account == null)
                 {
                     Respond(conn, 404, "text/plain", Encoding.UTF8.GetBytes("No such user\n"), head, null);
                     return;
@@ -140,12 +140,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                     return;
                 }
                 string entry = "~" + account.Email + (local.Length > 0 ? "/" + local : string.Empty);
-                user.Subscriptions.RemoveAll(s => string.Equals(s, entry, StringComparison.OrdinalIgnoreCase));
-                if (method == "subscribe")
-                {
-                    user.Subscriptions.Add(entry);
-                }
-                m_store.Save(user);
+                m_store.Subscribe(user, entry, method == "subscribe");
             }
             Respond(conn, 200, "text/plain", Encoding.UTF8.GetBytes("OK\n"), head, null);
         }

@@ -577,11 +577,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             }
             if (owner != m_user)
             {
-                MailFolder parent = null;
-                for (string name = ParentOf(local); name != null && parent == null; name = ParentOf(name))
-                {
-                    parent = owner.FindFolder(name);
-                }
+                MailFolder parent = m_store.Ancestor(owner, local);
                 if (parent == null || !m_store.Can(m_user, parent, 'k'))
                 {
                     No(tag, "[NOPERM] Permission denied");
@@ -667,7 +663,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             {
                 f.Name = newLocal + f.Name.Substring(oldName.Length);
             }
-            string parent = ParentOf(newLocal);
+            string parent = MailFolder.ParentOf(newLocal);
             if (parent != null && owner.FindFolder(parent) == null)
             {
                 m_store.CreateFolder(owner, parent, string.Empty);
@@ -700,12 +696,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             {
                 entry = Account.NormalizeName(path);
             }
-            m_user.Subscriptions.RemoveAll(s => string.Equals(s, entry, StringComparison.OrdinalIgnoreCase));
-            if (subscribe)
-            {
-                m_user.Subscriptions.Add(entry);
-            }
-            m_store.Save(m_user);
+            m_store.Subscribe(m_user, entry, subscribe);
             Ok(tag, (subscribe ? "SUBSCRIBE" : "UNSUBSCRIBE") + " completed");
         }
 
@@ -817,7 +808,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 SortedSet<string> names = new SortedSet<string>(StringComparer.Ordinal);
                 foreach (MailFolder f in visible)
                 {
-                    for (string name = f.Name; name != null; name = ParentOf(name))
+                    for (string name = f.Name; name != null; name = MailFolder.ParentOf(name))
                     {
                         names.Add(name);
                     }
@@ -1066,11 +1057,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 }
             }
             SyncView();
-            List<KeyValuePair<long, long>> ranges = ImapParser.ParseSet(set, byUid ? (m_view.Count > 0 ? m_view[m_view.Count - 1] : 0) : m_view.Count);
-            if (ranges == null)
-            {
-                throw new ArgumentException("Invalid sequence set");
-            }
+            List<KeyValuePair<long, long>> ranges = ParseViewSet(set, byUid);
             if (vanished && changedSince > 0)
             {
                 List<long> gone = m_selected.Gone.Where(g => g.Value > changedSince && (!byUid || ImapParser.InSet(ranges, g.Key))).Select(g => g.Key).Distinct().ToList();
@@ -1403,11 +1390,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 return;
             }
             SyncView();
-            List<KeyValuePair<long, long>> ranges = ImapParser.ParseSet(set, byUid ? (m_view.Count > 0 ? m_view[m_view.Count - 1] : 0) : m_view.Count);
-            if (ranges == null)
-            {
-                throw new ArgumentException("Invalid sequence set");
-            }
+            List<KeyValuePair<long, long>> ranges = ParseViewSet(set, byUid);
             List<long> modified = new List<long>();
             bool dirty = false;
             for (int i = 0; i < m_view.Count; i++)
@@ -1482,11 +1465,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 return;
             }
             SyncView();
-            List<KeyValuePair<long, long>> ranges = ImapParser.ParseSet(set, byUid ? (m_view.Count > 0 ? m_view[m_view.Count - 1] : 0) : m_view.Count);
-            if (ranges == null)
-            {
-                throw new ArgumentException("Invalid sequence set");
-            }
+            List<KeyValuePair<long, long>> ranges = ParseViewSet(set, byUid);
             List<int> indexes = new List<int>();
             for (int i = 0; i < m_view.Count; i++)
             {
@@ -1549,7 +1528,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             List<KeyValuePair<long, long>> ranges = null;
             if (byUid)
             {
-                ranges = ImapParser.ParseSet(Arg(args, 0), m_view.Count > 0 ? m_view[m_view.Count - 1] : 0) ?? throw new ArgumentException("Invalid sequence set");
+                ranges = ParseViewSet(Arg(args, 0), true);
             }
             ExpungeDeleted(ranges, true);
             Ok(tag, "EXPUNGE completed");
@@ -1617,7 +1596,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             {
                 return;
             }
-            long last = m_view.Count > 0 ? m_view[m_view.Count - 1] : 0;
+            long last = LastUid;
             int before = m_view.Count;
             foreach (Message message in m_selected.Messages)
             {
@@ -2013,10 +1992,20 @@ namespace Zaltavex.Stubs.GroupwareServer
             return ImapParser.Text(args[index]) ?? throw new ArgumentException("Invalid argument");
         }
 
-        private static string ParentOf(string name)
+        /// <summary>
+        /// The UID of the last message in the session's view of the selected folder (0 when empty).
+        /// </summary>
+        private long LastUid
         {
-            int slash = name.LastIndexOf('/');
-            return slash < 0 ? null : name.Substring(0, slash);
+            get { return m_view.Count > 0 ? m_view[m_view.Count - 1] : 0; }
+        }
+
+        /// <summary>
+        /// A sequence set of the selected folder's view, by UID or by message number.
+        /// </summary>
+        private List<KeyValuePair<long, long>> ParseViewSet(string set, bool byUid)
+        {
+            return ImapParser.ParseSet(set, byUid ? LastUid : m_view.Count) ?? throw new ArgumentException("Invalid sequence set");
         }
 
         private void Send(string line)

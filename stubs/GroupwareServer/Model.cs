@@ -118,13 +118,13 @@ namespace Zaltavex.Stubs.GroupwareServer
             return null;
         }
 
-        public string ParentName
+        /// <summary>
+        /// The path above a folder path, or null at the top.
+        /// </summary>
+        public static string ParentOf(string name)
         {
-            get
-            {
-                int slash = Name.LastIndexOf('/');
-                return slash < 0 ? null : Name.Substring(0, slash);
-            }
+            int slash = name.LastIndexOf('/');
+            return slash < 0 ? null : name.Substring(0, slash);
         }
     }
 

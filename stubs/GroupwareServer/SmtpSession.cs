@@ -271,8 +271,7 @@ namespace Zaltavex.Stubs.GroupwareServer
         {
             lock (m_store.Sync)
             {
-                Account account = m_store.Find(address);
-                return account != null && string.Equals(account.Email, address, StringComparison.OrdinalIgnoreCase) ? account : null;
+                return m_store.FindByEmail(address);
             }
         }
 

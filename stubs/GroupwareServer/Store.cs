@@ -111,6 +111,15 @@ namespace Zaltavex.Stubs.GroupwareServer
             return byLocal.Count == 1 ? byLocal[0] : null;
         }
 
+        /// <summary>
+        /// The account of exactly that address (no lookup by local part).
+        /// </summary>
+        public Account FindByEmail(string email)
+        {
+            Account account;
+            return !string.IsNullOrEmpty(email) && m_accounts.TryGetValue(email, out account) ? account : null;
+        }
+
         public Account Authenticate(string login, string password)
         {
             Account account = Find(login);
@@ -331,10 +340,9 @@ namespace Zaltavex.Stubs.GroupwareServer
             {
                 int slash = path.IndexOf('/');
                 string email = slash < 0 ? path.Substring(1) : path.Substring(1, slash - 1);
-                owner = Find(email);
-                if (owner == null || !string.Equals(owner.Email, email, StringComparison.OrdinalIgnoreCase))
+                owner = FindByEmail(email);
+                if (owner == null)
                 {
-                    owner = null;
                     return null;
                 }
                 return slash < 0 ? string.Empty : Account.NormalizeName(path.Substring(slash + 1));
@@ -350,25 +358,38 @@ namespace Zaltavex.Stubs.GroupwareServer
             return owner == null || local.Length == 0 ? null : owner.FindFolder(local);
         }
 
-        public string PathFor(Account viewer, MailFolder folder)
-        {
-            return folder.Owner == viewer ? folder.Name : "~" + folder.Owner.Email + "/" + folder.Name;
-        }
-
         public MailFolder Parent(MailFolder folder)
         {
-            string name = folder.ParentName;
-            while (name != null)
+            return Ancestor(folder.Owner, folder.Name);
+        }
+
+        /// <summary>
+        /// The nearest existing folder above the path in the owner's mailbox.
+        /// </summary>
+        public MailFolder Ancestor(Account owner, string name)
+        {
+            for (name = MailFolder.ParentOf(name); name != null; name = MailFolder.ParentOf(name))
             {
-                MailFolder parent = folder.Owner.FindFolder(name);
+                MailFolder parent = owner.FindFolder(name);
                 if (parent != null)
                 {
                     return parent;
                 }
-                int slash = name.LastIndexOf('/');
-                name = slash < 0 ? null : name.Substring(0, slash);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Adds the subscription entry (a folder path, "~owner" or "~owner/folder") to the user's or drops it, and saves the user.
+        /// </summary>
+        public void Subscribe(Account user, string entry, bool subscribe)
+        {
+            user.Subscriptions.RemoveAll(s => string.Equals(s, entry, StringComparison.OrdinalIgnoreCase));
+            if (subscribe)
+            {
+                user.Subscriptions.Add(entry);
+            }
+            Save(user);
         }
 
         /// <summary>

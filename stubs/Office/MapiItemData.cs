@@ -111,17 +111,26 @@ namespace OfficeStandIn.Mapi
         /// </summary>
         public static DateTime InZone(DateTime local, string zoneId)
         {
-            if (string.IsNullOrEmpty(zoneId) || local >= MapiMessage.NoDate)
+            var zone = FindZone(zoneId);
+            if (zone == null || local >= MapiMessage.NoDate)
             {
                 return local;
             }
+            return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(local, DateTimeKind.Local), zone);
+        }
+
+        /// <summary>
+        /// The system time zone of that id, or null.
+        /// </summary>
+        public static TimeZoneInfo FindZone(string zoneId)
+        {
             try
             {
-                return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(local, DateTimeKind.Local), TimeZoneInfo.FindSystemTimeZoneById(zoneId));
+                return string.IsNullOrEmpty(zoneId) ? null : TimeZoneInfo.FindSystemTimeZoneById(zoneId);
             }
             catch (TimeZoneNotFoundException)
             {
-                return local;
+                return null;
             }
         }
 

@@ -829,19 +829,7 @@ namespace OfficeStandIn.Mapi
             }
             if (Master != null)
             {
-                var recurrence = Master.Recurrence;
-                if (recurrence != null)
-                {
-                    var exception = recurrence.FindException(OriginalDate);
-                    if (exception == null)
-                    {
-                        exception = new MapiException { OriginalDate = OriginalDate };
-                        recurrence.Exceptions.Add(exception);
-                    }
-                    exception.Deleted = false;
-                    exception.Item = this;
-                }
-                Master.Save();
+                SaveAsException(false);
                 return;
             }
             var created = false;
@@ -870,6 +858,26 @@ namespace OfficeStandIn.Mapi
         }
 
         /// <summary>
+        /// Saves an occurrence as a changed or deleted exception of its series.
+        /// </summary>
+        private void SaveAsException(bool deleted)
+        {
+            var recurrence = Master.Recurrence;
+            if (recurrence != null)
+            {
+                var exception = recurrence.FindException(OriginalDate);
+                if (exception == null)
+                {
+                    exception = new MapiException { OriginalDate = OriginalDate };
+                    recurrence.Exceptions.Add(exception);
+                }
+                exception.Deleted = deleted;
+                exception.Item = deleted ? null : this;
+            }
+            Master.Save();
+        }
+
+        /// <summary>
         /// Deletes the item; toDeletedItems moves it to the store's Deleted Items folder instead
         /// (Outlook's Delete) unless it is already there.
         /// </summary>
@@ -877,19 +885,7 @@ namespace OfficeStandIn.Mapi
         {
             if (Master != null)
             {
-                var recurrence = Master.Recurrence;
-                if (recurrence != null)
-                {
-                    var exception = recurrence.FindException(OriginalDate);
-                    if (exception == null)
-                    {
-                        exception = new MapiException { OriginalDate = OriginalDate };
-                        recurrence.Exceptions.Add(exception);
-                    }
-                    exception.Deleted = true;
-                    exception.Item = null;
-                }
-                Master.Save();
+                SaveAsException(true);
                 return;
             }
             if (m_isNew)

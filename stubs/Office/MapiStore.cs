@@ -237,8 +237,6 @@ namespace OfficeStandIn.Mapi
         public int SmtpEncryptionType { get; set; }
 
         public int SmtpLogonKind { get; set; }
-
-        public int SaveCount { get; set; }
     }
 
     /// <summary>
@@ -348,18 +346,6 @@ namespace OfficeStandIn.Mapi
             }
         }
 
-        public MapiStore FindStore(string storeId)
-        {
-            if (string.IsNullOrEmpty(storeId))
-            {
-                return null;
-            }
-            lock (m_syncRoot)
-            {
-                return m_stores.Find(s => string.Equals(s.EntryID, storeId, StringComparison.OrdinalIgnoreCase));
-            }
-        }
-
         public MapiFolder FindFolder(string entryId, string storeId = null)
         {
             if (string.IsNullOrEmpty(entryId))
@@ -459,17 +445,17 @@ namespace OfficeStandIn.Mapi
             Register(m_root);
             m_ipmRoot = m_root.CreateChild(NewId(), name, 1, 0);
             Register(m_ipmRoot);
-            AddDefaultFolder(3, "Deleted Items", 0, "IPF.Note");
-            AddDefaultFolder(6, "Inbox", 0, "IPF.Note");
-            AddDefaultFolder(4, "Outbox", 0, "IPF.Note");
-            AddDefaultFolder(5, "Sent Items", 0, "IPF.Note");
-            AddDefaultFolder(9, "Calendar", 1, "IPF.Appointment");
-            AddDefaultFolder(10, "Contacts", 2, "IPF.Contact");
-            AddDefaultFolder(11, "Journal", 4, "IPF.Journal");
-            AddDefaultFolder(12, "Notes", 5, "IPF.StickyNote");
-            AddDefaultFolder(13, "Tasks", 3, "IPF.Task");
-            AddDefaultFolder(16, "Drafts", 0, "IPF.Note");
-            AddDefaultFolder(23, "Junk E-mail", 0, "IPF.Note");
+            AddDefaultFolder(3, "Deleted Items");
+            AddDefaultFolder(6, "Inbox");
+            AddDefaultFolder(4, "Outbox");
+            AddDefaultFolder(5, "Sent Items");
+            AddDefaultFolder(9, "Calendar");
+            AddDefaultFolder(10, "Contacts");
+            AddDefaultFolder(11, "Journal");
+            AddDefaultFolder(12, "Notes");
+            AddDefaultFolder(13, "Tasks");
+            AddDefaultFolder(16, "Drafts");
+            AddDefaultFolder(23, "Junk E-mail");
         }
 
         public MapiSession Session
@@ -650,10 +636,11 @@ namespace OfficeStandIn.Mapi
             }
         }
 
-        private void AddDefaultFolder(int folderType, string name, int itemType, string containerClass)
+        private void AddDefaultFolder(int folderType, string name)
         {
+            var itemType = MapiSession.ItemTypeForDefaultFolder(folderType);
             var folder = m_ipmRoot.CreateChild(NewId(), name, 1, itemType);
-            folder.Properties.Set(Tags.ContainerClass, containerClass);
+            folder.Properties.Set(Tags.ContainerClass, MapiFolder.ContainerClassFor(itemType));
             Register(folder);
             m_defaultFolders[folderType] = folder;
         }
@@ -900,10 +887,16 @@ namespace OfficeStandIn.Mapi
         }
 
         /// <summary>
-        /// A new, unsaved message of the given class; it joins the folder on its first Save.
+        /// A new, unsaved message; it joins the folder on its first Save. Its type is a message class, an item type
+        /// (a number, OlItemType or rdoItemType) or missing for the folder's kind.
         /// </summary>
-        public MapiMessage NewMessage(string messageClass)
+        public MapiMessage NewMessage(object type)
         {
+            var messageClass = type as string;
+            if (type is int || type is Enum)
+            {
+                messageClass = MapiMessage.ClassForItemType(Convert.ToInt32(type, CultureInfo.InvariantCulture));
+            }
             return new MapiMessage(m_store, this, string.IsNullOrEmpty(messageClass) ? MapiMessage.ClassForItemType(DefaultItemType) : messageClass);
         }
 
@@ -924,6 +917,19 @@ namespace OfficeStandIn.Mapi
             {
                 m_messages.Remove(message);
             }
+        }
+
+        /// <summary>
+        /// The store folder behind an Outlook or Redemption stand-in folder.
+        /// </summary>
+        public static MapiFolder Unwrap(object folder)
+        {
+            var mapiFolder = folder as IMapiFolder;
+            if (mapiFolder == null)
+            {
+                throw new ArgumentException("Not a stand-in folder.");
+            }
+            return mapiFolder.Folder;
         }
 
         public static string ContainerClassFor(int itemType)

@@ -231,7 +231,7 @@ namespace OfficeStandIn.Outlook
 
         public object Move(MAPIFolder DestFldr)
         {
-            return m_application.Wrap(m_message.MoveTo(StandInFolder.Unwrap(DestFldr)));
+            return m_application.Wrap(m_message.MoveTo(MapiFolder.Unwrap(DestFldr)));
         }
 
         public void Save()

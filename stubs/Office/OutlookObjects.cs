@@ -467,17 +467,7 @@ namespace OfficeStandIn.Outlook
 
         public void MoveTo(MAPIFolder DestinationFolder)
         {
-            m_folder.MoveTo(Unwrap(DestinationFolder));
-        }
-
-        internal static MapiFolder Unwrap(object folder)
-        {
-            var mapiFolder = folder as IMapiFolder;
-            if (mapiFolder == null)
-            {
-                throw new ArgumentException("Not a stand-in folder.");
-            }
-            return mapiFolder.Folder;
+            m_folder.MoveTo(MapiFolder.Unwrap(DestinationFolder));
         }
     }
 
@@ -556,16 +546,7 @@ namespace OfficeStandIn.Outlook
 
         public object Add(object Type = null)
         {
-            string messageClass = null;
-            if (Type is string text)
-            {
-                messageClass = text;
-            }
-            else if (Type is OlItemType || Type is int)
-            {
-                messageClass = MapiMessage.ClassForItemType(Convert.ToInt32(Type, CultureInfo.InvariantCulture));
-            }
-            return m_application.Wrap(m_folder.NewMessage(messageClass));
+            return m_application.Wrap(m_folder.NewMessage(Type));
         }
 
         public void Remove(int Index)
@@ -772,14 +753,8 @@ namespace OfficeStandIn.Outlook
             {
                 if (Index is string id)
                 {
-                    try
-                    {
-                        return new StandInTimeZone(TimeZoneInfo.FindSystemTimeZoneById(id));
-                    }
-                    catch (TimeZoneNotFoundException)
-                    {
-                        return null;
-                    }
+                    var zone = AppointmentData.FindZone(id);
+                    return zone == null ? null : new StandInTimeZone(zone);
                 }
                 return new StandInTimeZone(TimeZoneInfo.GetSystemTimeZones()[Convert.ToInt32(Index, CultureInfo.InvariantCulture) - 1]);
             }
@@ -818,11 +793,6 @@ namespace OfficeStandIn.Outlook
         internal void AddExplorer(StandInExplorer explorer)
         {
             m_explorers.Add(explorer);
-        }
-
-        internal void RaiseNewExplorer(StandInExplorer explorer)
-        {
-            NewExplorer?.Invoke(explorer);
         }
     }
 
@@ -949,11 +919,6 @@ namespace OfficeStandIn.Outlook
             m_inspectors.Add(inspector);
             NewInspector?.Invoke(inspector);
             return inspector;
-        }
-
-        internal void Close(StandInInspector inspector)
-        {
-            m_inspectors.Remove(inspector);
         }
     }
 
@@ -1198,7 +1163,7 @@ namespace OfficeStandIn.Outlook
 
         public NavigationFolder Add(MAPIFolder Folder)
         {
-            var folder = StandInFolder.Unwrap(Folder);
+            var folder = MapiFolder.Unwrap(Folder);
             if (!m_data.Folders.Contains(folder))
             {
                 m_data.Folders.Add(folder);

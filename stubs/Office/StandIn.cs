@@ -1,10 +1,8 @@
 // Stand-in entry points (not part of Office): what a host program or a test uses to play Outlook's and VSTO's part — create the stand-in Outlook over a profile, load an add-in, and act as the user.
 using System;
-using System.Collections.Generic;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools;
-using Microsoft.Office.Tools.Ribbon;
 using OfficeStandIn.Mapi;
 using OfficeStandIn.Outlook;
 using OfficeStandIn.Vsto;
@@ -27,14 +25,6 @@ namespace OfficeStandIn
         public static Application CreateApplication(string profileFolder, uint version = 16)
         {
             return new StandInApplication(profileFolder, version);
-        }
-
-        /// <summary>
-        /// Saves the profile's store, accounts and categories now (Quit also does).
-        /// </summary>
-        public static void SaveProfile(Application application)
-        {
-            App(application).SaveProfile();
         }
 
         /// <summary>
@@ -69,28 +59,8 @@ namespace OfficeStandIn
             Session(application).FolderPicker = picker == null ? (Func<int, MapiFolder>)null : itemType =>
             {
                 var folder = picker(itemType);
-                return folder == null ? null : StandInFolder.Unwrap(folder);
+                return folder == null ? null : MapiFolder.Unwrap(folder);
             };
-        }
-
-        /// <summary>
-        /// Puts the profile offline or online (Redemption's RDOSession.Offline and its OnOfflineStateChange).
-        /// </summary>
-        public static void SetOffline(Application application, bool offline)
-        {
-            Session(application).Offline = offline;
-        }
-
-        /// <summary>
-        /// Opens another explorer window on a folder (raises Explorers.NewExplorer).
-        /// </summary>
-        public static Explorer OpenExplorer(Application application, MAPIFolder folder)
-        {
-            var app = App(application);
-            var explorer = new StandInExplorer(app, StandInFolder.Unwrap(folder));
-            app.ExplorerList.AddExplorer(explorer);
-            app.ExplorerList.RaiseNewExplorer(explorer);
-            return explorer;
         }
 
         /// <summary>
@@ -98,7 +68,7 @@ namespace OfficeStandIn
         /// </summary>
         public static bool SwitchFolder(Explorer explorer, MAPIFolder folder)
         {
-            return ((StandInExplorer)explorer).SwitchFolder(StandInFolder.Unwrap(folder));
+            return ((StandInExplorer)explorer).SwitchFolder(MapiFolder.Unwrap(folder));
         }
 
         /// <summary>
@@ -115,11 +85,6 @@ namespace OfficeStandIn
         public static Inspector OpenInspector(Application application, object item)
         {
             return App(application).InspectorList.Open(item);
-        }
-
-        public static void CloseInspector(Application application, Inspector inspector)
-        {
-            App(application).InspectorList.Close((StandInInspector)inspector);
         }
 
         /// <summary>
@@ -208,44 +173,6 @@ namespace OfficeStandIn
         public static void Shutdown(AddInBase addIn)
         {
             addIn.StandInShutdown();
-        }
-
-        /// <summary>
-        /// Raises a designer ribbon's Load event.
-        /// </summary>
-        public static void LoadRibbon(RibbonBase ribbon)
-        {
-            ribbon.StandInRaiseLoad();
-        }
-
-        /// <summary>
-        /// Presses a designer ribbon button (its Click event).
-        /// </summary>
-        public static void Click(RibbonButton button)
-        {
-            ((StandInRibbonButton)button).RaiseClick();
-        }
-
-        /// <summary>
-        /// The buttons of a designer ribbon, for a host to show.
-        /// </summary>
-        public static IList<RibbonButton> Buttons(RibbonBase ribbon)
-        {
-            var buttons = new List<RibbonButton>();
-            foreach (var tab in ribbon.Tabs)
-            {
-                foreach (var group in tab.Groups)
-                {
-                    foreach (var control in group.Items)
-                    {
-                        if (control is RibbonButton button)
-                        {
-                            buttons.Add(button);
-                        }
-                    }
-                }
-            }
-            return buttons;
         }
     }
 }

@@ -320,11 +320,6 @@ namespace Microsoft.Office.Tools.Ribbon
         public void ResumeLayout(bool performLayout)
         {
         }
-
-        internal void StandInRaiseLoad()
-        {
-            Load?.Invoke(this, new OfficeStandIn.Vsto.StandInRibbonUIEventArgs());
-        }
     }
 
     public abstract class RibbonCollectionBase
@@ -369,14 +364,6 @@ namespace OfficeStandIn.Vsto
 {
     using Microsoft.Office.Tools;
     using Microsoft.Office.Tools.Ribbon;
-
-    internal sealed class StandInRibbonUIEventArgs : RibbonUIEventArgs
-    {
-    }
-
-    internal sealed class StandInRibbonControlEventArgs : RibbonControlEventArgs
-    {
-    }
 
     internal sealed class StandInFactory : Microsoft.Office.Tools.Outlook.Factory
     {
@@ -454,11 +441,6 @@ namespace OfficeStandIn.Vsto
                 return m_application;
             }
             throw new ArgumentException("No host item " + primaryCookie + " of type " + primaryType);
-        }
-
-        internal uint OfficeVersion
-        {
-            get { return _officeVersion; }
         }
     }
 
@@ -581,10 +563,5 @@ namespace OfficeStandIn.Vsto
         public bool ShowImage { get; set; }
 
         public event RibbonControlEventHandler Click;
-
-        internal void RaiseClick()
-        {
-            Click?.Invoke(this, new StandInRibbonControlEventArgs());
-        }
     }
 }

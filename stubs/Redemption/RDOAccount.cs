@@ -129,7 +129,6 @@ namespace RedemptionStandIn
 
         public void Save()
         {
-            m_account.SaveCount++;
         }
     }
 

@@ -264,7 +264,7 @@ namespace RedemptionStandIn
 
         public RDOMail Move(RDOFolder DestFolder)
         {
-            return Wrap(m_message.MoveTo(RdoFolder.Unwrap(DestFolder)));
+            return Wrap(m_message.MoveTo(MapiFolder.Unwrap(DestFolder)));
         }
 
         public void Save()
@@ -529,17 +529,7 @@ namespace RedemptionStandIn
 
         public static RdoTimezone For(string id)
         {
-            if (!string.IsNullOrEmpty(id))
-            {
-                try
-                {
-                    return new RdoTimezone(TimeZoneInfo.FindSystemTimeZoneById(id));
-                }
-                catch (TimeZoneNotFoundException)
-                {
-                }
-            }
-            return new RdoTimezone(TimeZoneInfo.Local);
+            return new RdoTimezone(AppointmentData.FindZone(id) ?? TimeZoneInfo.Local);
         }
     }
 

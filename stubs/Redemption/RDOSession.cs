@@ -345,16 +345,6 @@ namespace RedemptionStandIn
             return folder == null ? null : new RdoFolder(folder);
         }
 
-        public static MapiFolder Unwrap(object folder)
-        {
-            var mapiFolder = folder as IMapiFolder;
-            if (mapiFolder == null)
-            {
-                throw new ArgumentException("Not a stand-in folder.");
-            }
-            return mapiFolder.Folder;
-        }
-
         public string AddressBookName
         {
             get { return m_folder.AddressBookName ?? m_folder.Name; }
@@ -423,7 +413,7 @@ namespace RedemptionStandIn
 
         public RDOFolder MoveTo(RDOFolder DestinationFolder)
         {
-            m_folder.MoveTo(Unwrap(DestinationFolder));
+            m_folder.MoveTo(MapiFolder.Unwrap(DestinationFolder));
             return this;
         }
 
@@ -512,16 +502,7 @@ namespace RedemptionStandIn
         /// </summary>
         public RDOMail Add(object Type = null)
         {
-            string messageClass = null;
-            if (Type is string text)
-            {
-                messageClass = text;
-            }
-            else if (Type is int || Type is rdoItemType)
-            {
-                messageClass = MapiMessage.ClassForItemType(Convert.ToInt32(Type, CultureInfo.InvariantCulture));
-            }
-            return RdoMail.Wrap(m_folder.NewMessage(messageClass));
+            return RdoMail.Wrap(m_folder.NewMessage(Type));
         }
 
         public IEnumerator GetEnumerator()
