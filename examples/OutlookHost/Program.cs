@@ -4,7 +4,7 @@
 //
 // Usage:
 //   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
-//                        [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...
+//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...
 //
 //   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
 //              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
@@ -15,6 +15,7 @@
 //              buttons are clicked
 //   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
 //   --file     the file the user picks in an open-file dialog
+//   --pick     the folder the user picks in the folder dialog (Move to / Copy to folder)
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
@@ -40,13 +41,14 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--press <control id> | --folder <name> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
             var steps = new List<KeyValuePair<string, string>>();
             string account = null;
             string file = null;
+            string pick = null;
             uint version = 16;
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
@@ -62,6 +64,10 @@ namespace OutlookHost
                 {
                     file = args[i + 1];
                 }
+                else if (args[i] == "--pick")
+                {
+                    pick = args[i + 1];
+                }
                 else if (args[i] == "--outlook")
                 {
                     version = uint.Parse(args[i + 1]);
@@ -76,6 +82,14 @@ namespace OutlookHost
             if (account != null)
             {
                 OutlookStandIn.AddPop3Account(outlook, account, account, "Connector", "127.0.0.1", 5110, 5025);
+            }
+            if (pick != null)
+            {
+                OutlookStandIn.SetFolderPicker(outlook, itemType =>
+                {
+                    Console.WriteLine("pick " + pick);
+                    return HostWindow.FindFolder(outlook.Session.DefaultStore.GetRootFolder(), pick);
+                });
             }
             using (var window = new HostWindow(outlook, clicks, steps) { FileToOpen = file })
             {

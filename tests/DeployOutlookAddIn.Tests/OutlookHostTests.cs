@@ -172,6 +172,43 @@ namespace DeployOutlookAddIn.Tests
                 Assert.DoesNotContain(anna.Command("LSUB \"\" \"*\""), l => l.Contains("Team"));
             }
 
+            // copy, then move to folder: the mail selected in the inbox goes to the folder picked, on the server too
+            Outlook.MAPIFolder inbox = FindFolder("Inbox");
+            m_host.Invoke(() =>
+            {
+                OfficeStandIn.OutlookStandIn.SetFolderPicker(m_host.Outlook, itemType => OutlookHost.HostWindow.FindFolder(m_host.Outlook.Session.DefaultStore.GetRootFolder(), "Spam"));
+                return OfficeStandIn.OutlookStandIn.SwitchFolder(m_host.Outlook.ActiveExplorer(), inbox);
+            });
+            using (var anna = new ServerMailbox(m_server))
+            {
+                foreach (string command in new[] { "copy_to", "move_to" })
+                {
+                    Outlook.Selection mail = m_host.Invoke(() =>
+                    {
+                        OfficeStandIn.OutlookStandIn.Select(m_host.Outlook.ActiveExplorer(), inbox.Items.OfType<Outlook.MailItem>().First(x => x.Subject == "Hello from Bob"));
+                        return m_host.Outlook.ActiveExplorer().Selection;
+                    });
+                    Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_mail_" + command + "-1", mail));
+                    m_host.Call(command == "copy_to" ? "OnContextMenuCopyToFolder" : "OnContextMenuMoveToFolder", "ZaltaVex_cxmenu_mail_" + command + "-1", mail);
+                    int copies = command == "copy_to" ? 1 : 2;
+                    Assert.True(WaitFor(() => anna.Contents("Spam").Values.Count(c => c.Contains("Hello from Bob")) == copies, 30), command + ": Spam has " + string.Join(", ", anna.Contents("Spam").Values));
+                }
+                Assert.True(WaitFor(() => !anna.Contents("INBOX").Values.Any(c => c.Contains("Hello from Bob")), 30), "the moved mail is still in the server's inbox");
+            }
+
+            // opening a mail kept as headers only downloads it whole
+            ConnectorSettings.Instance.DownloadThresholdSettings = ConnectorSettings.ThresholdSettings.Headers;
+            using (var smtp = new SmtpClient("127.0.0.1", m_server.SmtpPort))
+            {
+                smtp.Send(GroupwareServerFixture.OtherEmail, GroupwareServerFixture.Email, "Headers only", "The whole text.");
+            }
+            m_host.Call("OnRibbonSynchronizeClick", "ZaltaVex_ribbon_tabmail_sync_synchronize");
+            Outlook.MailItem headers = null;
+            Assert.True(WaitFor(() => (headers = m_host.Invoke(() => inbox.Items.OfType<Outlook.MailItem>().FirstOrDefault(x => x.Subject == "Headers only"))) != null, 30), "inbox: " + string.Join(", ", InboxSubjects()));
+            Assert.DoesNotContain("The whole text.", m_host.Invoke(() => headers.Body));
+            m_host.Invoke(() => OfficeStandIn.OutlookStandIn.OpenInspector(m_host.Outlook, headers));
+            Assert.True(WaitFor(() => m_host.Invoke(() => inbox.Items.OfType<Outlook.MailItem>().Any(x => x.Subject == "Headers only" && x.Body.Contains("The whole text."))), 30), "the opened mail was not downloaded");
+
             // shutdown stops the engine (its IMAP connections end) and the local POP3 and SMTP servers
             m_host.ShutDown();
             Assert.False(Pop3Server.Instance.IsRunning);
