@@ -33,6 +33,8 @@ namespace OutlookConnector.Controls
         private ProgressBar pbProgress;
 
         private System.Threading.Timer m_hideTimer;
+        private readonly Thread m_guiThread = Thread.CurrentThread;
+        private readonly SynchronizationContext m_guiContext = SynchronizationContext.Current;
         private ProgressStatus m_status = ProgressStatus.Info;
 
         #endregion
@@ -186,7 +188,8 @@ namespace OutlookConnector.Controls
         }
 
         /// <summary>
-        /// Runs the action on the thread owning the control; jobs report from their own threads.
+        /// Runs the action on the thread that created the control; jobs report from their own threads. (InvokeRequired
+        /// can't tell: it is false while the row has no handle, as in a notification center never shown.)
         /// </summary>
         private void RunOnGui(Action action)
         {
@@ -194,19 +197,19 @@ namespace OutlookConnector.Controls
             {
                 return;
             }
-            if (InvokeRequired)
+            if (Thread.CurrentThread != m_guiThread && m_guiContext != null)
             {
                 if (ConnectorSettings.Instance.IsAborting)
                 {
                     return;
                 }
-                BeginInvoke(new Action(() =>
+                m_guiContext.Post(state =>
                 {
                     if (!IsDisposed)
                     {
                         action();
                     }
-                }));
+                }, null);
                 return;
             }
             action();
