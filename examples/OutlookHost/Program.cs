@@ -95,6 +95,8 @@ namespace OutlookHost
             {
                 window.StartAddIn();
                 Application.Run(window);
+                // Outlook's process ends when Outlook closes, whatever threads the add-in still runs
+                Environment.Exit(window.ExitCode);
                 return window.ExitCode;
             }
         }

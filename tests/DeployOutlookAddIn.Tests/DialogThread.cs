@@ -52,7 +52,7 @@ namespace DeployOutlookAddIn.Tests
         /// <summary>
         /// Runs on the UI thread; its exceptions (failed assertions too) are thrown here.
         /// </summary>
-        public T Invoke<T>(Func<T> action)
+        public T Invoke<T>(Func<T> action, int timeout = Timeout)
         {
             T result = default(T);
             Exception error = null;
@@ -67,7 +67,7 @@ namespace DeployOutlookAddIn.Tests
                     error = ex;
                 }
             }));
-            if (!call.AsyncWaitHandle.WaitOne(Timeout))
+            if (!call.AsyncWaitHandle.WaitOne(timeout))
             {
                 throw new TimeoutException("The UI thread is busy; open forms: " + OpenForms());
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using OfficeStandIn;
@@ -11,7 +10,8 @@ using OfficeStandIn;
 namespace DeployOutlookAddIn.Tests
 {
     /// <summary>
-    /// Does what examples/OutlookHost does, on a UI thread of its own: the stand-in Outlook over a profile folder, the
+    /// Does what examples/OutlookHost does, on the tests' UI thread (DialogThread: Mono's X11 driver lets only one thread
+    /// pump messages safely): the stand-in Outlook over a profile folder, the
     /// add-in created and started as VSTO does (VstoStandIn.Start raises Startup), the ribbon from GetCustomUI and its
     /// onLoad, callbacks called by name with a stand-in IRibbonControl, and the user's answers to dialogs: a timer clicks
     /// the named button ("Form.button") of every open form of that type. Dispose quits Outlook and raises Shutdown.
@@ -19,10 +19,10 @@ namespace DeployOutlookAddIn.Tests
     public sealed class HostedOutlook : IDisposable
     {
         private const int StartTimeout = 90000;
-        private readonly Thread m_thread;
         private readonly string[] m_answers;
         private readonly List<string> m_answered = new List<string>();
-        private Control m_invoker;
+        private readonly List<Form> m_formsBefore;
+        private readonly System.Windows.Forms.Timer m_timer;
         private bool m_shutDown;
 
         public HostedOutlook(string profileFolder, string accountEmail, params string[] answers)
@@ -36,17 +36,18 @@ namespace DeployOutlookAddIn.Tests
         public HostedOutlook(uint outlookVersion, string profileFolder, string accountEmail, params string[] answers)
         {
             m_answers = answers;
-            Exception error = null;
-            var started = new ManualResetEvent(false);
-            m_thread = new Thread(() =>
+            m_formsBefore = Invoke(() => Application.OpenForms.Cast<Form>().ToList());
+            m_timer = Invoke(() =>
             {
-                try
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                timer.Tick += (s, e) => AnswerDialogs();
+                timer.Start();
+                return timer;
+            });
+            try
+            {
+                Invoke(() =>
                 {
-                    m_invoker = new Control();
-                    m_invoker.CreateControl();
-                    var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                    timer.Tick += (s, e) => AnswerDialogs();
-                    timer.Start();
                     // as in a new Outlook process: VSTO's Globals hold no add-in yet
                     foreach (FieldInfo field in typeof(ThisAddIn).Assembly.GetType("DeployOutlookAddIn.Globals").GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                     {
@@ -62,24 +63,12 @@ namespace DeployOutlookAddIn.Tests
                         string onLoad = Regex.Match(CustomUI, "onLoad=\"([^\"]+)\"").Groups[1].Value;
                         Ribbon.GetType().GetMethod(onLoad, new[] { typeof(IRibbonUI) }).Invoke(Ribbon, new object[] { OutlookStandIn.CreateRibbonUI(() => { }) });
                     }
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-                started.Set();
-                Application.Run();
-            });
-            m_thread.SetApartmentState(ApartmentState.STA);
-            m_thread.IsBackground = true;
-            m_thread.Start();
-            if (!started.WaitOne(StartTimeout))
-            {
-                throw new TimeoutException("The add-in did not start; open forms: " + string.Join(", ", OpenForms()));
+                    return true;
+                }, StartTimeout);
             }
-            if (error != null)
+            catch (Exception ex) when (!(ex is TimeoutException))
             {
-                throw new InvalidOperationException("The add-in could not be loaded", error);
+                throw new InvalidOperationException("The add-in could not be loaded", ex);
             }
         }
 
@@ -113,14 +102,9 @@ namespace DeployOutlookAddIn.Tests
         /// <summary>
         /// Runs on the host's UI thread, where Outlook calls the add-in.
         /// </summary>
-        public T Invoke<T>(Func<T> action, int timeout = 30000)
+        public T Invoke<T>(Func<T> action, int timeout = DialogThread.Timeout)
         {
-            IAsyncResult call = m_invoker.BeginInvoke(action);
-            if (!call.AsyncWaitHandle.WaitOne(timeout))
-            {
-                throw new TimeoutException("The host's UI thread is busy; open forms: " + string.Join(", ", OpenForms()));
-            }
-            return (T)m_invoker.EndInvoke(call);
+            return DialogThread.Instance.Invoke(action, timeout);
         }
 
         /// <summary>
@@ -144,24 +128,20 @@ namespace DeployOutlookAddIn.Tests
                 {
                     Outlook.Quit();
                     VstoStandIn.Shutdown(AddIn);
-                    Application.ExitThread();
+                    m_timer.Dispose();
+                    // the process ends with Outlook: the add-in's windows go with it
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Except(m_formsBefore).ToList())
+                    {
+                        form.Dispose();
+                    }
                     return true;
                 }, 60000);
-                m_thread.Join(30000);
             }
         }
 
         public void Dispose()
         {
-            if (m_invoker != null && m_thread.IsAlive)
-            {
-                ShutDown();
-            }
-        }
-
-        private static List<string> OpenForms()
-        {
-            return Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name).ToList();
+            ShutDown();
         }
 
         private void AnswerDialogs()
