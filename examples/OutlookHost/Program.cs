@@ -292,34 +292,16 @@ namespace OutlookHost
                     OutlookStandIn.SwitchFolder(m_outlook.ActiveExplorer(), folder);
                     RefreshRibbon();
                 }
-                bool late = folder == null && (DateTime.Now - m_stepStarted).TotalSeconds > 60;
-                if (late)
-                {
-                    Console.WriteLine("no folder: " + step.Value);
-                    ExitCode = 1;
-                }
-                done = folder != null || late;
+                done = folder != null || GiveUp("no folder: " + step.Value, false);
             }
             else if (step.Key == "--press" && m_ribbon == null)
             {
-                done = PressCommandBarButton(step.Value);
-                if (!done && (DateTime.Now - m_stepStarted).TotalSeconds > 60)
-                {
-                    Console.WriteLine("not shown: " + step.Value);
-                    ExitCode = 1;
-                    done = true;
-                }
+                done = PressCommandBarButton(step.Value) || GiveUp("not shown: " + step.Value, false);
             }
             else if (step.Key == "--press")
             {
                 Button button = m_buttons.Keys.FirstOrDefault(x => x.Name == step.Value);
-                done = button != null && Press(button);
-                if (!done && (button == null || (DateTime.Now - m_stepStarted).TotalSeconds > 60))
-                {
-                    Console.WriteLine("not shown: " + step.Value);
-                    ExitCode = 1;
-                    done = true;
-                }
+                done = (button != null && Press(button)) || GiveUp("not shown: " + step.Value, button == null);
             }
             if (done)
             {
@@ -327,6 +309,20 @@ namespace OutlookHost
                 m_stepStarted = DateTime.Now;
             }
             m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// Ends a step not done: at once, or once it has waited 60 s; the host then exits with 1.
+        /// </summary>
+        private bool GiveUp(string message, bool now)
+        {
+            if (!now && (DateTime.Now - m_stepStarted).TotalSeconds <= 60)
+            {
+                return false;
+            }
+            Console.WriteLine(message);
+            ExitCode = 1;
+            return true;
         }
 
         /// <summary>
