@@ -28,6 +28,7 @@ namespace Setup.Core.InstallActions
 					// Unpack x64 files into x64 folder
 
 					m_selectedStream = Installer.Instance.X64Stream;
+					Directory.CreateDirectory(Installer.Instance.SelectedFolder);
 					installLocation = fsManip.CreateDir(Installer.Instance.SelectedFolderNormalized, "x64");
 					decompress = false; // There is nothing to decompress, it will copy itself when starting setup
 					UnpackFilesFromSelectedStream(installLocation, decompress);
