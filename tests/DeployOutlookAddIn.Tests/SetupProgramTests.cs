@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Setup.Core;
 using Xunit;
@@ -15,7 +16,8 @@ namespace DeployOutlookAddIn.Tests
     /// ProfileManager.exe run as the setup, in silent mode, as a child process with its own HOME (Mono's current-user
     /// registry), MONO_REGISTRY_PATH (Mono's local-machine registry), TMPDIR and ProgramFiles, started from a setup folder
     /// laid out as an administrative install leaves it: the program beside setup.files and the packed files in x64\ and
-    /// x86\ (UnpackedSetupDatStream). MONO_IOMAP=all, because the setup builds Windows paths with backslashes.
+    /// x86\ (UnpackedSetupDatStream). MONO_IOMAP=all, because the setup builds Windows paths with backslashes. The
+    /// administrative install runs through its wizard, driven with xdotool on the tests' X display.
     /// </summary>
     public sealed class SetupProgramTests : IDisposable
     {
@@ -178,6 +180,30 @@ namespace DeployOutlookAddIn.Tests
             Assert.False(MachineKey(UninstallKey));
         }
 
+        [Fact]
+        public void AdministrativeInstallLeavesASetupFolderThatInstalls()
+        {
+            // the wizard as a user drives it (a silent administrative install has no folder): welcome, licence accepted,
+            // a new folder typed on the folder page, then Finish once the progress page is the last page
+            string admin = Path.Combine(m_root, "admin");
+            Task<int> wizard = Task.Run(() => Run(Arguments.AdministrativeInstall));
+            string window = Xdotool("search --sync --onlyvisible --name \"Outlook Sync Setup\"").Split('\n')[0];
+            Xdotool(string.Format("mousemove --window {0} 250 150 key Return sleep 1 mousemove --window {0} 12 332 click 1 key Return sleep 1 " +
+                "mousemove --window {0} 240 266 click 1 key ctrl+a type \"{1}\"", window, admin));
+            while (!wizard.Wait(1000))
+            {
+                Xdotool("key Return");
+            }
+            Assert.Equal(InstallationResult.Success, wizard.Result);
+            Assert.Equal("AdministrativeInstall", LastMode());
+            Assert.True(File.Exists(Path.Combine(admin, "DeployOutlookAddIn.dll")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(m_setup, "x86", "Sounds", "new.wav")), File.ReadAllBytes(Path.Combine(admin, "x86", "Sounds", "new.wav")));
+
+            // a setup started from there installs the product
+            Assert.Equal(InstallationResult.Success, RunProgram(Path.Combine(admin, "ProfileManager.exe"), Arguments.Silent));
+            Assert.Equal("add-in x64", File.ReadAllText(Path.Combine(m_install, "ZaltaVexAddIn.dll")));
+        }
+
         /// <summary>
         /// Writes a file into the setup folder as the administrative install leaves it (still packed) and lists it
         /// </summary>
@@ -242,6 +268,23 @@ namespace DeployOutlookAddIn.Tests
                 Assert.True(process.ExitCode == InstallationResult.Success || process.ExitCode == InstallationResult.Failure,
                     "ProfileManager.exe " + string.Join(" ", arguments) + " exited with " + process.ExitCode + ": " + output);
                 return process.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// Runs xdotool on the tests' X display (keys and clicks go to the window under the pointer) and returns its output
+        /// </summary>
+        private static string Xdotool(string arguments)
+        {
+            using (Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                Task<string> output = xdotool.StandardOutput.ReadToEndAsync();
+                if (!xdotool.WaitForExit(RunTimeoutMilliseconds))
+                {
+                    xdotool.Kill();
+                    Assert.Fail("xdotool " + arguments + " did not finish");
+                }
+                return output.Result;
             }
         }
 
