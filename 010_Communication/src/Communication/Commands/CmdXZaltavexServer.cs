@@ -218,6 +218,20 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
             {
                 string passExpired = match.Groups["PASSWORDEXPIRED"].Value;
                 ConnectorSettings.Instance.ServerPasswordExpiration = passExpired;
+                foreach (Match pair in Regex.Matches(passExpired, @"(([^&=]+)=([^&=#]*))"))
+                {
+                    int value;
+                    int.TryParse(pair.Groups[3].Value, out value);
+                    switch (pair.Groups[2].Value)
+                    {
+                        case "disablealias": PassDisableAlias = value; break;
+                        case "length": PassLength = value; break;
+                        case "numeric": PassNumeric = value; break;
+                        case "uppercasechar": PassUpperCaseChar = value; break;
+                        case "special": PassSpecialChar = value; break;
+                        case "char": PassChar = value; break;
+                    }
+                }
             }
             ConnectorSettings.Instance.Save();
         }
