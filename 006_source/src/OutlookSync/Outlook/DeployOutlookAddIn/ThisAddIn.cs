@@ -3002,6 +3002,15 @@ namespace DeployOutlookAddIn
                 {
                     var form = new FormChangePassword(ChangePasswordFormType.ServerRequire);
                     form.ShowDialog();
+                    if (form.PasswordChanged)
+                    {
+                        ConnectorSettings.Instance.Password = form.NewPassword;
+                        ConnectorSettings.Instance.Save();
+                        if (form.ChangeSmtp)
+                        {
+                            m_syncerCore.ChangeSmtpPassword(form.NewPassword);
+                        }
+                    }
                 }
 
             }

@@ -817,7 +817,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
         /// <returns>True on success.</returns>
         public bool ChangePassword(string oldPassword, string newPassword)
         {
-            return (this.ProcessCommand(new CmdChangePassword(oldPassword, newPassword)) == CommandExecutionResult.Passed);
+            return (this.ProcessCommand(new CmdChangePassword(oldPassword, newPassword), false, ProcessCommandType.DirectAuthenticated) == CommandExecutionResult.Passed);
         }
 
         /// <summary>
