@@ -21,6 +21,12 @@ namespace Zaltavex.Stubs.GroupwareServer
         private const string TagColorsEntry = "/public/vendor/zaltavex/serverinfo/tagcolors";
         private const string KolabTypeEntry = "/public/vendor/kolab/folder-type";
 
+        private static readonly Dictionary<string, Func<char, bool>> PolicyKinds = new Dictionary<string, Func<char, bool>>
+        {
+            { "length", c => true }, { "numeric", char.IsDigit }, { "special", c => !char.IsLetterOrDigit(c) },
+            { "char", char.IsLetter }, { "uppercasechar", char.IsUpper }
+        };
+
         private static readonly Regex RgxBodySection = new Regex(@"^BODY(\.PEEK)?\[([^\]]*)\](?:<([0-9]+)(?:\.([0-9]+))?>)?$", RegexOptions.IgnoreCase);
 
         private readonly Store m_store;
@@ -453,11 +459,25 @@ namespace Zaltavex.Stubs.GroupwareServer
                     No(tag, "The new password is empty");
                     return;
                 }
+                if (BreaksPolicy(m_user.PasswordExpired, newPassword))
+                {
+                    No(tag, "The new password does not meet the password policy");
+                    return;
+                }
                 m_user.Password = newPassword;
                 m_user.PasswordChanged = true;
                 m_store.Save(m_user);
             }
             Ok(tag, "Password changed");
+        }
+
+        /// <summary>
+        /// Whether a new password has fewer characters of a kind than the PASSWORDEXPIRED policy ("length=8&numeric=1&...") asks.
+        /// </summary>
+        private static bool BreaksPolicy(string policy, string password)
+        {
+            return Regex.Matches(policy ?? string.Empty, "([^&=]+)=([0-9]+)").Cast<Match>().Any(p => PolicyKinds.ContainsKey(p.Groups[1].Value)
+                && password.Count(PolicyKinds[p.Groups[1].Value]) < int.Parse(p.Groups[2].Value, CultureInfo.InvariantCulture));
         }
 
         private void ServerVersion(string tag, List<object> args)
@@ -472,7 +492,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                 Send("* UPDATEURL (" + m_info.UpdateUrl + ")");
             }
             Send("* SERVERYEAR (" + (m_info.ServerDate ?? DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)) + ")");
-            if (!string.IsNullOrEmpty(m_user.PasswordExpired))
+            if (!string.IsNullOrEmpty(m_user.PasswordExpired) && !m_user.PasswordChanged)
             {
                 Send("* PASSWORDEXPIRED (" + m_user.PasswordExpired + ")");
             }

@@ -19,7 +19,11 @@
 //                                 Spam, Calendar, Contacts, Tasks, Notes, Journal, Files); a password changed with
 //                                 X-ZALTAVEX-CHANGEPASSWORD is kept in the state and wins over this one
 //   quota = <email> <KB>                                          *  GETQUOTA limit (none: "* QUOTA "" ()")
-//   passwordexpired = <email> <text>                              *  "* PASSWORDEXPIRED (text)" in x-zaltavex-server
+//   passwordexpired = <email> <policy>                            *  "* PASSWORDEXPIRED (policy)" in x-zaltavex-server until the
+//                                 user changes the password; policy as the client reads it, e.g.
+//                                 length=8&numeric=1&special=0&char=1&uppercasechar=1&disablealias=1 (minimum length and
+//                                 counts of digits, non-alphanumerics, letters, capitals; disablealias=1: the client stops
+//                                 and asks for a new one); X-ZALTAVEX-CHANGEPASSWORD refuses a new password below it
 //   provision = <name> <type 0|1> <unix timestamp> <value>        *  "* PROVISION name=..&value=..&type=..&timestamp=.."
 //   signature = <email> <name> <html>                             *  for /webmail/server/signature.php
 //   tls.cert = <file.pfx>         PKCS#12 certificate with its key (tls.password = <password>): IMAP offers STARTTLS

@@ -133,6 +133,27 @@ namespace DeployOutlookAddIn.Tests
         }
 
         [Fact]
+        public void ExpiredPasswordPolicyStopsTheSessionUntilTheUserChangesThePassword()
+        {
+            const string policy = "length=8&numeric=1&special=0&char=1&uppercasechar=1&disablealias=1";
+            using (var expired = GroupwareServerFixture.With("--passwordexpired", GroupwareServerFixture.Email + " " + policy))
+            using (var session = new ConnectorSession(expired))
+            {
+                using (var client = new ImapClient(ImapClient.ClientMode.Sync))
+                {
+                    Assert.Null(client.GetFolders());
+                    Assert.True(client.IsPasswordExpired);
+                }
+                Assert.Equal(policy, ConnectorSettings.Instance.ServerPasswordExpiration);
+                Assert.False(ConnectorSettings.Instance.IsServerPasswordExpirationDisabled);
+                using (var client = new ImapClient(ImapClient.ClientMode.Sync))
+                {
+                    Assert.True(client.ChangePassword(GroupwareServerFixture.Password, "N3wSecret"));
+                }
+            }
+        }
+
+        [Fact]
         public void ListsTheFolderTreeWithIdsAndTypes()
         {
             Folder root = m_client.GetFolders().RootFolder;
