@@ -769,7 +769,7 @@ namespace Zaltavex.Stubs.GroupwareServer
                     Send("* XLIST (" + string.Join(" ", attributes) + ") \"/\" " + ImapParser.Quote(entry.Path)
                         + " (FOLDERID " + ImapParser.Quote(entry.Folder == null ? entry.Owner.RootId : entry.Folder.Id)
                         + " OWNER " + ImapParser.Quote(entry.Owner.Email)
-                        + " SHARETYPE " + ImapParser.Quote(entry.Owner == m_user ? "Personal" : "Shared")
+                        + " SHARETYPE " + ImapParser.Quote(entry.Owner != m_user ? "Shared" : entry.Folder != null && entry.Folder.Name == m_user.ProtocolHandler ? "ProtocolHandler" : "Personal")
                         + " RIGHTS (" + rights + ")"
                         + " SPECIALFLAGS " + (entry.Folder == null ? 0 : entry.Folder.SpecialFlags) + ")");
                 }

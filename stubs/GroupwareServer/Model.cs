@@ -155,6 +155,11 @@ namespace Zaltavex.Stubs.GroupwareServer
 
         public string PasswordExpired { get; set; }
 
+        /// <summary>
+        /// The folder for share requests (protocolhandler setting); null when the user has none.
+        /// </summary>
+        public string ProtocolHandler { get; set; }
+
         public List<MailFolder> Folders { get; set; } = new List<MailFolder>();
 
         /// <summary>

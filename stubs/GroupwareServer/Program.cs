@@ -22,6 +22,9 @@
 //   passwordexpired = <email> <text>                              *  "* PASSWORDEXPIRED (text)" in x-zaltavex-server
 //   provision = <name> <type 0|1> <unix timestamp> <value>        *  "* PROVISION name=..&value=..&type=..&timestamp=.."
 //   signature = <email> <name> <html>                             *  for /webmail/server/signature.php
+//   protocolhandler = <email> <folder>                            *  the user's folder for share requests (made when
+//                                 missing): SHARETYPE "ProtocolHandler" in XLIST; mail delivered to the user with an
+//                                 X-Zaltavex-Server-Request header goes there instead of the INBOX
 //   tls.cert = <file.pfx>         PKCS#12 certificate with its key (tls.password = <password>): IMAP offers STARTTLS
 //                                 (in CAPABILITY only then); without it STARTTLS is refused
 //   exit.after = 0                seconds until the server stops by itself (0 = never)

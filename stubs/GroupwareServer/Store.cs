@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Zaltavex.Stubs.GroupwareServer
 {
@@ -85,9 +86,23 @@ namespace Zaltavex.Stubs.GroupwareServer
                     account.Signatures.Add(new KeyValuePair<string, string>(parts[1], parts[2]));
                 }
             }
+            foreach (string line in config.GetAll("protocolhandler"))
+            {
+                string[] parts = Config.SplitWords(line, 2);
+                Account account = Find(parts[0]);
+                if (account != null)
+                {
+                    account.ProtocolHandler = Account.NormalizeName(parts[1]);
+                }
+            }
             foreach (Account account in m_accounts.Values)
             {
                 Load(account);
+                if (account.ProtocolHandler != null && account.FindFolder(account.ProtocolHandler) == null)
+                {
+                    CreateFolder(account, account.ProtocolHandler, string.Empty);
+                    Save(account);
+                }
             }
         }
 
@@ -290,14 +305,28 @@ namespace Zaltavex.Stubs.GroupwareServer
         }
 
         /// <summary>
-        /// Delivers a message into the INBOX of a user (SMTP).
+        /// Delivers a message into the INBOX of a user (SMTP), a share request into the user's protocol-handler folder.
         /// </summary>
         public Message Deliver(Account account, byte[] data)
         {
             MailFolder inbox = account.FindFolder("INBOX") ?? CreateFolder(account, "INBOX", "inbox");
+            if (account.ProtocolHandler != null && IsShareRequest(data))
+            {
+                inbox = account.FindFolder(account.ProtocolHandler) ?? CreateFolder(account, account.ProtocolHandler, string.Empty);
+            }
             Message message = AddMessage(inbox, data, null, DateTime.UtcNow, account.Email, null);
             Save(account);
             return message;
+        }
+
+        /// <summary>
+        /// A message whose header carries X-Zaltavex-Server-Request (another user's share request).
+        /// </summary>
+        private static bool IsShareRequest(byte[] data)
+        {
+            string text = Encoding.UTF8.GetString(data);
+            int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            return Regex.IsMatch(end < 0 ? text : text.Substring(0, end), "^X-Zaltavex-Server-Request:", RegexOptions.IgnoreCase | RegexOptions.Multiline);
         }
 
         private void Place(MailFolder folder, Message message)
