@@ -4,6 +4,6 @@ namespace Zaltavex.OutlookConnectorDefs.Enums
     {
         Online = 0,
         Offline = 1,
-        UPDATED = 2
+        UPDATED = Online
     }
 }
