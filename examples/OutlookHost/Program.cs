@@ -4,7 +4,8 @@
 //
 // Usage:
 //   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
-//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...
+//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --move-folder <folder> |
+//                        --move-item <folder> | --wait <seconds>]...
 //
 //   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
 //              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
@@ -19,12 +20,17 @@
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
+//   --move-folder  drags the open folder into the folder of that name (Outlook's BeforeFolderMove; a cancelled move
+//              leaves it where it was)
+//   --move-item    drags the selected item (none selected: the open folder's first) into the folder of that name
+//              (Outlook's BeforeItemMove; a cancelled move leaves it where it was)
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using DeployOutlookAddIn;
@@ -41,7 +47,7 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --move-folder <folder> | --move-item <folder> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
@@ -294,6 +300,15 @@ namespace OutlookHost
                 }
                 done = folder != null || GiveUp("no folder: " + step.Value, false);
             }
+            else if (step.Key == "--move-folder" || step.Key == "--move-item")
+            {
+                Outlook.MAPIFolder target = FindFolder(m_outlook.Session.DefaultStore.GetRootFolder(), step.Value);
+                if (target != null)
+                {
+                    Drag(step.Key == "--move-folder", target);
+                }
+                done = target != null || GiveUp("no folder: " + step.Value, false);
+            }
             else if (step.Key == "--press" && m_ribbon == null)
             {
                 done = PressCommandBarButton(step.Value) || GiveUp("not shown: " + step.Value, false);
@@ -309,6 +324,33 @@ namespace OutlookHost
                 m_stepStarted = DateTime.Now;
             }
             m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// The user drags the open folder, or the selected item, onto the target folder; Outlook moves it unless a
+        /// BeforeFolderMove or BeforeItemMove handler cancels.
+        /// </summary>
+        private void Drag(bool folder, Outlook.MAPIFolder target)
+        {
+            Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            try
+            {
+                if (folder)
+                {
+                    Console.WriteLine("move folder {0} to {1}", explorer.CurrentFolder.Name, target.Name);
+                    explorer.CurrentFolder.MoveTo(target);
+                }
+                else
+                {
+                    object item = ((Outlook.Selection)Context("Item"))[1];
+                    Console.WriteLine("move item to " + target.Name);
+                    item.GetType().GetMethod("Move").Invoke(item, new object[] { target });
+                }
+            }
+            catch (Exception ex) when (ex is COMException || ex.InnerException is COMException)
+            {
+                Console.WriteLine("move cancelled: " + (ex.InnerException ?? ex).Message);
+            }
         }
 
         /// <summary>
