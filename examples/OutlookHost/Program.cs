@@ -22,8 +22,8 @@
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
 //   --move-folder  drags the open folder into the folder of that name (Outlook's BeforeFolderMove; a cancelled move
 //              leaves it where it was)
-//   --move-item    drags the selected item (none selected: the open folder's first) into the folder of that name
-//              (Outlook's BeforeItemMove; a cancelled move leaves it where it was)
+//   --move-item    drags the selected item (none selected: the open folder's first, once there is one, at most 60 s) into
+//              the folder of that name (Outlook's BeforeItemMove; a cancelled move leaves it where it was)
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
@@ -303,11 +303,7 @@ namespace OutlookHost
             else if (step.Key == "--move-folder" || step.Key == "--move-item")
             {
                 Outlook.MAPIFolder target = FindFolder(m_outlook.Session.DefaultStore.GetRootFolder(), step.Value);
-                if (target != null)
-                {
-                    Drag(step.Key == "--move-folder", target);
-                }
-                done = target != null || GiveUp("no folder: " + step.Value, false);
+                done = (target != null && Drag(step.Key == "--move-folder", target)) || GiveUp("no folder or item to move: " + step.Value, false);
             }
             else if (step.Key == "--press" && m_ribbon == null)
             {
@@ -328,11 +324,16 @@ namespace OutlookHost
 
         /// <summary>
         /// The user drags the open folder, or the selected item, onto the target folder; Outlook moves it unless a
-        /// BeforeFolderMove or BeforeItemMove handler cancels.
+        /// BeforeFolderMove or BeforeItemMove handler cancels. False while there is no item to drag.
         /// </summary>
-        private void Drag(bool folder, Outlook.MAPIFolder target)
+        private bool Drag(bool folder, Outlook.MAPIFolder target)
         {
             Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            Outlook.Selection selection = folder ? null : (Outlook.Selection)Context("Item");
+            if (selection != null && selection.Count == 0)
+            {
+                return false;
+            }
             try
             {
                 if (folder)
@@ -342,8 +343,8 @@ namespace OutlookHost
                 }
                 else
                 {
-                    object item = ((Outlook.Selection)Context("Item"))[1];
-                    Console.WriteLine("move item to " + target.Name);
+                    object item = selection[1];
+                    Console.WriteLine("move item \"{0}\" to {1}", item.GetType().GetProperty("Subject").GetValue(item), target.Name);
                     item.GetType().GetMethod("Move").Invoke(item, new object[] { target });
                 }
             }
@@ -351,6 +352,7 @@ namespace OutlookHost
             {
                 Console.WriteLine("move cancelled: " + (ex.InnerException ?? ex).Message);
             }
+            return true;
         }
 
         /// <summary>
