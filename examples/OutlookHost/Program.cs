@@ -4,7 +4,8 @@
 //
 // Usage:
 //   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
-//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...
+//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject>
+//                        | --wait <seconds>]...
 //
 //   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
 //              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
@@ -20,6 +21,8 @@
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
+//   --select   selects the item of that subject in the open folder (at most 60 s): the item context menu acts on it
+//   --open     selects the item of that subject and opens it in its own window, as a double click does (NewInspector)
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
@@ -42,7 +45,7 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
@@ -295,6 +298,22 @@ namespace OutlookHost
                     RefreshRibbon();
                 }
                 done = folder != null || GiveUp("no folder: " + step.Value, false);
+            }
+            else if (step.Key == "--select" || step.Key == "--open")
+            {
+                Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+                object item = explorer.CurrentFolder.Items.Cast<object>().FirstOrDefault(x => (string)x.GetType().GetProperty("Subject").GetValue(x) == step.Value);
+                if (item != null)
+                {
+                    Console.WriteLine("{0} {1}", step.Key.Substring(2), step.Value);
+                    OutlookStandIn.Select(explorer, item);
+                    if (step.Key == "--open")
+                    {
+                        OutlookStandIn.OpenInspector(m_outlook, item);
+                    }
+                    RefreshRibbon();
+                }
+                done = item != null || GiveUp("no item: " + step.Value, false);
             }
             else if (step.Key == "--press" && m_ribbon == null)
             {
