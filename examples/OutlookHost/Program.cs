@@ -12,7 +12,8 @@
 //              "Store:<caption>" or "Item:<caption>" in the context menu of the open folder, the store or the selection
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
-//   --type     types the text into that control of a form of that type (true/false for a check box)
+//   --type     types the text into that control of a form of that type (true/false for a check box; for a tab control
+//              the name of the tab page to choose, e.g. FormSettings.tabControl1=tabLicense)
 //   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
 //              A form's --type and --click are done in order, once each time it is shown: each waits for its control
 //              (a button shown and enabled) and for the dialog the click before it showed, answered the same way, to close.
@@ -432,6 +433,10 @@ namespace OutlookHost
                         if (found is CheckBox box)
                         {
                             box.Checked = bool.Parse(typed[1]);
+                        }
+                        else if (found is TabControl tabs)
+                        {
+                            tabs.SelectedTab = tabs.TabPages[typed[1]];
                         }
                         else
                         {
