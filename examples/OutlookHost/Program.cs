@@ -242,12 +242,20 @@ namespace OutlookHost
                 case "Store":
                     return m_outlook.Session.DefaultStore;
                 default:
-                    if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
-                    {
-                        // right-clicking an item selects it
-                        OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
-                    }
                     return explorer.Selection;
+            }
+        }
+
+        /// <summary>
+        /// Right-clicking an item selects it: the open folder's first when none is selected. Only a press or drag does
+        /// this, not a refresh of the context menus' labels (which would change the selection by itself).
+        /// </summary>
+        private void RightClick()
+        {
+            Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
+            {
+                OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
             }
         }
 
@@ -261,6 +269,10 @@ namespace OutlookHost
         private bool Press(Button button)
         {
             XElement element = m_buttons[button];
+            if (Context(element) is Outlook.Selection)
+            {
+                RightClick();
+            }
             if (!IsShown(element))
             {
                 return false;
@@ -350,6 +362,10 @@ namespace OutlookHost
         private bool Drag(bool folder, Outlook.MAPIFolder target)
         {
             Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            if (!folder)
+            {
+                RightClick();
+            }
             Outlook.Selection selection = folder ? null : (Outlook.Selection)Context("Item");
             if (selection != null && selection.Count == 0)
             {
@@ -397,6 +413,10 @@ namespace OutlookHost
         private bool PressCommandBarButton(string name)
         {
             string[] menu = name.Split(new[] { ':' }, 2);
+            if (menu[0] == "Item")
+            {
+                RightClick();
+            }
             CommandBarButton button = FindButton(m_outlook, menu.Length == 2 ? Context(menu[0]) : null, menu.Last());
             if (button == null)
             {
