@@ -4,27 +4,37 @@
 //
 // Usage:
 //   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
-//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...
+//                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject>
+//                        | --move-folder <folder> | --move-item <folder> | --wait <seconds>]...
 //
 //   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
 //              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
 //              "Store:<caption>" or "Item:<caption>" in the context menu of the open folder, the store or the selection
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
-//   --type     types the text into that control of a form of that type (true/false for a check box), before its
-//              buttons are clicked
+//   --type     types the text into that control of a form of that type (true/false for a check box; for a tab control
+//              the name of the tab page to choose, e.g. FormSettings.tabControl1=tabLicense)
 //   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
+//              A form's --type and --click are done in order, once each time it is shown: each waits for its control
+//              (a button shown and enabled) and for the dialog the click before it showed, answered the same way, to close.
 //   --file     the file the user picks in an open-file dialog
 //   --pick     the folder the user picks in the folder dialog (Move to / Copy to folder)
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
 //              the window closes
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
+//   --select   selects the item of that subject in the open folder (at most 60 s): the item context menu acts on it
+//   --open     selects the item of that subject and opens it in its own window, as a double click does (NewInspector)
+//   --move-folder  drags the open folder into the folder of that name (Outlook's BeforeFolderMove; a cancelled move
+//              leaves it where it was)
+//   --move-item    drags the selected item (none selected: the open folder's first, once there is one, at most 60 s) into
+//              the folder of that name (Outlook's BeforeItemMove; a cancelled move leaves it where it was)
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using DeployOutlookAddIn;
@@ -41,7 +51,7 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject> | --move-folder <folder> | --move-item <folder> | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
@@ -116,7 +126,8 @@ namespace OutlookHost
         private readonly Timer m_stepTimer = new Timer { Interval = 500 };
         private readonly Dictionary<Button, XElement> m_buttons = new Dictionary<Button, XElement>();
         private readonly Dictionary<Form, DateTime> m_seen = new Dictionary<Form, DateTime>();
-        private readonly HashSet<Control> m_typed = new HashSet<Control>();
+        private readonly Dictionary<Form, int> m_answered = new Dictionary<Form, int>();
+        private readonly HashSet<Form> m_clicking = new HashSet<Form>();
         private ThisAddIn m_addIn;
         private IRibbonExtensibility m_ribbon;
         private DateTime m_stepStarted = DateTime.Now;
@@ -231,12 +242,20 @@ namespace OutlookHost
                 case "Store":
                     return m_outlook.Session.DefaultStore;
                 default:
-                    if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
-                    {
-                        // right-clicking an item selects it
-                        OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
-                    }
                     return explorer.Selection;
+            }
+        }
+
+        /// <summary>
+        /// Right-clicking an item selects it: the open folder's first when none is selected. Only a press or drag does
+        /// this, not a refresh of the context menus' labels (which would change the selection by itself).
+        /// </summary>
+        private void RightClick()
+        {
+            Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            if (explorer.Selection.Count == 0 && explorer.CurrentFolder.Items.Count > 0)
+            {
+                OutlookStandIn.Select(explorer, explorer.CurrentFolder.Items.Cast<object>().First());
             }
         }
 
@@ -250,6 +269,10 @@ namespace OutlookHost
         private bool Press(Button button)
         {
             XElement element = m_buttons[button];
+            if (Context(element) is Outlook.Selection)
+            {
+                RightClick();
+            }
             if (!IsShown(element))
             {
                 return false;
@@ -294,6 +317,27 @@ namespace OutlookHost
                 }
                 done = folder != null || GiveUp("no folder: " + step.Value, false);
             }
+            else if (step.Key == "--select" || step.Key == "--open")
+            {
+                Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+                object item = explorer.CurrentFolder.Items.Cast<object>().FirstOrDefault(x => (string)x.GetType().GetProperty("Subject").GetValue(x) == step.Value);
+                if (item != null)
+                {
+                    Console.WriteLine("{0} {1}", step.Key.Substring(2), step.Value);
+                    OutlookStandIn.Select(explorer, item);
+                    if (step.Key == "--open")
+                    {
+                        OutlookStandIn.OpenInspector(m_outlook, item);
+                    }
+                    RefreshRibbon();
+                }
+                done = item != null || GiveUp("no item: " + step.Value, false);
+            }
+            else if (step.Key == "--move-folder" || step.Key == "--move-item")
+            {
+                Outlook.MAPIFolder target = FindFolder(m_outlook.Session.DefaultStore.GetRootFolder(), step.Value);
+                done = (target != null && Drag(step.Key == "--move-folder", target)) || GiveUp("no folder or item to move: " + step.Value, false);
+            }
             else if (step.Key == "--press" && m_ribbon == null)
             {
                 done = PressCommandBarButton(step.Value) || GiveUp("not shown: " + step.Value, false);
@@ -309,6 +353,43 @@ namespace OutlookHost
                 m_stepStarted = DateTime.Now;
             }
             m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// The user drags the open folder, or the selected item, onto the target folder; Outlook moves it unless a
+        /// BeforeFolderMove or BeforeItemMove handler cancels. False while there is no item to drag.
+        /// </summary>
+        private bool Drag(bool folder, Outlook.MAPIFolder target)
+        {
+            Outlook.Explorer explorer = m_outlook.ActiveExplorer();
+            if (!folder)
+            {
+                RightClick();
+            }
+            Outlook.Selection selection = folder ? null : (Outlook.Selection)Context("Item");
+            if (selection != null && selection.Count == 0)
+            {
+                return false;
+            }
+            try
+            {
+                if (folder)
+                {
+                    Console.WriteLine("move folder {0} to {1}", explorer.CurrentFolder.Name, target.Name);
+                    explorer.CurrentFolder.MoveTo(target);
+                }
+                else
+                {
+                    object item = selection[1];
+                    Console.WriteLine("move item \"{0}\" to {1}", item.GetType().GetProperty("Subject").GetValue(item), target.Name);
+                    item.GetType().GetMethod("Move").Invoke(item, new object[] { target });
+                }
+            }
+            catch (Exception ex) when (ex is COMException || ex.InnerException is COMException)
+            {
+                Console.WriteLine("move cancelled: " + (ex.InnerException ?? ex).Message);
+            }
+            return true;
         }
 
         /// <summary>
@@ -332,6 +413,10 @@ namespace OutlookHost
         private bool PressCommandBarButton(string name)
         {
             string[] menu = name.Split(new[] { ':' }, 2);
+            if (menu[0] == "Item")
+            {
+                RightClick();
+            }
             CommandBarButton button = FindButton(m_outlook, menu.Length == 2 ? Context(menu[0]) : null, menu.Last());
             if (button == null)
             {
@@ -374,11 +459,18 @@ namespace OutlookHost
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                if (!form.Visible)
+                {
+                    // a hidden form is answered anew when shown again
+                    m_seen.Remove(form);
+                    continue;
+                }
                 if (!m_seen.ContainsKey(form))
                 {
                     m_seen[form] = DateTime.Now;
+                    m_answered[form] = 0;
                 }
-                if ((DateTime.Now - m_seen[form]).TotalSeconds < 1 || form == this)
+                if ((DateTime.Now - m_seen[form]).TotalSeconds < 1 || form == this || m_clicking.Contains(form))
                 {
                     continue;
                 }
@@ -394,29 +486,45 @@ namespace OutlookHost
                     Console.WriteLine("dialog {0} \"{1}\"", form.GetType().Name, form.Text);
                     m_seen[form] = DateTime.MinValue;
                 }
-                foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")))
+                foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")).Skip(m_answered[form]))
                 {
                     string[] typed = click.Substring(click.IndexOf('.') + 1).Split(new[] { '=' }, 2);
                     Control found = form.Controls.Find(typed[0], true).FirstOrDefault();
                     if (found != null && typed.Length == 2)
                     {
-                        if (m_typed.Add(found))
+                        Console.WriteLine("type " + typed[0]);
+                        if (found is CheckBox box)
                         {
-                            Console.WriteLine("type " + typed[0]);
-                            if (found is CheckBox box)
-                            {
-                                box.Checked = bool.Parse(typed[1]);
-                            }
-                            else
-                            {
-                                found.Text = typed[1];
-                            }
+                            box.Checked = bool.Parse(typed[1]);
+                        }
+                        else if (found is TabControl tabs)
+                        {
+                            tabs.SelectedTab = tabs.TabPages[typed[1]];
+                        }
+                        else
+                        {
+                            found.Text = typed[1];
                         }
                     }
                     else if (found is Button button && button.Visible && button.Enabled)
                     {
                         Console.WriteLine("click " + click);
-                        button.PerformClick();
+                        // clicked after this tick: a dialog the click shows runs its own loop, where this timer still ticks
+                        m_clicking.Add(form);
+                        BeginInvoke(new Action(() =>
+                        {
+                            button.PerformClick();
+                            m_clicking.Remove(form);
+                        }));
+                    }
+                    else
+                    {
+                        break;
+                    }
+                    m_answered[form]++;
+                    if (m_clicking.Contains(form))
+                    {
+                        break;
                     }
                 }
             }
