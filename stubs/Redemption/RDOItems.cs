@@ -204,7 +204,8 @@ namespace RedemptionStandIn
         }
 
         /// <summary>
-        /// Copies into a folder (a new saved item, returned) or over another item (not saved; the item is returned).
+        /// Copies into a folder (a new saved item, returned) or over another item, its message class too, as MAPI's CopyTo
+        /// does (not saved; the item is returned).
         /// </summary>
         public object CopyTo(object DestinationFolderOrItem)
         {
@@ -216,9 +217,7 @@ namespace RedemptionStandIn
             var item = DestinationFolderOrItem as IMapiItem;
             if (item != null)
             {
-                var messageClass = item.Message.MessageClass;
                 m_message.CopyContentTo(item.Message);
-                item.Message.MessageClass = messageClass;
                 return DestinationFolderOrItem;
             }
             throw new ArgumentException("CopyTo needs a folder or an item.");
