@@ -231,7 +231,7 @@ namespace ZaltaVex.OutlookConnectorCommunication.Certificates
                 if (!configRegistry.GetSubKeyNames().Contains(thumbprint))
                 {
                     RegistryKey certificateKey = RegistryStorage.GetRegistryKey(configRegistry, thumbprint);
-                    certificateKey.SetValue("Data", Convert.ToBase64String(certificate.Export(X509ContentType.SerializedCert)), RegistryValueKind.String);
+                    certificateKey.SetValue("Data", Convert.ToBase64String(certificate.Export(X509ContentType.Cert)), RegistryValueKind.String);
                     certificateKey.SetValue("Hostname", Convert.ToBase64String(Encoding.UTF8.GetBytes(hostname)), RegistryValueKind.String);
                     certificateKey.SetValue("Trusted", storedCertificate.IsTrusted ? "1" : "0", RegistryValueKind.String);
                 }
@@ -265,7 +265,7 @@ namespace ZaltaVex.OutlookConnectorCommunication.Certificates
             get { return m_storedCertificates.Values.ToList(); }
         }
         private static Dictionary<string, StoredCertificate> m_storedCertificates =
-            new Dictionary<string, StoredCertificate>();
+            new Dictionary<string, StoredCertificate>(StringComparer.OrdinalIgnoreCase);
 
         public bool RemoveCertificate(StoredCertificate storedCertificate)
         {
