@@ -1,4 +1,5 @@
-// Stand-in for the Zaltavex groupware server: the HTTP URLs the connector calls on the server host.
+// Stand-in for the Zaltavex groupware server: the HTTP URLs the connector calls on the server host (also over TLS
+// with tls.cert when https.port is set).
 //   GET /webmail/server/signature.php?email=...             XML with the user's signatures (basic auth)
 //   GET /webmail/request/?method=subscribe|unsubscribe&user=...&folder=...   (basic auth)
 //   GET /update/<file>                                      a file from <state>/update (no auth, as the downloader sends none)
@@ -6,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace Zaltavex.Stubs.GroupwareServer
@@ -21,10 +23,22 @@ namespace Zaltavex.Stubs.GroupwareServer
 
         public void Handle(TcpClient client)
         {
+            Handle(client, null);
+        }
+
+        /// <summary>
+        /// Serves one request; with a certificate over TLS (https.port).
+        /// </summary>
+        public void Handle(TcpClient client, X509Certificate2 certificate)
+        {
             using (LineConnection conn = new LineConnection(client))
             {
                 try
                 {
+                    if (certificate != null)
+                    {
+                        conn.StartTls(certificate);
+                    }
                     string requestLine = conn.ReadLine();
                     if (string.IsNullOrEmpty(requestLine))
                     {

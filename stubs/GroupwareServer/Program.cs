@@ -9,6 +9,7 @@
 //
 // server.conf, one "key = value" a line, '#' starts a comment; keys marked * may repeat:
 //   imap.port = 0                 0 picks a free port (also smtp.port, http.port)
+//   https.port = 443              also serves the HTTP URLs over TLS with tls.cert on that port (none when missing)
 //   version = 11.4.0 (2016-05-20) version line of x-zaltavex-server (major.minor.patch (date); the client needs >= 10.4.0)
 //   protocol = 110400             "* VERSION (...)" of x-zaltavex-server
 //   server.date = 2024-05-01      SERVERYEAR date (default: today, UTC)
@@ -31,6 +32,7 @@
 //   IMAP 127.0.0.1:<port>
 //   SMTP 127.0.0.1:<port>
 //   HTTP 127.0.0.1:<port>
+//   HTTPS 127.0.0.1:<port>        (with https.port only)
 //   READY
 // It runs until its standard input ends (or a line "quit"), until exit.after seconds passed, or, with --no-stdin
 // and no exit.after, until it is killed. Exit code 0; 2 for bad arguments or settings.
@@ -70,6 +72,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             TcpListener imap = Listen(config.GetInt("imap.port", 0));
             TcpListener smtp = Listen(config.GetInt("smtp.port", 0));
             TcpListener http = Listen(config.GetInt("http.port", 0));
+            TcpListener https = config.Get("https.port", null) != null && info.Certificate != null ? Listen(config.GetInt("https.port", 0)) : null;
             int httpPort = ((IPEndPoint)http.LocalEndpoint).Port;
             if (string.IsNullOrEmpty(info.UpdateUrl) && !string.IsNullOrEmpty(info.UpdateVersion))
             {
@@ -84,10 +87,18 @@ namespace Zaltavex.Stubs.GroupwareServer
             Accept(imap, client => new ImapSession(store, info, new LineConnection(client)).Run());
             Accept(smtp, client => new SmtpSession(store, new LineConnection(client)).Run());
             Accept(http, httpServer.Handle);
+            if (https != null)
+            {
+                Accept(https, client => httpServer.Handle(client, info.Certificate));
+            }
 
             Console.Out.WriteLine("IMAP 127.0.0.1:" + ((IPEndPoint)imap.LocalEndpoint).Port);
             Console.Out.WriteLine("SMTP 127.0.0.1:" + ((IPEndPoint)smtp.LocalEndpoint).Port);
             Console.Out.WriteLine("HTTP 127.0.0.1:" + httpPort);
+            if (https != null)
+            {
+                Console.Out.WriteLine("HTTPS 127.0.0.1:" + ((IPEndPoint)https.LocalEndpoint).Port);
+            }
             Console.Out.WriteLine("READY");
             Console.Out.Flush();
             Log.Write("MAIN", "-", "started in " + config.StateFolder);
@@ -125,6 +136,10 @@ namespace Zaltavex.Stubs.GroupwareServer
             imap.Stop();
             smtp.Stop();
             http.Stop();
+            if (https != null)
+            {
+                https.Stop();
+            }
             return 0;
         }
 

@@ -35,8 +35,8 @@ namespace Zaltavex.OutlookConnectorCore.Core {
       m_email      = ConnectorSettings.Instance.Email;
       m_password   = ConnectorSettings.Instance.Password;
       m_signaturePath =
-        Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ) +
-        "\\Microsoft\\Signatures\\";
+        Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ), "Microsoft", "Signatures" ) +
+        Path.DirectorySeparatorChar;
       m_prefix = "ZaltaVex - " + m_email;
     }
 
