@@ -160,7 +160,7 @@ namespace DeployOutlookAddIn
                     {
                         var psi = new System.Diagnostics.ProcessStartInfo
                         {
-                            FileName = string.Format(@"{0}\Profile Manager\ProfileManager.exe", ConnectorSettings.Instance.InstallLocation),
+                            FileName = Path.Combine(ConnectorSettings.Instance.InstallLocation, "Profile Manager", "ProfileManager.exe"),
                             Arguments = "--newprofile --wait",
                             CreateNoWindow = false,
                             UseShellExecute = true
