@@ -11,9 +11,10 @@
 //              "Store:<caption>" or "Item:<caption>" in the context menu of the open folder, the store or the selection
 //   --account  adds the POP3 account the setup wizard's PRF makes (what Outlook /importprf does): <email>, user
 //              "Connector" on 127.0.0.1
-//   --type     types the text into that control of a form of that type (true/false for a check box), before its
-//              buttons are clicked
+//   --type     types the text into that control of a form of that type (true/false for a check box)
 //   --click    whenever a form of that type has been open a second, clicks its button, as the user would (e.g. FormLicenseExpired.btnOk)
+//              A form's --type and --click are done in order, once each time it is shown: each waits for its control
+//              (a button shown and enabled) and for the dialog the click before it showed, answered the same way, to close.
 //   --file     the file the user picks in an open-file dialog
 //   --pick     the folder the user picks in the folder dialog (Move to / Copy to folder)
 //   --press    presses a ribbon or context-menu button once it is shown (at most 60 s), in order; after the last step
@@ -116,7 +117,8 @@ namespace OutlookHost
         private readonly Timer m_stepTimer = new Timer { Interval = 500 };
         private readonly Dictionary<Button, XElement> m_buttons = new Dictionary<Button, XElement>();
         private readonly Dictionary<Form, DateTime> m_seen = new Dictionary<Form, DateTime>();
-        private readonly HashSet<Control> m_typed = new HashSet<Control>();
+        private readonly Dictionary<Form, int> m_answered = new Dictionary<Form, int>();
+        private readonly HashSet<Form> m_clicking = new HashSet<Form>();
         private ThisAddIn m_addIn;
         private IRibbonExtensibility m_ribbon;
         private DateTime m_stepStarted = DateTime.Now;
@@ -374,11 +376,18 @@ namespace OutlookHost
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
+                if (!form.Visible)
+                {
+                    // a hidden form is answered anew when shown again
+                    m_seen.Remove(form);
+                    continue;
+                }
                 if (!m_seen.ContainsKey(form))
                 {
                     m_seen[form] = DateTime.Now;
+                    m_answered[form] = 0;
                 }
-                if ((DateTime.Now - m_seen[form]).TotalSeconds < 1 || form == this)
+                if ((DateTime.Now - m_seen[form]).TotalSeconds < 1 || form == this || m_clicking.Contains(form))
                 {
                     continue;
                 }
@@ -394,29 +403,41 @@ namespace OutlookHost
                     Console.WriteLine("dialog {0} \"{1}\"", form.GetType().Name, form.Text);
                     m_seen[form] = DateTime.MinValue;
                 }
-                foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")))
+                foreach (string click in m_clicks.Where(x => x.StartsWith(form.GetType().Name + ".")).Skip(m_answered[form]))
                 {
                     string[] typed = click.Substring(click.IndexOf('.') + 1).Split(new[] { '=' }, 2);
                     Control found = form.Controls.Find(typed[0], true).FirstOrDefault();
                     if (found != null && typed.Length == 2)
                     {
-                        if (m_typed.Add(found))
+                        Console.WriteLine("type " + typed[0]);
+                        if (found is CheckBox box)
                         {
-                            Console.WriteLine("type " + typed[0]);
-                            if (found is CheckBox box)
-                            {
-                                box.Checked = bool.Parse(typed[1]);
-                            }
-                            else
-                            {
-                                found.Text = typed[1];
-                            }
+                            box.Checked = bool.Parse(typed[1]);
+                        }
+                        else
+                        {
+                            found.Text = typed[1];
                         }
                     }
                     else if (found is Button button && button.Visible && button.Enabled)
                     {
                         Console.WriteLine("click " + click);
-                        button.PerformClick();
+                        // clicked after this tick: a dialog the click shows runs its own loop, where this timer still ticks
+                        m_clicking.Add(form);
+                        BeginInvoke(new Action(() =>
+                        {
+                            button.PerformClick();
+                            m_clicking.Remove(form);
+                        }));
+                    }
+                    else
+                    {
+                        break;
+                    }
+                    m_answered[form]++;
+                    if (m_clicking.Contains(form))
+                    {
+                        break;
                     }
                 }
             }
