@@ -271,6 +271,7 @@ namespace OutlookConnector.Forms
             }
 
             SafeDialogResult = DialogResult.OK;
+            EnableForm(true);
             CloseForm();
         }
 
