@@ -5,7 +5,7 @@
 // Usage:
 //   mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]...
 //                        [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject>
-//                        | --wait <seconds>]...
+//                        | --new <subject> | --set <property>=<value> | --delete <subject> | --offline true|false | --wait <seconds>]...
 //
 //   --outlook  the Outlook major version (default 16); before 15 the add-in has no ribbon but command bars and context
 //              menus, whose buttons --press names by caption: "<caption>" in the explorer's bars, "Folder:<caption>",
@@ -24,6 +24,11 @@
 //   --folder   opens the folder of that name (at most 60 s): the folder context menu's commands act on it
 //   --select   selects the item of that subject in the open folder (at most 60 s): the item context menu acts on it
 //   --open     selects the item of that subject and opens it in its own window, as a double click does (NewInspector)
+//   --new      makes a new item of the open folder's kind (mail, appointment, contact, task...) with that subject and saves it
+//   --set      changes a field of the selected item and saves it: <property>=<value>, e.g. Subject=Hi, UnRead=false,
+//              FlagStatus=olFlagMarked, Categories=Red
+//   --delete   deletes the item of that subject in the open folder, as the Delete key does (into Deleted Items)
+//   --offline  true: Work Offline, false: back online (the session's OnOfflineStateChange)
 //   --wait     waits that many seconds before the next step
 // The add-in reads its settings itself (registry InstallLocation, <install>\Profiles\<profile>.zaltavexosp, its database).
 using System;
@@ -46,7 +51,7 @@ namespace OutlookHost
         {
             if (args.Length == 0 || args[0].StartsWith("--"))
             {
-                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject> | --wait <seconds>]...");
+                Console.Error.WriteLine("usage: mono OutlookHost.exe <profile folder> [--outlook <version>] [--account <email>] [--type <Form>.<control>=<text>]... [--click <Form>.<button>]... [--file <path>] [--pick <folder>] [--press <control id> | --folder <name> | --select <subject> | --open <subject> | --new <subject> | --set <property>=<value> | --delete <subject> | --offline true|false | --wait <seconds>]...");
                 return 2;
             }
             var clicks = new List<string>();
@@ -300,7 +305,7 @@ namespace OutlookHost
                 }
                 done = folder != null || GiveUp("no folder: " + step.Value, false);
             }
-            else if (step.Key == "--select" || step.Key == "--open")
+            else if (step.Key == "--select" || step.Key == "--open" || step.Key == "--delete")
             {
                 Outlook.Explorer explorer = m_outlook.ActiveExplorer();
                 object item = explorer.CurrentFolder.Items.Cast<object>().FirstOrDefault(x => (string)x.GetType().GetProperty("Subject").GetValue(x) == step.Value);
@@ -312,9 +317,37 @@ namespace OutlookHost
                     {
                         OutlookStandIn.OpenInspector(m_outlook, item);
                     }
+                    else if (step.Key == "--delete")
+                    {
+                        item.GetType().GetMethod("Delete").Invoke(item, null);
+                        OutlookStandIn.Select(explorer);
+                    }
                     RefreshRibbon();
                 }
                 done = item != null || GiveUp("no item: " + step.Value, false);
+            }
+            else if (step.Key == "--new")
+            {
+                // a new item of the folder's kind, saved with its subject, then selected
+                Console.WriteLine("new " + step.Value);
+                object item = m_outlook.ActiveExplorer().CurrentFolder.Items.Add();
+                Save(item, "Subject=" + step.Value);
+                OutlookStandIn.Select(m_outlook.ActiveExplorer(), item);
+            }
+            else if (step.Key == "--set")
+            {
+                Outlook.Selection selection = m_outlook.ActiveExplorer().Selection;
+                if (selection.Count > 0)
+                {
+                    Console.WriteLine("set " + step.Value);
+                    Save(selection[1], step.Value);
+                }
+                done = selection.Count > 0 || GiveUp("nothing selected", true);
+            }
+            else if (step.Key == "--offline")
+            {
+                Console.WriteLine("offline " + step.Value);
+                OutlookStandIn.SetOffline(m_outlook, bool.Parse(step.Value));
             }
             else if (step.Key == "--press" && m_ribbon == null)
             {
@@ -331,6 +364,17 @@ namespace OutlookHost
                 m_stepStarted = DateTime.Now;
             }
             m_stepTimer.Start();
+        }
+
+        /// <summary>
+        /// The user changes a field of an item ("<property>=<value>", an enumeration value by name) and saves it.
+        /// </summary>
+        private static void Save(object item, string change)
+        {
+            string[] field = change.Split(new[] { '=' }, 2);
+            PropertyInfo property = item.GetType().GetProperty(field[0]);
+            property.SetValue(item, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, field[1]) : Convert.ChangeType(field[1], property.PropertyType));
+            item.GetType().GetMethod("Save").Invoke(item, null);
         }
 
         /// <summary>

@@ -97,6 +97,14 @@ namespace OfficeStandIn
         }
 
         /// <summary>
+        /// The user chooses Work Offline (true) or goes back online (false): the session raises OnOfflineStateChange.
+        /// </summary>
+        public static void SetOffline(Application application, bool offline)
+        {
+            Session(application).Offline = offline;
+        }
+
+        /// <summary>
         /// True once something called Application.Quit().
         /// </summary>
         public static bool HasQuit(Application application)
