@@ -400,7 +400,7 @@ namespace OutlookHost
             {
                 RightClick();
             }
-            Outlook.Selection selection = folder ? null : (Outlook.Selection)Context("Item");
+            Outlook.Selection selection = folder ? null : explorer.Selection;
             if (selection != null && selection.Count == 0)
             {
                 return false;

@@ -21,11 +21,6 @@ namespace Zaltavex.Stubs.GroupwareServer
             m_store = store;
         }
 
-        public void Handle(TcpClient client)
-        {
-            Handle(client, null);
-        }
-
         /// <summary>
         /// Serves one request; with a certificate over TLS (https.port).
         /// </summary>

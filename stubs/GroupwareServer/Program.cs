@@ -93,7 +93,7 @@ namespace Zaltavex.Stubs.GroupwareServer
             HttpServer httpServer = new HttpServer(store);
             Accept(imap, client => new ImapSession(store, info, new LineConnection(client)).Run());
             Accept(smtp, client => new SmtpSession(store, new LineConnection(client)).Run());
-            Accept(http, httpServer.Handle);
+            Accept(http, client => httpServer.Handle(client, null));
             if (https != null)
             {
                 Accept(https, client => httpServer.Handle(client, info.Certificate));
