@@ -238,6 +238,22 @@ namespace DeployOutlookAddIn.Tests
         }
 
         [Fact]
+        public void ServerRulesForwarderAndResponderStartTheInterfaceContainerWithTheAccount()
+        {
+            // the server's own dialogs run in ZaltaVexInterfaceContainer.exe from the install folder (here its stand-in,
+            // which prints what it was asked); each press waits for its answer, so the next one is made too
+            File.Copy(GroupwareServerFixture.BuiltProgram("stubs/InterfaceContainer/bin/Debug/net48/ZaltaVexInterfaceContainer.exe"),
+                      Path.Combine(m_root, "install", "ZaltaVexInterfaceContainer.exe"));
+            string output = RunHost(Path.Combine(m_root, "anna"), "--account", GroupwareServerFixture.Email, "--click", "FormLicenseDialog.btnLicenseCancel", "--click", "FormLicenseExpired.btnOk",
+                "--click", "FormUpdateAvailable.btnRemindLater", "--press", "ZaltaVex_ribbon_tools_rules", "--press", "ZaltaVex_ribbon_tools_forwarder",
+                "--press", "ZaltaVex_ribbon_tools_responder", "--type", "FormSettings.tabControl1=tabAdvanced", "--click", "FormSettings.btnAdvOpenRulesDialog",
+                "--click", "FormSettings.btnClose", "--press", "ZaltaVex_ribbon_maintenance_settings");
+            string account = string.Format(" host=127.0.0.1 port={0} usessl=0 username={1} email={1}", m_server.ImapPort, GroupwareServerFixture.Email);
+            Assert.Equal(new[] { "rules", "forwarder", "", "" }.Select(x => "plugincall toolbar/buttonid param=" + x + account),
+                         output.Split('\n').Select(x => x.Trim()).Where(x => x.StartsWith("plugincall")));
+        }
+
+        [Fact]
         public void WithoutTheRibbonGuiCommandBarsAndContextMenusRunTheCommands()
         {
             // Outlook 2010: the add-in has no ribbon, its buttons are on a toolbar and in Outlook's context menus

@@ -26,7 +26,7 @@ namespace DeployOutlookAddIn
             var string_writer = new StringWriter();
             var xml_text_writer = new XmlTextWriter(string_writer) { Formatting = Formatting.Indented };
 
-            xml_text_writer.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8′");
+            xml_text_writer.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
 
             xml_text_writer.WriteStartElement("plugincall");
             xml_text_writer.WriteStartElement("source");

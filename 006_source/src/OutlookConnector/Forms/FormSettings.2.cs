@@ -304,6 +304,7 @@ namespace OutlookConnector.Forms
             btnAdvPopStart.Text = Localizer.Instance.GetText( "SET_ADV_START" );
             btnAdvPopStop.Text = Localizer.Instance.GetText( "SET_ADV_STOP" );
             gbAdvOutlookSettings.Text = Localizer.Instance.GetText( "SET_ADV_SERVERRULES" );
+            btnAdvOpenRulesDialog.Text = Localizer.Instance.GetText( "RIBBON_RULES" );
             cbDisableTnef.Text = Localizer.Instance.GetText( "SET_DISABLE_TNEF" );
             cbLogCheckForUpdates.Text = Localizer.Instance.GetText( "SET_CHECK" );
 
