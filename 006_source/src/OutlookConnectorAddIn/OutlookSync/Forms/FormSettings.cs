@@ -164,6 +164,7 @@ namespace OutlookConnector.Forms
         private System.Windows.Forms.ComboBox comboLineSecurityLevel;
         private System.Windows.Forms.Button btnChangePassword;
         private System.Windows.Forms.Button btnManageCertificates;
+        private System.Windows.Forms.Button btnAdvOpenRulesDialog;
         private System.Windows.Forms.CheckBox cbAdvApplyThreshold;
         private System.Windows.Forms.ComboBox comboAuthenticationType;
         private System.Windows.Forms.Label lbLogCredAuthenticationType;
