@@ -128,13 +128,13 @@ namespace Zaltavex.OutlookConnectorDefs.Objects
                                                     {
                                                         CommonName = GetAttribute(Attributes.CN, inputData),
                                                         Email = GetAttribute(Attributes.E, inputData),
-                                                        Locality = GetAttribute(Attributes.T, inputData),
+                                                        Locality = GetAttribute("L", inputData),
                                                         StateOfResidence = GetAttribute(Attributes.ST, inputData),
                                                         Organization = GetAttribute(Attributes.O, inputData),
                                                         OrganizationUnit = GetAttribute(Attributes.OU, inputData),
                                                         Country = GetAttribute(Attributes.C, inputData),
                                                         Street = GetAttribute(Attributes.STREET, inputData),
-                                                        CompleteDistinguishedName = GetAttribute(Attributes.ALL, inputData)
+                                                        CompleteDistinguishedName = inputData
                                                     };
 
             return authorityDetails;
@@ -145,7 +145,7 @@ namespace Zaltavex.OutlookConnectorDefs.Objects
             Regex result;
             if (!m_rgxPool.TryGetValue(attribute, out result))
             {
-                m_rgxPool.Add(attribute, result = new Regex(string.Format("{0}=(?<{0}>[^, ]+)", attribute), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
+                m_rgxPool.Add(attribute, result = new Regex(string.Format("\\b{0}=(?<{0}>[^,]+)", attribute), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
             }
             return result;
         }
