@@ -115,7 +115,7 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
                             {
                                 if(parts.Length == 2)
                                 {
-                                    m_provisionedSettings.Add(parts[0].ToUpper(), Conversions.URLDecode(parts[1]));
+                                    m_provisionedSettings.Add(parts[0].ToUpperInvariant(), Conversions.URLDecode(parts[1]));
                                 }
                             }
                         }
