@@ -418,7 +418,7 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
         {
             get
             {
-                return FullPath.ToUpperInvariant().Equals("INBOX");
+                return FullPath != null && FullPath.ToUpperInvariant().Equals("INBOX");
             }
         }
 
