@@ -1,4 +1,5 @@
 using System;
+using System.Security.Claims;
 using System.Security.Principal;
 using Zaltavex.GarviTra.Log;
 
@@ -38,7 +39,7 @@ namespace ZaltaVex.OutlookConnectorTools.Tools
                 using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                 {
                     SecurityIdentifier administrators = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-                    if (identity.Groups != null && identity.Groups.Contains(administrators))
+                    if ((identity.Groups != null && identity.Groups.Contains(administrators)) || identity.HasClaim(ClaimTypes.DenyOnlySid, administrators.Value))
                     {
                         return true;
                     }
