@@ -425,6 +425,8 @@ namespace Zaltavex.OutlookConnectorCore.Core
                                     Logger.Instance.WriteLog(String.Format("ERROR: Folder sync: Server folder path ({0}) duplicity detected!", fld.DisplayPath.ToLower()));
                                     return false;
                                 }
+                                deleteDuplicityFolders.Add(fld);
+                                break;
                             }
                         }
 
