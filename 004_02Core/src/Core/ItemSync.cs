@@ -1056,8 +1056,6 @@ namespace Zaltavex.OutlookConnectorCore.Core
                                                     Logger.Instance.WriteLog(LogLevel.Error, string.Format("[MERGE] Unable to delete message on local machine"));
                                                 }
                                             }
-
-                                            break;
                                         } 
                                         else
                                         {
@@ -3225,7 +3223,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				return;
 			}
 
-			if (null == oldFetchFast)
+			if (null == oldFetchFast || null == newFetchFast)
 			{
 				return;
 			}
