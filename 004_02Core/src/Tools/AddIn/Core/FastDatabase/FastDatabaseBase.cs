@@ -53,7 +53,7 @@ namespace Zaltavex.OutlookConnectorCore.Core.FastDatabase
 
             if (item != null)
             {
-                m_items = new List<T> {item};
+                this.m_items.Add(item);
                 successed = PerformDatabaseOperation();
                 this.m_items.Clear();
             }
