@@ -75,7 +75,14 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 
 		public void SetSize(long libNewSize)
 		{
-			m_stream.SetLength(libNewSize);
+			if (m_stream != null)
+			{
+				m_stream.SetLength(libNewSize);
+			}
+			else
+			{
+				base.SetLength(libNewSize);
+			}
 		}
 
 		public void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG streamStats, int grfStatFlag)
