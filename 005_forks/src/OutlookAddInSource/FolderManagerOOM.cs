@@ -1241,7 +1241,13 @@ namespace Zaltavex.OutlookConnectorAddIn
 				}
 				finally
 				{
-					Logger.Instance.WriteLog(LogLevel.DEBUG, $"Disposing {child.Name}");
+					try
+					{
+						Logger.Instance.WriteLog(LogLevel.DEBUG, $"Disposing {child.Name}");
+					}
+					catch (Exception)
+					{
+					}
 
 					Marshal.ReleaseComObject(child);
 				}
