@@ -64,7 +64,23 @@ namespace Zaltavex.OutlookConnectorAddIn
             try
             {
                 flagStatus = mItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/81020005") as double?;
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.WriteLog("GetItemFlag Exception ->" + ex.Message + ex.StackTrace);
+            }
+
+            try
+            {
                 iconIndex = mItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x10950003") as int?;
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.WriteLog("GetItemFlag Exception ->" + ex.Message + ex.StackTrace);
+            }
+
+            try
+            {
                 lastVerb = mItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x10810003") as int?;
             }
             catch (Exception ex)
@@ -183,6 +199,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 if (internalFlagChange)
                 {
+                    oItem.Save();
                     item.LastModificationTime = oItem.LastModificationTime;
                     item.CreateTime = oItem.CreationTime;
                 }
@@ -670,13 +687,15 @@ namespace Zaltavex.OutlookConnectorAddIn
             if (String.IsNullOrEmpty(mailItem.EntryID))
                 return result;
 
-            List<Recipient> recipients = new List<Recipient>();
+            List<KeyValuePair<string, int>> recipients = new List<KeyValuePair<string, int>>();
             var item = (MailItem)oItem;
             foreach (Recipient rec in item.Recipients)
             {
-                recipients.Add(rec);
-                rec.Delete();
+                recipients.Add(new KeyValuePair<string, int>(rec.Name, rec.Type));
+                Marshal.ReleaseComObject(rec);
             }
+            for (int i = item.Recipients.Count; i > 0; i--)
+                item.Recipients.Remove(i);
 
             if (!MAPIAccess.UpdateItem(item, mailItem.FileName)) return false;
             OutlookItem origItem = null;
@@ -694,16 +713,17 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 foreach (var rec in recipients)
                 {
-                    var newRec = item.Recipients.Add(rec.Name);
-                    newRec.Type = rec.Type;
-                    Marshal.ReleaseComObject(rec);
+                    var newRec = item.Recipients.Add(rec.Key);
+                    newRec.Type = rec.Value;
+                    Marshal.ReleaseComObject(newRec);
                 }
 
                 origItem.Close(OlInspectorClose.olSave);
                 result = true;
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Instance.WriteException("MailItem Manager - DisplayItem", e);
                 return false;
             }
             finally
