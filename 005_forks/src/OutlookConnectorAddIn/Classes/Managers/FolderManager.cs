@@ -183,14 +183,16 @@ namespace Zaltavex.OutlookConnectorAddIn
         {
             DoLog(LogLevel.INFORMATION, String.Format("FindFolder by name: {0}", folderName));
             RDOFolder rootFolder = GetRoot();
+            RDOFolder result = null;
 
             try
             {
-                return FindFolder(folderName, rootFolder);
+                result = FindFolder(folderName, rootFolder);
+                return result;
             }
             finally
             {
-                if (rootFolder != null && Marshal.IsComObject(rootFolder))
+                if (rootFolder != null && rootFolder != result && Marshal.IsComObject(rootFolder))
                 {
                     Marshal.ReleaseComObject(rootFolder);
                     rootFolder = null;
@@ -1436,6 +1438,11 @@ namespace Zaltavex.OutlookConnectorAddIn
                     {
                         return false;
                     }
+                    if (folder != folderToUpdate && Marshal.IsComObject(folderToUpdate))
+                    {
+                        Marshal.ReleaseComObject(folderToUpdate);
+                    }
+                    folderToUpdate = folder;
                 }
 
                 folderToUpdate.Name = childTo;
