@@ -299,11 +299,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 AddXmlTextElement(xmlDocument, recurrenceNode, "MonthOfYear", recurrencePattern.MonthOfYear.ToString());
 
                 
-                if (recurrencePattern.NoEndDate)
-                {
-                    AddXmlTextElement(xmlDocument, recurrenceNode, "Occurrences", recurrencePattern.Occurrences.ToString());
-                }
-                else
+                if (!recurrencePattern.NoEndDate)
                 {
                     AddXmlTextElement(xmlDocument, recurrenceNode, "Until", CalendarConvert.ConvertFromAlternativeCalendar(recurrencePattern.PatternEndDate).ToUniversalTime().ToString(timeFormat));
                 }
