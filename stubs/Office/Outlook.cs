@@ -501,6 +501,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         object Copy();
 
+        void Delete();
+
         object Move(MAPIFolder DestFldr);
 
         void Save();
@@ -779,6 +781,8 @@ namespace Microsoft.Office.Interop.Outlook
         string Subject { get; set; }
 
         object Copy();
+
+        void Delete();
 
         object Move(MAPIFolder DestFldr);
 

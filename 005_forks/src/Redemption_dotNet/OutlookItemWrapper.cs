@@ -10,29 +10,29 @@ namespace Zaltavex.OutlookConnectorAddIn
 {  
     public class OutlookItem : IDisposable
     {
-        private static OL.Attachments m_attachments;
-        private static string m_body;
-        private static OL.OlBodyFormat m_bodyFormat;
-        private static string m_categories;
-        private static DateTime m_creationTime;
-        private static string m_entryID;
-        private static string m_HTMLBody;
-        private static string m_globalAppointmentID;
-        private static DateTime m_lastModificationTime;
-        private static object m_MAPIOBJECT;
-        private static string m_messageClass;
-        private static OL.Folder m_parent;
-        private static OL.PropertyAccessor m_propertyAccessor;
-        private static OL.Recipients m_recipients;
-        private static DateTime m_receivedTime;
-        private static object m_RTFBody;
-        private static int m_size;
-        private static string m_subject;
-        private static OutlookConnectorDefs.Enums.DefaultFolderType m_folderType;
-        private static bool m_unRead;
-        private static OL.UserProperties m_userProperties;
-        private static OL.UserProperty m_userProperty;
-        private static bool m_userPropertyPrintable;
+        private OL.Attachments m_attachments;
+        private string m_body;
+        private OL.OlBodyFormat m_bodyFormat;
+        private string m_categories;
+        private DateTime m_creationTime;
+        private string m_entryID;
+        private string m_HTMLBody;
+        private string m_globalAppointmentID;
+        private DateTime m_lastModificationTime;
+        private object m_MAPIOBJECT;
+        private string m_messageClass;
+        private OL.Folder m_parent;
+        private OL.PropertyAccessor m_propertyAccessor;
+        private OL.Recipients m_recipients;
+        private DateTime m_receivedTime;
+        private object m_RTFBody;
+        private int m_size;
+        private string m_subject;
+        private OutlookConnectorDefs.Enums.DefaultFolderType m_folderType;
+        private bool m_unRead;
+        private OL.UserProperties m_userProperties;
+        private OL.UserProperty m_userProperty;
+        private bool m_userPropertyPrintable;
 
         private bool m_isDisposed;
         private readonly object m_locker = new object();
@@ -119,6 +119,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 Attachments = meetingItem.Attachments;
                 Categories = meetingItem.Categories;
+                Body = meetingItem.Body;
                 CreationTime = meetingItem.CreationTime;
                 EntryID = meetingItem.EntryID;
                 LastModificationTime = meetingItem.LastModificationTime;
@@ -140,6 +141,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 Attachments = appointmentItem.Attachments;
                 Categories = appointmentItem.Categories;
+                Body = appointmentItem.Body;
                 CreationTime = appointmentItem.CreationTime;
                 EntryID = appointmentItem.EntryID;
                 LastModificationTime = appointmentItem.LastModificationTime;
@@ -161,6 +163,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 Attachments = contactItem.Attachments;
                 Categories = contactItem.Categories;
+                Body = contactItem.Body;
                 CreationTime = contactItem.CreationTime;
                 EntryID = contactItem.EntryID;
                 LastModificationTime = contactItem.LastModificationTime;
@@ -181,6 +184,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 Attachments = distListItem.Attachments;
                 Categories = distListItem.Categories;
+                Body = distListItem.Body;
                 CreationTime = distListItem.CreationTime;
                 EntryID = distListItem.EntryID;
                 LastModificationTime = distListItem.LastModificationTime;
@@ -202,6 +206,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
 
                 Categories = noteItem.Categories;
+                Body = noteItem.Body;
                 CreationTime = noteItem.CreationTime;
                 EntryID = noteItem.EntryID;
                 LastModificationTime = noteItem.LastModificationTime;
@@ -402,6 +407,26 @@ namespace Zaltavex.OutlookConnectorAddIn
                 var di = (OL.DistListItem) OOMItem;
                 return di.Copy();
             }
+            if (OOMItem is OL.PostItem)
+            {
+                var pi = (OL.PostItem) OOMItem;
+                return pi.Copy();
+            }
+            if (OOMItem is OL.MailItem)
+            {
+                var mi = (OL.MailItem) OOMItem;
+                return mi.Copy();
+            }
+            if (OOMItem is OL.MeetingItem)
+            {
+                var mti = (OL.MeetingItem) OOMItem;
+                return mti.Copy();
+            }
+            if (OOMItem is OL.AppointmentItem)
+            {
+                var ai = (OL.AppointmentItem) OOMItem;
+                return ai.Copy();
+            }
             return OOMItem;
         }
 
@@ -460,6 +485,16 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 var distListItem = (OL.DistListItem) OOMItem;
                 distListItem.Delete();
+            }
+            else if (OOMItem is OL.PostItem)
+            {
+                var postItem = (OL.PostItem) OOMItem;
+                postItem.Delete();
+            }
+            else if (OOMItem is OL.NoteItem)
+            {
+                var noteItem = (OL.NoteItem) OOMItem;
+                noteItem.Delete();
             }
         }
 
@@ -674,6 +709,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 if (m_lockWasTaken)
                 {
+                    m_lockWasTaken = false;
                     Monitor.Exit(m_locker);
                 }
             }
@@ -729,28 +765,41 @@ namespace Zaltavex.OutlookConnectorAddIn
             if (OOMItem is OL.MailItem)
             {
                 var item = (OL.MailItem) OOMItem;
-                item.Attachments.Add(attachment.PathName, attachment.Type, attachment.Position, attachment.FileName);
+                item.Attachments.Add(GetAttachmentSource(attachment), attachment.Type, attachment.Position, attachment.FileName);
             }
             else if (OOMItem is OL.MeetingItem)
             {
                 var item = (OL.MeetingItem) OOMItem;
-                item.Attachments.Add(attachment.PathName, attachment.Type, attachment.Position, attachment.FileName);
+                item.Attachments.Add(GetAttachmentSource(attachment), attachment.Type, attachment.Position, attachment.FileName);
             }
             else if (OOMItem is OL.AppointmentItem)
             {
                 var item = (OL.AppointmentItem) OOMItem;
-                item.Attachments.Add(attachment.PathName, attachment.Type, attachment.Position, attachment.FileName);
+                item.Attachments.Add(GetAttachmentSource(attachment), attachment.Type, attachment.Position, attachment.FileName);
             }
             else if (OOMItem is OL.ContactItem)
             {
                 var item = (OL.ContactItem) OOMItem;
-                item.Attachments.Add(attachment.PathName, attachment.Type, attachment.Position, attachment.FileName);
+                item.Attachments.Add(GetAttachmentSource(attachment), attachment.Type, attachment.Position, attachment.FileName);
             }
             else if (OOMItem is OL.DistListItem)
             {
                 var item = (OL.DistListItem) OOMItem;
-                item.Attachments.Add(attachment.PathName, attachment.Type, attachment.Position, attachment.FileName);
+                item.Attachments.Add(GetAttachmentSource(attachment), attachment.Type, attachment.Position, attachment.FileName);
             }
+        }
+
+        private static string GetAttachmentSource(OL.Attachment attachment)
+        {
+            if (attachment.Type == OL.OlAttachmentType.olByReference)
+            {
+                return attachment.PathName;
+            }
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            var path = System.IO.Path.Combine(dir, attachment.FileName);
+            attachment.SaveAsFile(path);
+            return path;
         }
 
         private void SetUserProperty(OL.UserProperty prop)
