@@ -365,7 +365,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                   case "body":
                      XmlNode encoding = prop.Attributes.GetNamedItem("enc");
                      string tempDir = QuickFile.GetTempDirectory();
-                     string destinationPath = Path.Combine(tempDir, desc.Name);
+                     string destinationPath = Path.Combine(tempDir, Path.GetFileName(desc.Name));
                      if (encoding != null && encoding.Value == "webdav")
                      {
                         string link = prop.FirstChild.Value;
