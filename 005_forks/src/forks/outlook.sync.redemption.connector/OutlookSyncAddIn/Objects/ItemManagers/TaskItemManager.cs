@@ -175,7 +175,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             
             //Date completed
             if (oItem.Complete)
-                AddXmlTextElement(doc, root, "DateCompleted", CalendarConvert.ConvertFromAlternativeCalendar(oItem.DateCompleted).ToString(strDateFormat));
+                AddXmlTextElement(doc, root, "DateCompleted", CalendarConvert.ConvertFromAlternativeCalendar(oItem.DateCompleted).ToUniversalTime().ToString(strDateFormat));
 
             AddXmlTextElement(doc, root, "Importance", oItem.Importance.ToString());
             AddXmlTextElement(doc, root, "PercentComplete", oItem.PercentComplete.ToString());
@@ -196,8 +196,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                 AddXmlTextElement(doc, xmlRecurrence, "MonthOfYear", oRecurrencePattern.MonthOfYear.ToString());
                 AddXmlTextElement(doc, xmlRecurrence, "Occurrences", oRecurrencePattern.Occurrences.ToString());
 
-                AddXmlTextElement(doc, xmlRecurrence, "Start", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternStartDate).ToString(strDateFormat));
-                AddXmlTextElement(doc, xmlRecurrence, "Until", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternEndDate).ToString(strDateFormat));
+                AddXmlTextElement(doc, xmlRecurrence, "Start", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternStartDate).ToUniversalTime().ToString(strDateFormat));
+                AddXmlTextElement(doc, xmlRecurrence, "Until", CalendarConvert.ConvertFromAlternativeCalendar(oRecurrencePattern.PatternEndDate).ToUniversalTime().ToString(strDateFormat));
 
                 if (oRecurrencePattern != null && System.Runtime.InteropServices.Marshal.IsComObject(oRecurrencePattern))
                 {
@@ -474,7 +474,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                 {
                     if( !AddBody( xmlBody, (Redemption.RDOMail)outlookTask ))
                     {
-                        outlookTask.Delete(0);
+                        if (update)
+                            outlookTask.Delete(0);
                         Logger.Instance.WriteLog("AddTask end");
                         return false;
                     }
@@ -486,7 +487,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                 {
                     if (!AddAttachments(xmlAttachments, (Redemption.RDOMail)outlookTask))
                     {
-                        outlookTask.Delete(0);
+                        if (update)
+                            outlookTask.Delete(0);
                         Logger.Instance.WriteLog("AddTask end");
                         return false;
                     }
@@ -496,7 +498,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             }
             catch (Exception ex)
             {
-                if(bClearedRecurrence)
+                if(bClearedRecurrence && update)
                     outlookTask.Delete(0);
 
                 string strXml = string.Empty;
