@@ -39,7 +39,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 Logger.Instance.WriteLog("Parsing Appointment " + appointmentFilename);
                 var document = new XmlDocument();
                 document.Load(appointmentFilename);
-                return Parse(document.FirstChild);
+                return Parse(document.DocumentElement);
             }
             catch (Exception ex)
             {
