@@ -194,7 +194,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 
 				MAPIMethods.HrGetOneProp(iMapi, (uint) propertyTag, out propvalPtr);
 				SPropValuePtr = (SPropValueOut) Marshal.PtrToStructure(propvalPtr, typeof(SPropValueOut));
-				SPropValuePtr.Value = SPropValuePtr.Value & 0xFFFFFFFF;
+				SPropValuePtr.Value = Marshal.ReadIntPtr(propvalPtr, 8).ToInt64();
 				ptrSize = Marshal.SizeOf(typeof(System.IntPtr));
 				propertyValue = Marshal.PtrToStringUni((IntPtr) (SPropValuePtr.Value));
 			}
