@@ -153,7 +153,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 			else
 			{
 				if( clAdr.Anniversary != emptyDate )
-					AddXmlTextElement( xDoc, xPageAdrItem1, "Anniversary", clAdr.Anniversary.ToString( dataFormat ) );
+					AddXmlTextElement( xDoc, xPageAdrItem1, "Anniversary", clAdr.Anniversary.ToUniversalTime().ToString( dataFormat ) );
 				AddXmlTextElement( xDoc, xPageAdrItem1, "AssistantName", clAdr.AssistantName );
 
 				RDOAttachments rdoAttachments = clAdr.Attachments;
@@ -165,7 +165,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 				}
 
 				if( clAdr.Birthday != emptyDate )
-					AddXmlTextElement( xDoc, xPageAdrItem1, "Birthday", clAdr.Birthday.ToString( dataFormat ) );
+					AddXmlTextElement( xDoc, xPageAdrItem1, "Birthday", clAdr.Birthday.ToUniversalTime().ToString( dataFormat ) );
 
 				XmlElement bodyElement0 = xDoc.CreateElement( "Body" );
 				xPageAdrItem1.AppendChild( bodyElement0 );
