@@ -384,7 +384,7 @@ namespace OutlookConnector.Forms
                     {
                         string permission = perm.Trim(' ', '\r', '\n');
                         
-                        if (IsAnyone(perm))
+                        if (IsAnyone(permission))
                         {
                             AddPermission("anyone");
                             continue;
