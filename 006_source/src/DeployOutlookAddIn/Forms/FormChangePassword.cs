@@ -87,21 +87,27 @@ namespace DeployOutlookAddIn.Forms
             if (m_passwordExpiredData != null && m_passwordExpiredData.Count > 0)
             {
                 lbFormatLabel1.Text = Localizer.Instance.GetText("FRM_CHANGEPASS_MIN_PASS_LENGTH") + ": ";
-                lbFormatLabelValue1.Text = m_passwordExpiredData["length"].ToString();
+                lbFormatLabelValue1.Text = GetExpiredValue("length").ToString();
 
                 lbFormatLabel2.Text = Localizer.Instance.GetText("FRM_CHANGEPASS_NUM_OF_NUMERIC") + ": ";
-                lbFormatLabelValue2.Text = m_passwordExpiredData["numeric"].ToString();
+                lbFormatLabelValue2.Text = GetExpiredValue("numeric").ToString();
 
                 lbFormatLabel3.Text = Localizer.Instance.GetText("FRM_CHANGEPASS_NUM_OF_ALPHA_NUMERIC") + ": ";
-                lbFormatLabelValue3.Text = m_passwordExpiredData["special"].ToString();
+                lbFormatLabelValue3.Text = GetExpiredValue("special").ToString();
 
                 lbFormatLabel4.Text = Localizer.Instance.GetText("FRM_CHANGEPASS_NUM_OF_ALPHA_CHARACTERS") + ": ";
-                lbFormatLabelValue4.Text = m_passwordExpiredData["char"].ToString();
+                lbFormatLabelValue4.Text = GetExpiredValue("char").ToString();
 
                 lbFormatLabel5.Text = Localizer.Instance.GetText("FRM_CHANGEPASS_NUM_OF_UPPERCASE_ALPHA") + ": ";
-                lbFormatLabelValue5.Text = m_passwordExpiredData["uppercasechar"].ToString();
+                lbFormatLabelValue5.Text = GetExpiredValue("uppercasechar").ToString();
 
             }
+        }
+
+        private int GetExpiredValue(string key)
+        {
+            int value;
+            return m_passwordExpiredData.TryGetValue(key, out value) ? value : 0;
         }
 
         private void ControlServerField(int field, int row)
@@ -125,11 +131,11 @@ namespace DeployOutlookAddIn.Forms
         {
             if (m_passwordExpiredData != null && m_passwordExpiredData.Count > 0)
             {
-                ControlServerField(m_passwordExpiredData["uppercasechar"], 5);
-                ControlServerField(m_passwordExpiredData["char"], 4);
-                ControlServerField(m_passwordExpiredData["special"], 3);
-                ControlServerField(m_passwordExpiredData["numeric"], 2);
-                ControlServerField(m_passwordExpiredData["length"], 1);
+                ControlServerField(GetExpiredValue("uppercasechar"), 5);
+                ControlServerField(GetExpiredValue("char"), 4);
+                ControlServerField(GetExpiredValue("special"), 3);
+                ControlServerField(GetExpiredValue("numeric"), 2);
+                ControlServerField(GetExpiredValue("length"), 1);
             }
 
             if (!m_isGroupVisible)
