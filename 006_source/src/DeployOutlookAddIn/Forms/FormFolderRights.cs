@@ -258,6 +258,10 @@ namespace DeployOutlookAddIn.Forms
 
         private void OnInheritAclCompleted(object sender, ThreadOperationCompletedEventArgs e)
         {
+            if (IsDisposed)
+            {
+                return;
+            }
             if (InvokeRequired)
             {
                 if (ConnectorSettings.Instance.IsAborting)
@@ -287,6 +291,11 @@ namespace DeployOutlookAddIn.Forms
 
         private void OnSetAclCompleted(object sender, ThreadOperationCompletedEventArgs e)
         {
+            if (IsDisposed)
+            {
+                m_setAcl.OperationCompleted -= OnSetAclCompleted;
+                return;
+            }
             if (InvokeRequired)
             {
                 if (ConnectorSettings.Instance.IsAborting)
