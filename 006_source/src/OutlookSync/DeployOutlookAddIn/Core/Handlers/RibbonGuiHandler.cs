@@ -293,6 +293,10 @@ namespace DeployOutlookAddIn.Core.Handlers
             {
                 mapiFolder = ((Explorer)control.Context).CurrentFolder;
             }
+            else if (control.Context is Selection && ((Selection)control.Context).Parent is Explorer)
+            {
+                mapiFolder = ((Explorer)((Selection)control.Context).Parent).CurrentFolder;
+            }
 
             if (mapiFolder != null)
             {
@@ -388,6 +392,7 @@ namespace DeployOutlookAddIn.Core.Handlers
                             MAPIFolder mapiFolder;
                             if (FolderIsOurs(control, out mapiFolder) && FolderIsMail(mapiFolder))
                             {
+                                visibility = true;
                                 TreatSelection(control);
                             }
                             break;
