@@ -153,7 +153,7 @@ namespace DeployOutlookAddIn.Forms
 			}
 			else
 			{
-				this.EnableForm( true );
+				this.Invoke( ( MethodInvoker )delegate { EnableForm( true ); } );
 			}
 		}
 
