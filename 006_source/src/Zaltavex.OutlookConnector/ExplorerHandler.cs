@@ -340,6 +340,7 @@ namespace DeployOutlookAddIn
                         if (mail != null && System.Runtime.InteropServices.Marshal.IsComObject(mail))
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+                            item = null;
                         }
                     }
 
