@@ -114,18 +114,30 @@ namespace DeployOutlookAddIn
             return pict;
         }
 
+        private bool IsCachedPicture(object picture)
+        {
+            foreach (ButtonPictures cached in m_pictures.Values)
+            {
+                if (ReferenceEquals(cached.Picture, picture) || ReferenceEquals(cached.Mask, picture))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public void SetImage(Office.CommandBarButton button, string resName)
         {
             try
             {
                 ImageResources.ButtonPictures pictures = this.RequestButtonPicture(resName);
 
-                if (button.Picture != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Picture))
+                if (button.Picture != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Picture) && !IsCachedPicture(button.Picture))
                 {
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(button.Picture);
                 }
 
-                if (button.Mask != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Mask))
+                if (button.Mask != null && System.Runtime.InteropServices.Marshal.IsComObject(button.Mask) && !IsCachedPicture(button.Mask))
                 {
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(button.Mask);
                 }
