@@ -15,7 +15,7 @@ namespace Zaltavex.GarviTra.Other
                 try
                 {
                     var fileDir = Path.GetDirectoryName(filePath);
-                    if (!Directory.Exists(fileDir))
+                    if (!string.IsNullOrEmpty(fileDir) && !Directory.Exists(fileDir))
                     {
                         Directory.CreateDirectory(fileDir);
                     }
@@ -82,7 +82,7 @@ namespace Zaltavex.GarviTra.Other
                 try
                 {
                     var fileDir = Path.GetDirectoryName(filePath);
-                    if (!Directory.Exists(fileDir))
+                    if (!string.IsNullOrEmpty(fileDir) && !Directory.Exists(fileDir))
                     {
                         Directory.CreateDirectory(fileDir);
                     }
