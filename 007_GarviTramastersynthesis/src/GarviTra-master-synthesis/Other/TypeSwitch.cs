@@ -19,7 +19,7 @@ namespace Zaltavex.GarviTra.Other
             Type type = source.GetType();
             foreach (var entry in cases)
             {
-                if (entry.IsDefault || type.IsSubclassOf(entry.Target) || type == entry.Target)
+                if (entry.IsDefault || type.IsSubclassOf(entry.Target) || type == entry.Target || (entry.Target.IsInterface && entry.Target.IsAssignableFrom(type)))
                 {
                     entry.Action(source);
                     break;
