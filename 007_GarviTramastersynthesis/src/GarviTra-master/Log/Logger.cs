@@ -164,7 +164,7 @@ namespace Zaltavex.GarviTra.Log
         {
             lock (m_locker)
             {
-                if (m_log != null)
+                if (m_log != null && !(m_log is MemoryLog))
                 {
                     m_log.Close();
                     m_log.Dispose();
@@ -299,7 +299,7 @@ namespace Zaltavex.GarviTra.Log
             {
                 if (Enabled)
                 {
-                    if (Rotate && m_fileName != LogNamesRepository.GetDateFileName())
+                    if (Rotate && RotateBySize <= 0 && m_fileName != LogNamesRepository.GetDateFileName())
                     {
                         RestartLog();
                     }
