@@ -9,7 +9,7 @@ namespace Zaltavex.GarviTra.Parsers
 	/// </summary>
 	public class SimpleHtmlParser
 	{
-		static Regex m_lineParser = new Regex("^((<.*?>)+)(?<TEXT>.*?)((<.*?>)+)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+		static Regex m_lineParser = new Regex("^((<.*?>)*)(?<TEXT>.*?)((<.*?>)*)$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
 		public IEnumerable GetText(string html)
 		{
