@@ -61,7 +61,7 @@ namespace Setup.Forms.WizardPages
 
             if (m_automaticConfig)
             {
-                Installer.Instance.ConfigureManually = m_automaticConfig;
+                Installer.Instance.ConfigureManually = !m_automaticConfig;
                 PageManager.Instance.SetCurrentPage(PageManager.Pages.Progress);
             }
             else if (cbCreateProfile.Checked)
