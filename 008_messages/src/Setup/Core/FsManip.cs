@@ -36,7 +36,7 @@ namespace Setup.Core
 
 			foreach (string part in parts)
 			{
-				path = Path.Combine(path, part);
+				path = Path.Combine(path, part.EndsWith(Path.VolumeSeparatorChar.ToString()) ? part + Path.DirectorySeparatorChar : part);
 				if (!Directory.Exists(path))
 				{
 					createdDirectorySet.Add(path);
