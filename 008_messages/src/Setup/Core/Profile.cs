@@ -234,7 +234,7 @@ namespace Setup.Core
                 WriteToPrfFile("POP3Server="+Installer.Instance.PopHostname);
                 WriteToPrfFile("POP3UserName="+ Installer.Instance.PopUsername);
                 WriteToPrfFile("POP3Port=" + Installer.Instance.PopPort);
-                WriteToPrfFile("POP3UseSSL=" + ((Installer.Instance.PopLineSecurityLevel == Installer.LineSecurity.Tls) ? "True" : "False"));
+                WriteToPrfFile("POP3UseSSL=" + ((Installer.Instance.PopLineSecurityLevel == Installer.LineSecurity.Tls) ? "1" : "0"));
                 WriteToPrfFile("LeaveOnServer=0x1");
                 WriteToPrfFile("POP3UseSPA=0");
                 WriteToPrfFile("SMTPServer=" + Installer.Instance.OutHostname);
@@ -391,6 +391,8 @@ namespace Setup.Core
             try
             {
                 m_prfStream = File.Create(Installer.Instance.PrfFile = String.Format(@"{0}", GetTempFileName()));
+                byte[] bom = Encoding.Unicode.GetPreamble();
+                m_prfStream.Write(bom, 0, bom.Length);
             }
             catch (IOException)
             {
