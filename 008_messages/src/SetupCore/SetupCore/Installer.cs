@@ -1080,6 +1080,7 @@ namespace Setup.Core
                     TcpListener tcpListener = new TcpListener(System.Net.IPAddress.Parse("127.0.0.1"),
                     port);
                     tcpListener.Start();
+                    tcpListener.Stop();
                     portFree = true;
                 }
                 catch(Exception ex)
