@@ -161,7 +161,7 @@ namespace Setup.Core
         Stream SslNegotiation(Stream stream)
         {
             SslStream sslStream = new SslStream(stream, true, CertificateManager.CustomCertificateValidation);
-            sslStream.AuthenticateAsClient(m_hostname, null, SslProtocols.Tls, false);
+            sslStream.AuthenticateAsClient(m_hostname, null, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
             return sslStream;
         }
 
@@ -258,14 +258,30 @@ namespace Setup.Core
                                                     EvaluateResponseAndLogout(responseBuffer.GetLine(), m_streamOperator);
                                                 }
                                             }
+                                            else
+                                            {
+                                                m_error = ImapTestError.UnsupportedServer;
+                                            }
                                         }
                                     }
-                                    else
+                                    else if (supportsLine)
                                     {
                                         SendCommand(string.Format("LOGIN {0} {1}", QuoteString(m_username), QuoteString(m_password)));
                                         EvaluateResponseAndLogout(responseBuffer.GetLine(), m_streamOperator);
                                     }
+                                    else
+                                    {
+                                        m_error = ImapTestError.UnsupportedServer;
+                                    }
                                 }
+                                else
+                                {
+                                    m_error = ImapTestError.UnsupportedServer;
+                                }
+                            }
+                            else
+                            {
+                                m_error = ImapTestError.UnsupportedServer;
                             }
                         }
                         else
@@ -298,8 +314,6 @@ namespace Setup.Core
             {
                 CloseClient();
             }
-
-            OnImapTestCompleted(new ImapTestAsyncCompletedEventArgs(new ImapTestResult(), false, m_error));
         }
 
         private void EvaluateResponseAndLogout(string response, StreamOperator streamOperator)
