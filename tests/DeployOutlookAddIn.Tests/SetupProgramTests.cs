@@ -164,7 +164,8 @@ namespace DeployOutlookAddIn.Tests
             Assert.Equal(InstallationResult.Failure, Run(Arguments.Silent));
             Assert.Equal("NewInstall", LastMode());
             Assert.Contains("Finished with 1", Log());
-            Assert.False(Directory.Exists(m_install));
+            Assert.Equal("in the way", File.ReadAllText(Path.Combine(m_install, "Profile Manager")));
+            Assert.False(File.Exists(Path.Combine(m_install, "ZaltaVexAddIn.dll")));
             Assert.False(MachineKey(UninstallKey));
             Assert.False(MachineKey(AddInKey));
         }

@@ -5,6 +5,8 @@ namespace Setup.Core.InstallActions
 {
 	public class CreateFolders : Base.InstallAction
 	{
+		private bool m_folderCreated = false;
+
 		public CreateFolders() : base(Localizer.Instance.GetText("CREATE_FOLDERS"))
 		{
 		}
@@ -16,6 +18,7 @@ namespace Setup.Core.InstallActions
 				if (!Directory.Exists(Installer.Instance.SelectedFolder))
 				{
 					Directory.CreateDirectory(Installer.Instance.SelectedFolder);
+					m_folderCreated = true;
 					Log.Instance.Write(String.Format("Folder {0} created", Installer.Instance.SelectedFolder));
 				}
 				else
@@ -66,7 +69,7 @@ namespace Setup.Core.InstallActions
 			{
 				if (Installer.Instance.InitializeAs != Installer.Initialization.Repair)
 				{
-					if (Directory.Exists(Installer.Instance.SelectedFolder))
+					if (m_folderCreated && Directory.Exists(Installer.Instance.SelectedFolder))
 					{
 						Directory.Delete(Installer.Instance.SelectedFolder, true);
 					}
