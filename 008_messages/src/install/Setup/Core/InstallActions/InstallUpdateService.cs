@@ -43,6 +43,7 @@ namespace Setup.Core.InstallActions
 			process.StartInfo.CreateNoWindow = true;
 			process.StartInfo.RedirectStandardOutput = true;
 			process.Start();
+			process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
 			process.Close();
 
@@ -59,6 +60,7 @@ namespace Setup.Core.InstallActions
 			process.StartInfo.CreateNoWindow = true;
 			process.StartInfo.RedirectStandardOutput = true;
 			process.Start();
+			process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
 			process.Close();
 		}
