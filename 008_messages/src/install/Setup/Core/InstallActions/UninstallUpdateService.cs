@@ -39,9 +39,10 @@ namespace Setup.Core.InstallActions
                 process.StartInfo.Verb = "runas";
             }
 
-            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.UseShellExecute = true;
             process.StartInfo.CreateNoWindow = true;
-            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            process.StartInfo.RedirectStandardOutput = false;
             process.Start();
             process.WaitForExit();
             process.Close();
