@@ -48,7 +48,14 @@ namespace Setup.Core.InstallActions.Uninstall
                         {
                             string targetName = String.Format("{0}\\{1}", Path.GetTempPath(), file);
                             Log.Instance.Write(String.Format("Move file {0} => {1}", sourceName, targetName));
-                            File.Move(sourceName, targetName);
+                            try
+                            {
+                                File.Move(sourceName, targetName);
+                            }
+                            catch (Exception moveError)
+                            {
+                                Log.Instance.Write(String.Format("Error: {0} {1}", moveError.Message, moveError.StackTrace));
+                            }
                         }
                     }
                 }
