@@ -23,7 +23,7 @@ namespace Zaltavex.GarviTra.Other
                 try
                 {
                     var directory = Path.GetDirectoryName(filePath);
-                    if (!Directory.Exists(directory))
+                    if (!String.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                     {
                         Directory.CreateDirectory(directory);
                     }
@@ -97,7 +97,7 @@ namespace Zaltavex.GarviTra.Other
                 try
                 {
                     var directory = Path.GetDirectoryName(filePath);
-                    if (!Directory.Exists(directory))
+                    if (!String.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                     {
                         Directory.CreateDirectory(directory);
                     }
