@@ -208,13 +208,13 @@ namespace Zaltavex.OutlookConnectorDefs.Objects
             {
                 CommonName = GetAttribute(Attributes.CN, inputData),
                 Email = GetAttribute(Attributes.E, inputData),
-                Locality = GetAttribute(Attributes.T, inputData),
+                Locality = GetAttribute("L", inputData),
                 StateOfResidence = GetAttribute(Attributes.ST, inputData),
                 Organization = GetAttribute(Attributes.O, inputData),
                 OrganizationUnit = GetAttribute(Attributes.OU, inputData),
                 Country = GetAttribute(Attributes.C, inputData),
                 Street = GetAttribute(Attributes.STREET, inputData),
-                CompleteDistinguishedName = GetAttribute(Attributes.ALL, inputData)
+                CompleteDistinguishedName = inputData
             };
         }
 
@@ -228,7 +228,7 @@ namespace Zaltavex.OutlookConnectorDefs.Objects
             Regex rgx;
             if (!m_rgxPool.TryGetValue(attribute, out rgx))
             {
-                m_rgxPool.Add(attribute, rgx = new Regex(string.Format(@"{0}=(?<{0}>[^, ]+)", attribute),
+                m_rgxPool.Add(attribute, rgx = new Regex(string.Format(@"(?<![^,\s]){0}=(?<{0}>[^,]+)", attribute),
                     RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
             }
 
