@@ -8,6 +8,6 @@ namespace Setup.Core.InstallActions
         None = 0,
         V30 = 1,
         V40_32 = 2,
-        V40_64 = 3
+        V40_64 = 4
     }
 }
