@@ -272,7 +272,9 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 										else if (serverMessage.Contains("STARTTLS"))
 										{
 											startTlsSupport = true;
-											continue; // Don't pass this message to client, we'll handle it
+											if (!this.IsTheLatestLine(serverMessage))
+												continue; // Don't pass this message to client, we'll handle it
+											serverMessage = serverMessage.Substring(0, 4) + "OK";
 										}
 
 										SendCommandToClient(serverMessage);
@@ -295,6 +297,19 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 												{
 													m_serverStreamOperator.AttachStream(m_serverStream);
 													gotSecure = true;
+
+													SendCommandToServer(clientMessage);
+													do
+													{
+														serverMessage = m_serverResponseBuffer.GetLine();
+														if (serverMessage.Contains("AUTH"))
+														{
+															m_ssoCapability = serverMessage.Contains("GSSAPI");
+															m_cramMD5Capability = serverMessage.Contains("CRAM-MD5");
+															m_loginCapability = serverMessage.Contains("LOGIN");
+														}
+													}
+													while (!this.IsTheLatestLine(serverMessage));
 												}
 											}
 										}
