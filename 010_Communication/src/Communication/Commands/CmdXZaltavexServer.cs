@@ -90,9 +90,6 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 
         private void ParseVersion(string response)
         {
-            Version = string.Empty;
-            ProtocolVersion = string.Empty;
-
             if (response.Contains("UPDATEURL"))
             {
                 UpdateUrl = AssignUrl(response);
