@@ -211,6 +211,11 @@ public class ResponseBuffer
                 }
             } while (totalRead < dataExpected);
 
+            if (totalRead < dataExpected)
+            {
+                throw new System.IO.IOException("Stream closed before all expected data was received");
+            }
+
             m_log.WriteLog(LogLevel.NORMAL, string.Format("INCOMING DATA SIZE ({0})", data.Length));
             return data;
         }
