@@ -19,7 +19,7 @@ namespace GarviTra
 
         private static readonly Regex rgxBoundary = new Regex(@"boundary=[ ]*([^; ]+)[; ]{0,1}",RegexOptions.IgnoreCase);
         private static readonly Regex rgxCharset = new Regex(@"charset=[ ]*([^; ]+)[; ]{0,1}", RegexOptions.IgnoreCase);
-        private static readonly Regex rgxName = new Regex(@"name=(.+)[; ]{0,1}", RegexOptions.IgnoreCase);
+        private static readonly Regex rgxName = new Regex(@"\bname=[ ]*(""[^""]*""|[^; ]+)[; ]{0,1}", RegexOptions.IgnoreCase);
         private static readonly Regex rgxAccessType = new Regex(@"access-type=[ ]*([^; ]+)[; ]{0,1}", RegexOptions.IgnoreCase);
         private static readonly Regex rgxContentType = new Regex(@"([^ ;]+)/([^ ;]+)", RegexOptions.IgnoreCase);
 
@@ -48,7 +48,7 @@ namespace GarviTra
             try
             {// n lines start at '/n' or '?=' and name ends with name="attachment.jpg" but we need name=attachment.jpg so cut " using Replace("
                 string tail = line.Remove(0, line.ToLower().IndexOf("filename")); //splits from first occurence
-                while (tail.Contains("filename") && rgxFilename.IsMatch(tail)) // if more filename. probobably not.. filename , fileName (different case treated as different..)
+                while (tail.ToLower().Contains("filename") && rgxFilename.IsMatch(tail)) // if more filename. probobably not.. filename , fileName (any case)
                 {
                     tail = rgxFilename.Replace(tail, "");
                 }
@@ -141,7 +141,7 @@ namespace GarviTra
             return retVal;            
         }
         #region Lazy MIME Parsing
-        private static readonly Regex rgxProperties = new Regex(@"[ ]*[=]{1}[?]{1}(.+)[?]{1}([Q|q|B|b]{1})[?]{1}(.+)[?]{1}[=]{1}(.*)");
+        private static readonly Regex rgxProperties = new Regex(@"[ ]*[=]{1}[?]{1}([^?]+)[?]{1}([Q|q|B|b]{1})[?]{1}(.+?)[?]{1}[=]{1}(.*)");
 
         /// <summary>
         /// Called only when we are sure about the data within the line. Then properties are filled by parsed values
