@@ -1900,6 +1900,14 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                 }
                 
             }
+            else if (res == CommandExecutionResult.Error)
+            {
+                this.m_sessionState = SessionState.UnableToReachGroupware;
+            }
+            else
+            {
+                this.m_sessionState = SessionState.Offline;
+            }
             
         }
 
