@@ -52,7 +52,9 @@ namespace Zaltavex.OutlookConnectorCommunication.Updates
 
         public override void Stop()
         {
-            m_client.CancelAsync();
+            WebClient client = m_client;
+            if (client != null)
+                client.CancelAsync();
             m_downloadInProgress = false;
 
             base.Stop();
@@ -65,7 +67,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Updates
 
             string[] tokens = m_downloadUrl.Split('/');
 
-            if (tokens != null && tokens.Length > 0)
+            if (e.Error == null && !e.Cancelled && tokens != null && tokens.Length > 0)
             {
                 string fileName = tokens.Last();
                 string path = Path.GetTempPath();
@@ -93,6 +95,12 @@ namespace Zaltavex.OutlookConnectorCommunication.Updates
                         }
                     }
                 }
+            }
+            else
+            {
+                Logger.Instance.WriteLog(LogLevel.Error, "Update download failed or was cancelled");
+                DeleteFile(m_file);
+                OnDownloadCompleted(m_file);
             }
 
             m_autoReset.Set();
