@@ -126,6 +126,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
         public override void Reset()
         {
             base.Reset();
+            m_dataAccepted = 0;
             foreach ( Item m_inputItem in m_inputItems )
             {
                 m_inputItem.DeleteAndRecreateBuffer ();
