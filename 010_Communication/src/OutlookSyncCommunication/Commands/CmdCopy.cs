@@ -86,8 +86,8 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                 {
                     return;
                 }
-                string[] sourceUids = splitUids[0].Split(',');
-                string[] destUids = splitUids[1].Split(',');
+                string[] sourceUids = ExpandUids(splitUids[0]);
+                string[] destUids = ExpandUids(splitUids[1]);
                 if (sourceUids.Length != destUids.Length)
                 {
                     return;
@@ -114,8 +114,29 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
             }
         }
 
+        private static string[] ExpandUids(string uidSet)
+        {
+            List<string> result = new List<string>();
+            foreach (string part in uidSet.Split(','))
+            {
+                int colon = part.IndexOf(':');
+                if (colon < 0)
+                {
+                    result.Add(part);
+                    continue;
+                }
+                long first = Convert.ToInt64(part.Substring(0, colon));
+                long last = Convert.ToInt64(part.Substring(colon + 1));
+                for (long uid = Math.Min(first, last); uid <= Math.Max(first, last); uid++)
+                {
+                    result.Add(uid.ToString());
+                }
+            }
+            return result.ToArray();
+        }
+
         #region Static regex
-        private static Regex RgxCopy = new Regex(@"^[A-Z0-9]+ OK \[COPYUID [0-9]+ (?<UIDS>[ 0-9,]+)\]");
+        private static Regex RgxCopy = new Regex(@"^[A-Z0-9]+ OK \[COPYUID [0-9]+ (?<UIDS>[ 0-9,:]+)\]");
 
         #endregion Static regex
     }
