@@ -205,6 +205,8 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 		{
 			base.Reset();
             m_item.DeleteAndRecreateBuffer();
+            m_dataAccepted = 0;
+            m_difference = 0;
         }
 
 		public override string GetCommandString()
