@@ -116,7 +116,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 		/// <returns></returns>
 		private string CalculateDigest()
 		{
-			byte[] keyBytes = Encoding.ASCII.GetBytes(m_password);
+			byte[] keyBytes = Encoding.UTF8.GetBytes(m_password);
 
 			using (HMAC md5 = new HMACMD5(keyBytes))
 			{
