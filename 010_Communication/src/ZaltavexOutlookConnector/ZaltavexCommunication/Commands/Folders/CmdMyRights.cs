@@ -84,7 +84,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                         Rights = Rights | SessionRights.Post;
                     if (rights.Contains("iaclCreate"))
                         Rights = Rights | SessionRights.Create;
-                    if (rights.Contains("iaclDelete"))
+                    if (Regex.IsMatch(rights, "iaclDelete(?!Mailbox)"))
                         Rights = Rights | SessionRights.Delete;
                     if (rights.Contains("iaclExpunge"))
                         Rights = Rights | SessionRights.Expunge;
