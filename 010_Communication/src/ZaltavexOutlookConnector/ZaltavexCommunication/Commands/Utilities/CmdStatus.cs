@@ -22,7 +22,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 
         private Dictionary<string, long> m_values = new Dictionary<string, long>();
         private Regex RgxLine = new Regex("\\* STATUS .+? \\((?<FLAGS>.+)\\)");
-        private Regex RgxFlags = new Regex("(?<NAME>[^0-9]+?) (?<VALUE>[0-9]+)");
+        private Regex RgxFlags = new Regex("(?<NAME>[^0-9 ]+) (?<VALUE>[0-9]+)");
 
         private string m_mailboxName;
         private StatusItems m_statusItems;
