@@ -118,7 +118,8 @@ namespace ZaltaVex.OutlookConnectorCommunication.Certificates
             lock (m_locker)
             {
                 if (error == SslPolicyErrors.None ||
-                    ((X509Certificate2)cert).Verify())
+                    ((error & SslPolicyErrors.RemoteCertificateNameMismatch) == 0 &&
+                     ((X509Certificate2)cert).Verify()))
                 {
                     DoLog("Certificate verified");
                     return true;
