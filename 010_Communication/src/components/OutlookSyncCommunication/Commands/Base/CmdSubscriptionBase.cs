@@ -47,6 +47,11 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands.Base
                 path = path.Substring(0, 65535);
             }
 
+            if (path != null)
+            {
+                path = path.Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
+            }
+
             return path;
         }
 
