@@ -218,6 +218,7 @@ namespace DeployOutlookAddIn
                             if (contactItem != null && Marshal.IsComObject(contactItem))
                             {
                                 Marshal.ReleaseComObject(contactItem);
+                                item = null;
                             }
                         }
                     }
@@ -263,6 +264,7 @@ namespace DeployOutlookAddIn
                                 if (mailItem != null && Marshal.IsComObject(mailItem))
                                 {
                                     Marshal.ReleaseComObject(mailItem);
+                                    item = null;
                                 }
                                 break;
                             }
