@@ -724,7 +724,7 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 
 		private string CalculateDigest(string username, string password, string digest)
 		{
-			using (HMAC hmac = new HMACMD5(Encoding.ASCII.GetBytes(password)))
+			using (HMAC hmac = new HMACMD5(Encoding.UTF8.GetBytes(password)))
 			{
 				byte[] hash = hmac.ComputeHash(Convert.FromBase64String(digest));
 				string hex = BitConverter.ToString(hash).ToLowerInvariant().Replace("-", "");

@@ -387,7 +387,7 @@ namespace Setup.Core
 
         string CalculateResponse(string digest)
         {
-            HMACMD5 hmacMD5 = new HMACMD5(Encoding.ASCII.GetBytes(m_password));
+            HMACMD5 hmacMD5 = new HMACMD5(Encoding.UTF8.GetBytes(m_password));
             string hashed = BitConverter.ToString(hmacMD5.ComputeHash(Convert.FromBase64String(digest))).ToLowerInvariant().Replace("-", "");
             string combine = string.Format("{0} {1}", m_username, hashed);
             return Convert.ToBase64String(Encoding.ASCII.GetBytes(combine));
