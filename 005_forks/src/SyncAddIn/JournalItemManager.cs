@@ -206,7 +206,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 outlookJournal.Categories = "";
 
-                foreach (XmlNode child in journalXml.FirstChild.ChildNodes)
+                foreach (XmlNode child in journalXml.DocumentElement.ChildNodes)
                 {
                     if (child.FirstChild != null)
                     {

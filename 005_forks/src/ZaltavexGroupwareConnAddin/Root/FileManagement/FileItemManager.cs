@@ -344,7 +344,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(noteFilename);
-            XmlNode root = doc.FirstChild;
+            XmlNode root = doc.DocumentElement;
 
             //fill object with properties
             foreach (XmlNode prop in root.ChildNodes)

@@ -222,7 +222,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                 String strSection;
 
-                foreach (XmlNode node in doc.FirstChild.ChildNodes)
+                foreach (XmlNode node in doc.DocumentElement.ChildNodes)
                 {
                     if (node.FirstChild == null)
                         continue;
