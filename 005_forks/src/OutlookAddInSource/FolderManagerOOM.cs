@@ -249,13 +249,15 @@ namespace Zaltavex.OutlookConnectorAddIn
 			DoLog(LogLevel.INFO, string.Format("FindFolder by name: {0}", folderName));
 
 			NOutlook.Folder rootFolder = GetRoot();
+			NOutlook.Folder result = null;
 			try
 			{
-				return FindFolder(folderName, rootFolder);
+				result = FindFolder(folderName, rootFolder);
+				return result;
 			}
 			finally
 			{
-				if (rootFolder != null && Marshal.IsComObject(rootFolder))
+				if (rootFolder != null && rootFolder != result && Marshal.IsComObject(rootFolder))
 				{
 					Marshal.ReleaseComObject(rootFolder);
 				}

@@ -739,7 +739,13 @@ namespace Zaltavex.OutlookConnectorAddIn
                 }
                 finally
                 {
-                    GarviTra.Log.Logger.Instance.WriteLog(LogLevel.DEBUG, String.Format("Disposing {0}", item.Name)); 
+                    try
+                    {
+                        GarviTra.Log.Logger.Instance.WriteLog(LogLevel.DEBUG, String.Format("Disposing {0}", item.Name)); 
+                    }
+                    catch (Exception)
+                    {
+                    }
                     if (item != null && Marshal.IsComObject(item)) { Marshal.ReleaseComObject(item); }
                 }
                 
