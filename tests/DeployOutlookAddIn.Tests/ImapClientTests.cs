@@ -107,6 +107,13 @@ namespace DeployOutlookAddIn.Tests
         {
             Assert.NotNull(m_client.GetFolders());
             Assert.Empty(m_session.GuiCalls);
+            using (var server = GroupwareServerFixture.With("--user", "carl@example.test gr\u00fc\u00dfe Carl"))
+            using (var session = new ConnectorSession(server, "gr\u00fc\u00dfe", "carl@example.test"))
+            using (var client = new ImapClient(ImapClient.ClientMode.Sync))
+            {
+                Assert.NotNull(client.GetFolders());
+                Assert.Empty(session.GuiCalls);
+            }
         }
 
         [Fact]
@@ -121,7 +128,7 @@ namespace DeployOutlookAddIn.Tests
         }
 
         [Fact]
-        public void ServerOlderThanTheMinimalVersionIsRefused()
+        public void ServerOlderThanTheMinimalVersionIsRefusedUnlessItsProtocolIsCurrent()
         {
             using (var old = GroupwareServerFixture.With("--version", "10.2.0 (2010-01-01)", "--protocol", "100200"))
             using (var session = new ConnectorSession(old))
@@ -129,6 +136,14 @@ namespace DeployOutlookAddIn.Tests
             {
                 Assert.Null(client.GetFolders());
                 Assert.Contains("WrongServerVersion", session.GuiCalls);
+            }
+            // an older product version with a current protocol passes
+            using (var current = GroupwareServerFixture.With("--version", "10.2.0 (2010-01-01)", "--protocol", "110400"))
+            using (var session = new ConnectorSession(current))
+            using (var client = new ImapClient(ImapClient.ClientMode.Sync))
+            {
+                Assert.NotNull(client.GetFolders());
+                Assert.DoesNotContain("WrongServerVersion", session.GuiCalls);
             }
         }
 

@@ -230,6 +230,11 @@ namespace DeployOutlookAddIn.Tests
             Assert.Equal("Prepare budget v2", Text(root, "Subject"));
             Assert.Equal("80", Text(root, "PercentComplete"));
             Assert.Equal(1, Count(tasks));
+            // a change that can't be read leaves the task as it was
+            Item brokenTask = ManagersHost.ServerItem(tasks, Task("Prepare budget v3", "eighty"));
+            brokenTask.EntryID = task.EntryID;
+            Assert.False(m_host.Items.AddItem(brokenTask));
+            Assert.Equal(1, Count(tasks));
 
             Folder contacts = m_host.AddFolder("Customers", DefaultFolderType.Contacts);
             Item contact = ManagersHost.ServerItem(contacts, Contact("Erika", "Zaltavex", string.Empty));

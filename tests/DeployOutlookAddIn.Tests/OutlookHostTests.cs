@@ -189,6 +189,7 @@ namespace DeployOutlookAddIn.Tests
                         return m_host.Outlook.ActiveExplorer().Selection;
                     });
                     Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_mail_" + command + "-1", mail));
+                    Assert.True((bool)m_host.Call("OnGetContextMenuVisibility", "ZaltaVex_cxmenu_mail_redownload-1", mail));
                     m_host.Call(command == "copy_to" ? "OnContextMenuCopyToFolder" : "OnContextMenuMoveToFolder", "ZaltaVex_cxmenu_mail_" + command + "-1", mail);
                     int copies = command == "copy_to" ? 1 : 2;
                     Assert.True(WaitFor(() => anna.Contents("Spam").Values.Count(c => c.Contains("Hello from Bob")) == copies, 30), command + ": Spam has " + string.Join(", ", anna.Contents("Spam").Values));

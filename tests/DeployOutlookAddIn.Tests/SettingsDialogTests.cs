@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using DeployOutlookAddIn.Enums;
+using DeployOutlookAddIn.Forms;
 using OutlookConnector.Forms;
 using Setup.Core;
 using Xunit;
@@ -296,6 +298,24 @@ namespace DeployOutlookAddIn.Tests
                     Assert.False(Find<ComboBox>(dialog.Form, "comboLineSecurityLevel").Enabled);
                     Assert.True(Find<TextBox>(dialog.Form, "tbLogCredPort").Enabled);
                     Click(Find<Button>(dialog.Form, "btnClose"));
+                });
+                Assert.True(dialog.WaitClosed());
+            }
+        }
+
+        [Fact]
+        public void ServerRequiredPasswordChangeShowsThePolicyTheServerSent()
+        {
+            // ThisAddIn.ChangePasswordExpired: the policy x-zaltavex-server sent may name only some of its rules
+            ConnectorSettings.Instance.ServerPasswordExpiration = "length=8&numeric=1";
+            using (var dialog = m_ui.ShowDialog(() => new FormChangePassword(ChangePasswordFormType.ServerRequire)))
+            {
+                m_ui.Invoke(() =>
+                {
+                    Assert.Equal("8", Find<Label>(dialog.Form, "lbFormatLabelValue1").Text);
+                    Assert.Equal("1", Find<Label>(dialog.Form, "lbFormatLabelValue2").Text);
+                    Assert.Empty(dialog.Form.Controls.Find("lbFormatLabelValue3", true));
+                    Click(Find<Button>(dialog.Form, "btnCancel"));
                 });
                 Assert.True(dialog.WaitClosed());
             }
