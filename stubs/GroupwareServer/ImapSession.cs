@@ -1,5 +1,5 @@
 // Stand-in for the Zaltavex groupware server: one IMAP connection, with the commands and the response shapes
-// that the connector's IMAP client (010_Communication, Cmd*.cs) sends and parses.
+// that the connector's IMAP client (DeployOutlookAddIn/Zaltavex/OutlookConnectorCommunication, Cmd*.cs) sends and parses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

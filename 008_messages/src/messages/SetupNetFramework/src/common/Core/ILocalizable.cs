@@ -1,7 +1,0 @@
-namespace Setup.Core
-{
-    public interface ILocalizable
-    {
-        void Localize();
-    }
-}
