@@ -238,8 +238,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
         private Folder GetDBFolders()
         {
-            Folder dbFolderTree = m_database.GetFoldersTree();
-            return dbFolderTree;
+            return m_database.GetFoldersTree();
         }
 
         private bool GetLastState()
@@ -979,9 +978,9 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
         private bool SyncNonDefaultFolders()
         {
-            bool c2s_client, c2s_server, updateCollision;
-            c2s_client = false;
-            c2s_server = false;
+            bool serverChange, outlookChange, updateCollision;
+            serverChange = false;
+            outlookChange = false;
             updateCollision = false;
 
             Logger.Instance.WriteLog("Folder sync: Non default folders sync started: " + (m_serverWins ? "Server" : "Client") + " wins!");
@@ -994,25 +993,25 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
             Logger.Instance.WriteLog("Folder sync: Deleted folders sync started!");
             // sync deleted non-default folders - backward sync
-            c2s_client = false;
-            c2s_server = false;
-            if (!SyncDeletedFolders(ref c2s_client, ref c2s_server))
+            serverChange = false;
+            outlookChange = false;
+            if (!SyncDeletedFolders(ref serverChange, ref outlookChange))
             {
                 return false;
             }
 
             // update if there were any changes
-            if (c2s_client || c2s_server)
+            if (serverChange || outlookChange)
             {
                 if (!GetLastState())
                 {
                     return false;
                 }
-                if (c2s_client && !GetServerState())
+                if (serverChange && !GetServerState())
                 {
                     return false;
                 }
-                if (c2s_server && !GetOutlookState())
+                if (outlookChange && !GetOutlookState())
                 {
                     return false;
                 }
@@ -1025,15 +1024,15 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 // sync only server added and updated folders
                 do
                 {
-                    c2s_server = false;
+                    outlookChange = false;
                     updateCollision = false;
-                    if (!SyncServerAddedFolders(m_serverStateTree, false, ref c2s_server, ref updateCollision))
+                    if (!SyncServerAddedFolders(m_serverStateTree, false, ref outlookChange, ref updateCollision))
                     {
                         return false;
                     }
 
                     // update if there were any changes
-                    if (c2s_server)
+                    if (outlookChange)
                     {
                         if (!GetLastState() || !GetOutlookState())
                         {
@@ -1049,14 +1048,14 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 while (updateCollision);
 
                 Logger.Instance.WriteLog("Folder sync: Server updated folders sync started!");
-                c2s_server = false;
-                if (!SyncServerUpdatedFolders(m_serverStateTree, ref c2s_server))
+                outlookChange = false;
+                if (!SyncServerUpdatedFolders(m_serverStateTree, ref outlookChange))
                 {
                     return false;
                 }
 
                 // update if there were any changes
-                if (c2s_server)
+                if (outlookChange)
                 {
                     if (!GetLastState() || !GetOutlookState())
                     {
@@ -1066,58 +1065,58 @@ namespace Zaltavex.OutlookConnectorCore.Core
             }
 
             Logger.Instance.WriteLog("Folder sync: Client added folders sync started!");
-            c2s_client = false;
-            c2s_server = false;
-            if (!SyncClientAddedFolders(m_outlookStateTree, false, ref c2s_client, ref c2s_server))
+            serverChange = false;
+            outlookChange = false;
+            if (!SyncClientAddedFolders(m_outlookStateTree, false, ref serverChange, ref outlookChange))
             {
                 return false;
             }
 
             // update if there were any changes
-            if (c2s_client)
+            if (serverChange)
             {
                 if (!GetServerState() || !GetLastState())
                 {
                     return false;
                 }
-                c2s_client = false;
+                serverChange = false;
             }
 
-            if (c2s_server)
+            if (outlookChange)
             {
                 if (!GetOutlookState())
                 {
                     return false;
                 }
-                c2s_server = false;
+                outlookChange = false;
             }
 
             do
             {
                 Logger.Instance.WriteLog("Folder sync: Client updated folders sync started!");
                 updateCollision = false;
-                if (!SyncClientUpdatedFolders(m_outlookStateTree, ref c2s_client, ref c2s_server, ref updateCollision))
+                if (!SyncClientUpdatedFolders(m_outlookStateTree, ref serverChange, ref outlookChange, ref updateCollision))
                 {
                     return false;
                 }
 
                 // update if there were any changes
-                if (c2s_client || updateCollision)
+                if (serverChange || updateCollision)
                 {
                     if (!GetServerState() || !GetLastState())
                     {
                         return false;
                     }
-                    c2s_client = false;
+                    serverChange = false;
                 }
 
-                if (c2s_server)
+                if (outlookChange)
                 {
                     if (!GetOutlookState())
                     {
                         return false;
                     }
-                    c2s_server = false;
+                    outlookChange = false;
                 }
             } while (updateCollision);
 
@@ -1127,15 +1126,15 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 // sync only server added and updated folders
                 do
                 {
-                    c2s_server = false;
+                    outlookChange = false;
                     updateCollision = false;
-                    if (!SyncServerAddedFolders(m_serverStateTree, false, ref c2s_server, ref updateCollision))
+                    if (!SyncServerAddedFolders(m_serverStateTree, false, ref outlookChange, ref updateCollision))
                     {
                         return false;
                     }
 
                     // update if there were any changes
-                    if (c2s_server)
+                    if (outlookChange)
                     {
                         if (!GetLastState() || !GetOutlookState())
                         {
@@ -1151,7 +1150,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 while (updateCollision);
 
             Logger.Instance.WriteLog("Folder sync: Server updated folders sync started!");
-                if (!SyncServerUpdatedFolders(m_serverStateTree, ref c2s_server))
+                if (!SyncServerUpdatedFolders(m_serverStateTree, ref outlookChange))
                 {
                     return false;
                 }

@@ -200,18 +200,18 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				
 				bool fullyDownloadedProperty = false;
 
-				RDOMail item2 = m_itemManager.GetMessageFromID(entryID);
+				RDOMail mail = m_itemManager.GetMessageFromID(entryID);
 
 				try
 				{
-					if (item2 == null)
+					if (mail == null)
 					{
 						Logger.Instance.WriteLog("Propertysync: Item could not be found in OL");
 						
 						return;
 					}
 
-					if (!m_itemManager.GetBoolProp(item2, "fullyDownloaded", out fullyDownloadedProperty) || !fullyDownloadedProperty)
+					if (!m_itemManager.GetBoolProp(mail, "fullyDownloaded", out fullyDownloadedProperty) || !fullyDownloadedProperty)
 					{
 						Logger.Instance.WriteLog("Propertysync: But OL says this item was not fully downloaded");
 					} 
@@ -223,10 +223,10 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				}
 				finally
 				{
-					if (item2 != null && System.Runtime.InteropServices.Marshal.IsComObject(item2))
+					if (mail != null && System.Runtime.InteropServices.Marshal.IsComObject(mail))
 					{
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(item2);
-						item2 = null;
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
+						mail = null;
 					}
 				}
 			}
@@ -1292,7 +1292,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 					if (m_syncIMAPClient.SetFlags(folder, changedItems))
 					{
 						List<Item> flagChangedItemsToDb = new List<Item>();
-						// MAIL-4837: update outlook tags before writing tags to the database
+						// update outlook tags before writing tags to the database
 						foreach (Tuple<Item, Item.Flags> item in changedItems)
 						{
 							if (item.Item1.CreatedTagsHash != item.Item1.DBTagsHash) 
@@ -1343,12 +1343,12 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 					if (movedItems.Count > 0)
 					{
-						Dictionary<Item, long> useMap = new Dictionary<Item, long>();
-						m_syncIMAPClient.CopyOut(folder, movedItems, true, useMap);
+						Dictionary<Item, long> okItems = new Dictionary<Item, long>();
+						m_syncIMAPClient.CopyOut(folder, movedItems, true, okItems);
 
 						foreach (Tuple<Item, Folder> item in movedItems)
 						{
-							if (useMap.ContainsKey(item.Item1))
+							if (okItems.ContainsKey(item.Item1))
 							{
 								fastMove.Add(item.Item1);
 							} 
@@ -1408,13 +1408,13 @@ namespace Zaltavex.OutlookConnectorCore.Core
 				{
 					List<Item> movedItemsIn = new List<Item>(localMovedInHash.Values);
 
-					Dictionary<Item, long> useMap = new Dictionary<Item, long>();
+					Dictionary<Item, long> okItems = new Dictionary<Item, long>();
 
-					m_syncIMAPClient.CopyIn(folder, movedItemsIn, true, useMap);
+					m_syncIMAPClient.CopyIn(folder, movedItemsIn, true, okItems);
 
 					foreach (Item item in movedItemsIn)
 					{
-						if (!useMap.ContainsKey(item))
+						if (!okItems.ContainsKey(item))
 						{
 							if (!SafeDictionaryAdd(localAddedHash, item.EntryID, item))
 							{
@@ -1780,8 +1780,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 		{
 			CleanDictionaryHash(localMovedInHash, condition, delegate(string key, Item item)
 				{
-					string id = item.ParentFolder.OutlookId;
-					return m_itemManager.MoveItem(item, id);
+					return m_itemManager.MoveItem(item, item.ParentFolder.OutlookId);
 				});    
 		}
 
@@ -1857,7 +1856,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 			}
 		}
 
-		private long GetKOUKLimit()
+		private long GetDownloadLimit()
 		{
 			long limit = 0;
 
@@ -1982,9 +1981,9 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 							if (copiedItems.Count > 0)
 							{
-								Dictionary<Item, long> useMap = new Dictionary<Item, long>();
+								Dictionary<Item, long> okItems = new Dictionary<Item, long>();
 
-								m_syncIMAPClient.CopyIn(dbFolder, copiedItems,move, useMap);
+								m_syncIMAPClient.CopyIn(dbFolder, copiedItems,move, okItems);
 
 								FastUpdateItemAfterMove fastMove = new FastUpdateItemAfterMove(m_database, 10);
 
@@ -1992,7 +1991,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 								{
 									Item item = copiedItems[index];
 
-									if (useMap.ContainsKey(item))
+									if (okItems.ContainsKey(item))
 									{
 										RDOMail email;
 
@@ -3390,7 +3389,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 			}
 			else
 			{
-				downloadLimit = GetKOUKLimit();
+				downloadLimit = GetDownloadLimit();
 			}
 
 			if (info.UidValidity != folder.UidValidity && folder.UidValidity != 0)
@@ -3923,8 +3922,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
 				OutlookControllerAction action = new OutlookControllerAction(items, actionType);
 
-				Item item0 = items[0];
-				string parentOutlookId = item0.ParentFolder.OutlookId;
+				string parentOutlookId = items[0].ParentFolder.OutlookId;
 
 				if (priority)
 				{

@@ -69,7 +69,7 @@ namespace Zaltavex.OutlookConnectorCore.Core {
     }
 
     private void CreateHTMFile( string name, string value ) {
-      string path = SetFullPath( name );
+      string path = GetSignatureFilePath( name );
       if ( !IsInSignatureFolder( path ) ) {
         Logger.Instance.WriteLog( LogLevel.ERROR, string.Format(
           "Signature name is not a valid file name: {0}",
@@ -106,7 +106,7 @@ namespace Zaltavex.OutlookConnectorCore.Core {
         string.Equals( fileDir, baseDir, StringComparison.OrdinalIgnoreCase );
     }
 
-    private string SetFullPath( string name ) {
+    private string GetSignatureFilePath( string name ) {
       string path = m_signaturePath;
       if ( name.Equals( SignatureName.Default.ToString() ) ) {
         path += m_prefix + ".htm";

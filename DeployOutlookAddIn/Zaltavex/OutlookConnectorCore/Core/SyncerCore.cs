@@ -586,7 +586,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 		/// <returns></returns>
 		public string GetProfileName()
 	    {
-			return ((RDOSession) RdoSessionManager.Instance.GetSession()).ProfileName;
+			return RdoSessionManager.Instance.GetSession().ProfileName;
 	    }
         
         /// <summary>
@@ -863,7 +863,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 m_syncPriorityTimer = new System.Timers.Timer();
                 m_syncPriorityTimer.Elapsed += OnSyncPriorityTimerElapsed;
                 m_syncPriorityTimer.Enabled = true;
-                m_syncPriorityTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizePrioritySyncInterval*60*1000);
+                m_syncPriorityTimer.Interval = ConnectorSettings.Instance.SynchronizePrioritySyncInterval*60*1000;
             }
 
             if(m_syncStandardTimer == null)
@@ -871,7 +871,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 m_syncStandardTimer = new System.Timers.Timer();
                 m_syncStandardTimer.Elapsed += OnSyncStandardTimerElapsed;
                 m_syncStandardTimer.Enabled = true;
-                m_syncStandardTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizeStandardSyncInterval*60*1000);
+                m_syncStandardTimer.Interval = ConnectorSettings.Instance.SynchronizeStandardSyncInterval*60*1000;
             }
         }
 
@@ -902,7 +902,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
             m_folderSyncTimer = new System.Timers.Timer();
             m_folderSyncTimer.Elapsed += OnFolderSyncTimerElapsed;
             m_folderSyncTimer.Enabled = true;
-            m_folderSyncTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizeFolderStructureInterval*60*1000);
+            m_folderSyncTimer.Interval = ConnectorSettings.Instance.SynchronizeFolderStructureInterval*60*1000;
         }
 
         private void StopFolderSyncTimer()
@@ -991,7 +991,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
             try
             {
-                isOffline = ((RDOSession) RdoSessionManager.Instance.GetSession()).Offline;
+                isOffline = RdoSessionManager.Instance.GetSession().Offline;
                 OfflineStateChange();
             } catch(Exception e)
             {
@@ -1047,17 +1047,17 @@ namespace Zaltavex.OutlookConnectorCore.Core
             {
                 if(ConnectorSettings.Instance.SynchronizePrioritySyncInterval*60*1000 != m_syncPriorityTimer.Interval)
                 {
-                    m_syncPriorityTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizePrioritySyncInterval*60*1000);
+                    m_syncPriorityTimer.Interval = ConnectorSettings.Instance.SynchronizePrioritySyncInterval*60*1000;
                 }
 
                 if(ConnectorSettings.Instance.SynchronizeStandardSyncInterval*60*1000 != m_syncStandardTimer.Interval)
                 {
-                    m_syncStandardTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizeStandardSyncInterval*60*1000);
+                    m_syncStandardTimer.Interval = ConnectorSettings.Instance.SynchronizeStandardSyncInterval*60*1000;
                 }
 
                 if(ConnectorSettings.Instance.SynchronizeFolderStructureInterval*60*1000 != m_folderSyncTimer.Interval)
                 {
-                    m_folderSyncTimer.Interval = (double) (ConnectorSettings.Instance.SynchronizeFolderStructureInterval*60*1000);
+                    m_folderSyncTimer.Interval = ConnectorSettings.Instance.SynchronizeFolderStructureInterval*60*1000;
                 }
             }
         }
@@ -1435,22 +1435,22 @@ namespace Zaltavex.OutlookConnectorCore.Core
         }
         #endregion
         #region Private methods
-        private void RunThread(Thread threadPool)
+        private void RunThread(Thread thread)
         {
-            RunThread(threadPool, null);
+            RunThread(thread, null);
         }
 
-        private void RunThread(Thread threadPool, object inputArgs)
+        private void RunThread(Thread thread, object inputArgs)
         {
-            threadPool.SetApartmentState(ApartmentState.MTA);
-            threadPool.IsBackground = true;
-            threadPool.Name = "Batch operator";
+            thread.SetApartmentState(ApartmentState.MTA);
+            thread.IsBackground = true;
+            thread.Name = "Batch operator";
             if(inputArgs == null)
             {
-                threadPool.Start();
+                thread.Start();
             } else
             {
-                threadPool.Start(inputArgs);
+                thread.Start(inputArgs);
             }
         }
 
@@ -1488,7 +1488,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
             try
             {
                 DoLog(LogLevel.Info, "Changing status - offline/online");
-                m_connectorStatus = ((RDOSession) RdoSessionManager.Instance.GetSession()).Offline ? ConnectorStatus.Offline : ConnectorStatus.Online;
+                m_connectorStatus = RdoSessionManager.Instance.GetSession().Offline ? ConnectorStatus.Offline : ConnectorStatus.Online;
 
                 if(m_connectorStatus == ConnectorStatus.Offline)
                 {
@@ -1629,15 +1629,15 @@ namespace Zaltavex.OutlookConnectorCore.Core
             }
         }
 
-        private void CallOutlookControllerAction(OutlookControllerAction Action)
+        private void CallOutlookControllerAction(OutlookControllerAction action)
         {
             try
             {
-                switch(Action.AType)
+                switch(action.AType)
                 {
                     case OutlookControllerAction.ActionType.RemoteAdd:
                         {
-                            foreach(Item item in Action.SyncedItems)
+                            foreach(Item item in action.SyncedItems)
                             {
                                 if(item.CurrentItemState == ItemState.Failure)
                                 {
@@ -1658,7 +1658,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                         break;
                     case OutlookControllerAction.ActionType.RemoteUpdate:
                         {
-                            foreach(Item item in Action.SyncedItems)
+                            foreach(Item item in action.SyncedItems)
                             {
                                 if(item.CurrentItemState == ItemState.Failure)
                                 {
@@ -1678,9 +1678,9 @@ namespace Zaltavex.OutlookConnectorCore.Core
                         break;
                     default:
                         {
-                            Logger.Instance.WriteLog(string.Format("REQUEST to add items: {0}", Action.SyncedItems.Count));
+                            Logger.Instance.WriteLog(string.Format("REQUEST to add items: {0}", action.SyncedItems.Count));
 
-                            foreach(Item item in Action.SyncedItems)
+                            foreach(Item item in action.SyncedItems)
                             {
                                 bool isNew = string.IsNullOrEmpty(item.EntryID);
                                 string prevEntryId = item.EntryID;
@@ -1746,7 +1746,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
                 throw;
             } finally
             {
-                foreach(Item item in Action.SyncedItems)
+                foreach(Item item in action.SyncedItems)
                 {
                     item.Clean();
                 }
@@ -2153,7 +2153,7 @@ namespace Zaltavex.OutlookConnectorCore.Core
 
                     try
                     {
-                        ((RDOSession)RdoSessionManager.Instance.GetSession()).Stores.DefaultStore.Name = string.Format("{0} <{1}>", ConnectorSettings.Instance.DisplayName, ConnectorSettings.Instance.Email);
+                        RdoSessionManager.Instance.GetSession().Stores.DefaultStore.Name = string.Format("{0} <{1}>", ConnectorSettings.Instance.DisplayName, ConnectorSettings.Instance.Email);
                     } catch(Exception e)
                     {
                         DoLog(LogLevel.Error, string.Format("Unable to obtain default store {0}",e.Message));

@@ -46,7 +46,7 @@ namespace Zaltavex.OutlookConnectorCore.Notifications
             m_gui = gui;
         }
 
-        void m_ignoreListOperator_ClearIgnoreListClicked(object sender, ClearIgnoreListEventArgs args)
+        void OnClearIgnoreListClicked(object sender, ClearIgnoreListEventArgs args)
         {
             m_syncerCore.EnqueuePriorityRequest(new ClearIgnoreList(args.IgnoreListContent.FolderObject));
         }
@@ -59,7 +59,7 @@ namespace Zaltavex.OutlookConnectorCore.Notifications
             m_database = database;
             m_syncerCore = syncerCore;
 
-            m_display.ClearIgnoreListClicked += new ClearIgnoreListClickedDelegate(m_ignoreListOperator_ClearIgnoreListClicked);
+            m_display.ClearIgnoreListClicked += new ClearIgnoreListClickedDelegate(OnClearIgnoreListClicked);
 
             m_ignoreListWorker = new Thread(DoIgnoreListCheck);
             m_ignoreListWorker.Start();

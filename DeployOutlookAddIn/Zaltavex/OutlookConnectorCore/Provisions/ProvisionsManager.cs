@@ -83,7 +83,7 @@ namespace Zaltavex.OutlookConnectorCore.Provisions
         {
             if (m_timer != null)
             {
-                m_timer.Change(-1, -1);
+                m_timer.Change(Timeout.Infinite, Timeout.Infinite);
             }
         }
 
@@ -587,10 +587,10 @@ namespace Zaltavex.OutlookConnectorCore.Provisions
 
             if (GetBoolValue(value, out doNotTnef))
             {
-                string vendor = RegistryOperations.GetOutlookVersionFromGlobals();
+                string outlookVersion = RegistryOperations.GetOutlookVersionFromGlobals();
                 ConnectorSettings.Instance.DisableTnef = doNotTnef;
-                RegistryOperations.EvaluateTnef(vendor, ConnectorSettings.Instance.DisableTnef);
-                ConnectorSettings.Instance.DisableTnef = RegistryOperations.TnefIsDisabled(vendor);
+                RegistryOperations.EvaluateTnef(outlookVersion, ConnectorSettings.Instance.DisableTnef);
+                ConnectorSettings.Instance.DisableTnef = RegistryOperations.TnefIsDisabled(outlookVersion);
             }
         }
 

@@ -241,35 +241,35 @@ namespace Zaltavex.OutlookConnectorCore.Core.Colors
             {
                 if (m_serverCategories.TryGetValue(outlookCategory.Key, out serverCategory))
                 {
-                    var point = new Category();
-                    point.Name = outlookCategory.Key;
-                    point.Color = Outlook.OlCategoryColor.olCategoryColorRed;
-                    point.ServerColor = string.Empty;
+                    var category = new Category();
+                    category.Name = outlookCategory.Key;
+                    category.Color = Outlook.OlCategoryColor.olCategoryColorRed;
+                    category.ServerColor = string.Empty;
 
                     if (String.IsNullOrEmpty(serverCategory.Color))
                     {
-                        if (!PrepareUpdate(ref point, Client.Server))
+                        if (!PrepareUpdate(ref category, Client.Server))
                         {
                             return false;
                         }
                     }
                     else if (outlookCategory.Value == Outlook.OlCategoryColor.olCategoryColorRed)
                     {
-                        if (!PrepareUpdate(ref point, Client.Outlook))
+                        if (!PrepareUpdate(ref category, Client.Outlook))
                         {
                             return false;
                         }
                     }
                     else if (m_serverWins)
                     {
-                        if (!PrepareUpdate(ref point, Client.Outlook))
+                        if (!PrepareUpdate(ref category, Client.Outlook))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!PrepareUpdate(ref point, Client.Server))
+                        if (!PrepareUpdate(ref category, Client.Server))
                         {
                             return false;
                         }
@@ -283,71 +283,71 @@ namespace Zaltavex.OutlookConnectorCore.Core.Colors
         {
             m_serverUpdates = new List<TagColor>();
             m_outlookUpdates = new Dictionary<string, Outlook.OlCategoryColor>();
-            Category point;
+            Category category;
             foreach (KeyValuePair<string, Category> dbCategory in m_dbCategories)
             {
-                point = dbCategory.Value;
+                category = dbCategory.Value;
 
-                if (!m_serverCategories.ContainsKey(point.Name) || !m_outlookCategories.ContainsKey(point.Name))
+                if (!m_serverCategories.ContainsKey(category.Name) || !m_outlookCategories.ContainsKey(category.Name))
                 {
-                    if (!m_serverCategories.ContainsKey(point.Name) && !m_outlookCategories.ContainsKey(point.Name))
+                    if (!m_serverCategories.ContainsKey(category.Name) && !m_outlookCategories.ContainsKey(category.Name))
                     {
-                        if (!m_database.DeleteCategory(point))
+                        if (!m_database.DeleteCategory(category))
                         {
                             Logger.Instance.WriteLog("ERROR: Category sync: Problem with delete category from DB!");
                             return false;
                         }
                     }
                 }
-                else if (point.ServerColor == null)
+                else if (category.ServerColor == null)
                 {
-                    if (String.IsNullOrEmpty(point.OutlookColor))
+                    if (String.IsNullOrEmpty(category.OutlookColor))
                     {
-                        if (!PrepareUpdate(ref point, Client.Outlook))
+                        if (!PrepareUpdate(ref category, Client.Outlook))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!PrepareUpdate(ref point, Client.Server))
+                        if (!PrepareUpdate(ref category, Client.Server))
                         {
                             return false;
                         }
                     }
                 }
-                else if (String.IsNullOrEmpty(point.OutlookColor))
+                else if (String.IsNullOrEmpty(category.OutlookColor))
                 {
                     Logger.Instance.WriteLog("ERROR: Category sync: Category has set server color but not Outlook color in DB!");
                     return false;
                 }
-                else if (point.ServerColor != m_serverCategories[point.Name].Color && point.Color != m_outlookCategories[point.Name])
+                else if (category.ServerColor != m_serverCategories[category.Name].Color && category.Color != m_outlookCategories[category.Name])
                 {
                     if (m_serverWins)
                     {
-                        if (!PrepareUpdate(ref point, Client.Outlook))
+                        if (!PrepareUpdate(ref category, Client.Outlook))
                         {
                             return false;
                         }
                     }
                     else
                     {
-                        if (!PrepareUpdate(ref point, Client.Server))
+                        if (!PrepareUpdate(ref category, Client.Server))
                         {
                             return false;
                         }
                     }
                 }
-                else if (point.Color != m_outlookCategories[point.Name])
+                else if (category.Color != m_outlookCategories[category.Name])
                 {
-                    if (!PrepareUpdate(ref point, Client.Server))
+                    if (!PrepareUpdate(ref category, Client.Server))
                     {
                         return false;
                     }
                 }
-                else if (point.ServerColor != m_serverCategories[point.Name].Color)
+                else if (category.ServerColor != m_serverCategories[category.Name].Color)
                 {
-                    if (!PrepareUpdate(ref point, Client.Outlook))
+                    if (!PrepareUpdate(ref category, Client.Outlook))
                     {
                         return false;
                     }

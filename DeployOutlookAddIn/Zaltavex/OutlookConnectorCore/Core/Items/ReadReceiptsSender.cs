@@ -181,7 +181,7 @@ namespace Zaltavex.OutlookConnectorCore.Core.Items
         private void SendByOutlook(ReadReceipt pendingReceipt)
         {
             Redemption.RDOFolder redemptionFolder = TempFolderManager.GetTempRDOFolder();
-            Redemption.RDOMail mailItem = (Redemption.RDOMail)redemptionFolder.Items.Add(0);
+            Redemption.RDOMail mailItem = redemptionFolder.Items.Add(Redemption.rdoItemType.olMailItem);
             mailItem.SenderEmailAddress = pendingReceipt.Sender;
             mailItem.Recipients.Add(pendingReceipt.Recipient);
             mailItem.Body = pendingReceipt.Text;
