@@ -438,7 +438,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 try
                 {
-                    NameSpace outlookFolderItem = m_parentItemManager.Application.GetNamespace("MAPI");
+                    NameSpace outlookNamespace = m_parentItemManager.Application.GetNamespace("MAPI");
 
                     int                  organizerFlag = 0;
                     bool                 statusIsOk    = false;
@@ -449,7 +449,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                     {
                         if (eventInfo.Attendees.Attendees.Count > 0 && eventInfo.OrganizerEmail == ConnectorSettings.Instance.Email)
                         {
-                            organizerFlag = 1;
+                            organizerFlag = (int)OlMeetingStatus.olMeeting;
                         }
 
                         foreach (AttendeeInfo attendee in eventInfo.Attendees.Attendees)
@@ -497,7 +497,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                     Zaltavex.GarviTra.Other.QuickFile.SaveStringToFile(content, filename);
 
-                    appointment = outlookFolderItem.OpenSharedItem(filename) as AppointmentItem;
+                    appointment = outlookNamespace.OpenSharedItem(filename) as AppointmentItem;
 
                     if (appointment != null)
                     {
@@ -733,7 +733,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                         }
 
                         // weekly recurrence
-                        if (eventInfo.Recurrence.RecurrenceType != 0 && eventInfo.Recurrence.DayOfWeekMask != null)
+                        if (eventInfo.Recurrence.RecurrenceType != (int)OlRecurrenceType.olRecursDaily && eventInfo.Recurrence.DayOfWeekMask != null)
                         {
                             recurrencePattern.DayOfWeekMask = (OlDaysOfWeek)eventInfo.Recurrence.DayOfWeekMask.Value;
                         }
@@ -751,8 +751,8 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                     if (eventInfo.Recurrence.Until != null)
                     {
-                        DateTime cmp = eventInfo.Recurrence.Until.Value;
-                        if (cmp.Year > 4500)
+                        DateTime requestedUntil = eventInfo.Recurrence.Until.Value;
+                        if (requestedUntil.Year > 4500)
                         {
                             eventInfo.Recurrence.Until = new DateTime(4500, 1, 1);
                         }

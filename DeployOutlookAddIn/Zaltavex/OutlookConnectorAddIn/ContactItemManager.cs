@@ -29,20 +29,20 @@ namespace Zaltavex.OutlookConnectorAddIn
 			{
 				try
 				{
-					RDOMail oldoItem = m_parentItemManager.GetMessageFromID( item.EntryID );
+					RDOMail oldItem = m_parentItemManager.GetMessageFromID( item.EntryID );
 
 					RDOMail rdoItem = null;
-					ok = AddContact( item, ref rdoItem, false, oldoItem );
+					ok = AddContact( item, ref rdoItem, false, oldItem );
 
 					if( ok )
 					{
-						oldoItem.Delete();
+						oldItem.Delete();
 						UpdateItemFeatures( item, rdoItem, false );
 					}
-					if( oldoItem != null && Marshal.IsComObject( oldoItem ) )
+					if( oldItem != null && Marshal.IsComObject( oldItem ) )
 					{
-						Marshal.ReleaseComObject( oldoItem );
-						oldoItem = null;
+						Marshal.ReleaseComObject( oldItem );
+						oldItem = null;
 					}
 				}
 				catch( Exception e )

@@ -211,7 +211,7 @@ namespace Zaltavex.OutlookConnectorAddIn
          if (CountAttachments(attachments) > 0)
          {
             string tempFile = CustomPath.GetTempFileName();
-            ((RDOAttachment)attachments[1]).SaveAsFile(tempFile);
+            attachments[1].SaveAsFile(tempFile);
             string base64str = QuickFile.LoadFileToBase64String(tempFile);
             File.Delete(tempFile);
 
@@ -311,9 +311,9 @@ namespace Zaltavex.OutlookConnectorAddIn
             RDOFolder tempFolder = GetTempFolder();          
             temp = (RDODocumentItem)tempFolder.Items.Add("IPM.Document");
 
-            string file1Path = QuickFile.GetTempDirectory();
-            string file2Path = Path.Combine(file1Path, Path.GetFileName(fileName));
-            QuickFile.SaveStringToFile("S", file2Path);
+            string tempDirectory = QuickFile.GetTempDirectory();
+            string tempFilePath = Path.Combine(tempDirectory, Path.GetFileName(fileName));
+            QuickFile.SaveStringToFile("S", tempFilePath);
 
             temp.SetDocument(fileName);
 
@@ -321,7 +321,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             temp.Delete();
 
             //cleanup
-            Directory.Delete(file1Path, true);
+            Directory.Delete(tempDirectory, true);
          }
          finally
          {
@@ -335,7 +335,7 @@ namespace Zaltavex.OutlookConnectorAddIn
          return messageClass;
       }
 
-      private FileDesc ParseFile(string noteFilename)
+      private FileDesc ParseFile(string fileName)
       {
          FileDesc desc = new FileDesc();
 
@@ -343,7 +343,7 @@ namespace Zaltavex.OutlookConnectorAddIn
          {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(noteFilename);
+            doc.Load(fileName);
             XmlNode root = doc.DocumentElement;
 
             //fill object with properties

@@ -551,20 +551,20 @@ namespace Zaltavex.OutlookConnectorAddIn
             GetDefaultFolders();
 
             GarviTra.Log.Logger.Instance.WriteLog(LogLevel.INFORMATION, "Starting subfolders acquire");
-            Microsoft.Office.Interop.Outlook.Folder oolRoot = GetRootOOM();
+            Microsoft.Office.Interop.Outlook.Folder outlookRoot = GetRootOOM();
             
             try
             {
-                if (oolRoot != null)
+                if (outlookRoot != null)
                 {
-                    GetSubfolders(oolRoot, rootFolder, hiddenFoldersPathHash);
+                    GetSubfolders(outlookRoot, rootFolder, hiddenFoldersPathHash);
                 }
             }
             finally
             {
-                if (oolRoot != null && Marshal.IsComObject(oolRoot))
+                if (outlookRoot != null && Marshal.IsComObject(outlookRoot))
                 {
-                    Marshal.ReleaseComObject(oolRoot);
+                    Marshal.ReleaseComObject(outlookRoot);
                 }
             }
             
@@ -724,17 +724,17 @@ namespace Zaltavex.OutlookConnectorAddIn
                 }
                 catch (Exception e)
                 {
-                    string folder1 = "";
-                    string folder2 = "";
+                    string subfolderName = "";
+                    string parentFolderName = "";
                     try
                     {
-                        folder1 = item.Name;
-                        folder2 = outlookFolder.Name;
+                        subfolderName = item.Name;
+                        parentFolderName = outlookFolder.Name;
                     }
                     catch (Exception)
                     {
                     }
-                    GarviTra.Log.Logger.Instance.WriteLog(LogLevel.WARNING, String.Format("Exception in getsubfolders of {0} -> {1} {2} {3}",folder2,folder1,e.Message,e.StackTrace));
+                    GarviTra.Log.Logger.Instance.WriteLog(LogLevel.WARNING, String.Format("Exception in getsubfolders of {0} -> {1} {2} {3}",parentFolderName,subfolderName,e.Message,e.StackTrace));
                     throw;
                 }
                 finally
@@ -1560,24 +1560,24 @@ namespace Zaltavex.OutlookConnectorAddIn
             DefaultFolderType type
             )
         {
-            rdoItemType d = (rdoItemType)folder.DefaultItemType;
+            rdoItemType itemType = (rdoItemType)folder.DefaultItemType;
 
             switch (type)
             {
                 case DefaultFolderType.Contacts:
-                    return d == rdoItemType.olContactItem;
+                    return itemType == rdoItemType.olContactItem;
                 case DefaultFolderType.Calendar:
-                    return d == rdoItemType.olAppointmentItem;
+                    return itemType == rdoItemType.olAppointmentItem;
                 case DefaultFolderType.Journal:
-                    return d == rdoItemType.olJournalItem;
+                    return itemType == rdoItemType.olJournalItem;
                 case DefaultFolderType.Notes:
-                    return d == rdoItemType.olNoteItem;
+                    return itemType == rdoItemType.olNoteItem;
                 case DefaultFolderType.Tasks:
-                    return d == rdoItemType.olTaskItem;
+                    return itemType == rdoItemType.olTaskItem;
                 case DefaultFolderType.Drafts:
                 case DefaultFolderType.DeletedItems:
                 case DefaultFolderType.SentItems:
-                    return d == rdoItemType.olMailItem;
+                    return itemType == rdoItemType.olMailItem;
                 default:
                     return true;
             }
@@ -1613,9 +1613,9 @@ namespace Zaltavex.OutlookConnectorAddIn
 
             for (int i = 1; i <= parentFolder.Folders.Count; i++)
             {
-                var x = parentFolder.Folders[i];
+                var subFolder = parentFolder.Folders[i];
 
-                RDOFolder folder = x as RDOFolder;
+                RDOFolder folder = subFolder as RDOFolder;
 
                 if (folder != null && folder.Name == localFolderName)
                 {
@@ -1631,10 +1631,10 @@ namespace Zaltavex.OutlookConnectorAddIn
                 }
                 else
                 {
-                    if (x != null && Marshal.IsComObject(x))
+                    if (subFolder != null && Marshal.IsComObject(subFolder))
                     {
-                        Marshal.ReleaseComObject(x);
-                        x = null;
+                        Marshal.ReleaseComObject(subFolder);
+                        subFolder = null;
                     }
                 }
             }

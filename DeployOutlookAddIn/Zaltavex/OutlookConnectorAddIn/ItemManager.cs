@@ -320,27 +320,27 @@ namespace Zaltavex.OutlookConnectorAddIn
 			return resultDictionary;
 		}
 
-		private bool SetUnreadField(object unreadField)
+		private bool ParseUnreadField(object unreadField)
         {
-            var cmp = false;
+            var unread = false;
             try
             {
                 if (unreadField is bool)
                 {
-                    cmp = (bool)unreadField;
+                    unread = (bool)unreadField;
 
                 }
                 else if (unreadField is int)
                 {
 
-                    var cmpInt = (int)unreadField;
-                    if (cmpInt == 65536 || cmpInt == 1)
+                    var unreadInt = (int)unreadField;
+                    if (unreadInt == 65536 || unreadInt == 1)
                     {
-                        cmp = true;
+                        unread = true;
                     }
-                    else if (cmpInt == 65537 || cmpInt == 0)
+                    else if (unreadInt == 65537 || unreadInt == 0)
                     {
-                        cmp = false;
+                        unread = false;
                     }
                 }
                 else
@@ -352,7 +352,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 Logger.Instance.WriteLog($"Unable to cast unread field correctly: {ex.Message}");
             }
-            return cmp;
+            return unread;
 
         }
 
@@ -389,7 +389,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 					while (!recordset.EOF)
 					{
 						string entryId = (string)recordset.Fields["EntryID"].Value;
-						var cmp = SetUnreadField(recordset.Fields["UnRead"].Value);
+						var unread = ParseUnreadField(recordset.Fields["UnRead"].Value);
 						DateTime lastModificationTime = (DateTime)recordset.Fields["LastModificationTime"].Value;
 						DateTime receivedTime;
 						try
@@ -400,7 +400,7 @@ namespace Zaltavex.OutlookConnectorAddIn
 						{
 							receivedTime = (DateTime)recordset.Fields["LastModificationTime"].Value;
 						}
-						resultDictionary.Add(entryId, new Tuple<bool, DateTime, DateTime>(cmp, lastModificationTime, receivedTime));
+						resultDictionary.Add(entryId, new Tuple<bool, DateTime, DateTime>(unread, lastModificationTime, receivedTime));
 						recordset.MoveNext();
 					}
 					recordset.Close();
@@ -487,15 +487,15 @@ namespace Zaltavex.OutlookConnectorAddIn
 
 		public Outlook.MailItem GetMessageFromIDOOM(string entryId)
 		{
-			Outlook.MailItem cmp = null;
+			Outlook.MailItem mailItem = null;
 			try
 			{
-				cmp = m_application.Session.GetItemFromID(entryId) as Outlook.MailItem;
+				mailItem = m_application.Session.GetItemFromID(entryId) as Outlook.MailItem;
 			}
 			catch (Exception)
 			{
 			}
-			return cmp;
+			return mailItem;
 		}
 
         public Redemption.RDOMail GetMessageFromID(string entryId)
@@ -505,16 +505,16 @@ namespace Zaltavex.OutlookConnectorAddIn
 
 		public Redemption.RDOMail GetMessageFromID(string entryId, int flags)
 		{
-			RDOMail cmp = null;
+			RDOMail message = null;
 			try
 			{
-				cmp = RdoSessionManager.Instance.GetSession().GetMessageFromID(entryId, System.Reflection.Missing.Value, flags == -1 ? System.Reflection.Missing.Value : (object)flags);
+				message = RdoSessionManager.Instance.GetSession().GetMessageFromID(entryId, System.Reflection.Missing.Value, flags == -1 ? System.Reflection.Missing.Value : (object)flags);
 			}
 			catch (System.Exception)
 			{
-				cmp = null;
+				message = null;
 			}
-			return cmp;
+			return message;
 		}
 
 		protected virtual void OnItemIntegrityCheck(ItemIntegrityCheckEventArgs e)

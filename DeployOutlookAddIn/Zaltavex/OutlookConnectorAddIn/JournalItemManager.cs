@@ -189,7 +189,7 @@ namespace Zaltavex.OutlookConnectorAddIn
         }
 
         //loads item from file and saves it as an Outlook item
-        private bool AddJournal(string journalFilename, RDOJournalItem outlookJournal, bool update)
+        private bool AddJournal(string journalFilename, RDOJournalItem outlookJournal, bool isNewItem)
         {
             bool updateSuccess = false;
 

@@ -161,7 +161,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 else
                 {
                     //// ADD A NEW ITEM
-                    RDOMail myMail = (RDOMail)destFolder.Items.Add(rdoItemType.olPostItem);
+                    RDOMail myMail = destFolder.Items.Add(rdoItemType.olPostItem);
                     Logger.Instance.WriteLog($"Add item, olPostItem: {myMail.MessageClass}");
 
                     try
@@ -225,10 +225,10 @@ namespace Zaltavex.OutlookConnectorAddIn
                     {
                         nCount = this.CountAttachments(atts);
                     }
-                    catch (Exception ch)
+                    catch (Exception ex)
                     {
-                        Logger.Instance.WriteLog($"Detailed error: {ch.Message}");
-                        throw ch;
+                        Logger.Instance.WriteLog($"Detailed error: {ex.Message}");
+                        throw ex;
                     }
 
                     Logger.Instance.WriteLog($"Found attachments: {nCount}");
@@ -289,8 +289,8 @@ namespace Zaltavex.OutlookConnectorAddIn
             OutlookConnectorObjects.Objects.Item dummyItem = new Item(null);
             Logger.Instance.WriteLog(LogLevel.Details, $"Getting internal flags");
 
-            int? lastVerb = 0;
             int? iconIndex = 0;
+            int? lastVerb = 0;
             try
             {
                 string[] propsVerb = {
@@ -298,19 +298,19 @@ namespace Zaltavex.OutlookConnectorAddIn
                             "http://schemas.microsoft.com/mapi/proptag/0x10810003" };
                 Array propertiesVerb = oItem.GetProps(propsVerb);
 
-                lastVerb = propertiesVerb.GetValue(0) as int?;
-                iconIndex = propertiesVerb.GetValue(1) as int?;
+                iconIndex = propertiesVerb.GetValue(0) as int?;
+                lastVerb = propertiesVerb.GetValue(1) as int?;
             }
             catch (Exception exception)
             {
                 Logger.Instance.WriteLog("GetItemFlag Exception ->" + exception.Message + exception.StackTrace);
             }
 
-            dummyItem.IsAnswered = iconIndex == EXCHIVERB_REPLYTOSENDER || iconIndex == EXCHIVERB_REPLYTOALL;
+            dummyItem.IsAnswered = lastVerb == EXCHIVERB_REPLYTOSENDER || lastVerb == EXCHIVERB_REPLYTOALL;
             dummyItem.IsSeen = !oItem.UnRead;
             dummyItem.IsFlagged = oItem.FlagStatus != (int)OlFlagStatus.olNoFlag;
             dummyItem.IsFlaggedAsCompleted = oItem.FlagStatus == (int)OlFlagStatus.olFlagComplete;
-            dummyItem.IsForwarded = iconIndex == EXCHIVERB_FORWARD;
+            dummyItem.IsForwarded = lastVerb == EXCHIVERB_FORWARD;
 
             OutlookConnectorObjects.Objects.Item.Flags flags = dummyItem.RawFlags;
             dummyItem.Dispose();
@@ -368,27 +368,27 @@ namespace Zaltavex.OutlookConnectorAddIn
             }
             else
             {
-                MailItem m_mailItemOutlook = m_parentItemManager.GetMessageFromIDOOM(entryId);
+                MailItem mailItemOutlook = m_parentItemManager.GetMessageFromIDOOM(entryId);
 
                 UserProperty mProperty;
                 RDOFolder destFolder = this.SetActiveFolder(item);
                 try
                 {
-                    if (m_mailItemOutlook != null)
+                    if (mailItemOutlook != null)
                     {
-                        Microsoft.Office.Interop.Outlook.UserProperties mailItemUserProperties = m_mailItemOutlook.UserProperties;
+                        Microsoft.Office.Interop.Outlook.UserProperties mailItemUserProperties = mailItemOutlook.UserProperties;
                         if (mailItemUserProperties != null)
                         {
                             mProperty = mailItemUserProperties.Add("origFolderEntryId", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                             mProperty.Value = destFolder.EntryID;
 
                             mProperty = mailItemUserProperties.Add("origEntryId", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
-                            mProperty.Value = m_mailItemOutlook.EntryID;
+                            mProperty.Value = mailItemOutlook.EntryID;
 
                             mProperty = mailItemUserProperties.Add("fullyDownloaded", Microsoft.Office.Interop.Outlook.OlUserPropertyType.olYesNo, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                             mProperty.Value = item.FullyDownloaded;
 
-                            m_mailItemOutlook.Save();
+                            mailItemOutlook.Save();
                         }
                         else
                         {
@@ -402,13 +402,13 @@ namespace Zaltavex.OutlookConnectorAddIn
                 }
                 finally
                 {
-                    if (m_mailItemOutlook != null)
+                    if (mailItemOutlook != null)
                     {
-                        if (Marshal.IsComObject(m_mailItemOutlook))
+                        if (Marshal.IsComObject(mailItemOutlook))
                         {
                             Logger.Instance.WriteLog("Disposing resources in custom properties");
-                            Marshal.ReleaseComObject(m_mailItemOutlook);
-                            m_mailItemOutlook = null;
+                            Marshal.ReleaseComObject(mailItemOutlook);
+                            mailItemOutlook = null;
                         }
                     }
                 }
@@ -479,8 +479,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                             // Remove flag.
                             if (!mailItem.IsFlagged)
                             {
-                                oItem.FlagStatus = 0;
-                                oItem.FlagIcon = 0;
+                                oItem.FlagStatus = (int)OlFlagStatus.olNoFlag;
+                                oItem.FlagIcon = (int)OlFlagIcon.olNoFlagIcon;
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/proptag/0x0E2B0003", 0);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/811C000B", false);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/81010003", 0);
@@ -489,8 +489,8 @@ namespace Zaltavex.OutlookConnectorAddIn
 
                             // Add flag.
                             {
-                                oItem.FlagStatus = 2;
-                                oItem.FlagIcon = 6; // 6 = red icon
+                                oItem.FlagStatus = (int)OlFlagStatus.olFlagMarked;
+                                oItem.FlagIcon = (int)OlFlagIcon.olRedFlagIcon;
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/proptag/0x0E2B0003", 1);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/811C000B", false);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/81010003", 0);
@@ -498,8 +498,8 @@ namespace Zaltavex.OutlookConnectorAddIn
                             else
                             {
                                 // Add as completed.
-                                oItem.FlagStatus = 1;
-                                oItem.FlagIcon = 0;
+                                oItem.FlagStatus = (int)OlFlagStatus.olFlagComplete;
+                                oItem.FlagIcon = (int)OlFlagIcon.olNoFlagIcon;
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/proptag/0x0E2B0003", 1);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/811C000B", true);
                                 oItem.set_Fields("http://schemas.microsoft.com/mapi/id/{00062003-0000-0000-C000-000000000046}/81010003", 2);
@@ -1086,7 +1086,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                     destFolder = this.GetTempFolder();
 
                     Logger.Instance.WriteLog("Adding message to temp folder");
-                    tempMail = (RDOMail)destFolder.Items.Add(rdoItemType.olPostItem);
+                    tempMail = destFolder.Items.Add(rdoItemType.olPostItem);
                     tempMail.Import(mailItem.FileName, (int)rdoSaveAsType.olRFC822);
                     tempMail.Save();
 

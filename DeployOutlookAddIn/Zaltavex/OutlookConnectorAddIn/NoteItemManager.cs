@@ -58,8 +58,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 try
                 {
-                    Redemption.RDOMail oTmpItem = oFolder.Items.Add(Redemption.rdoItemType.olNoteItem);
-                    Redemption.RDONoteItem oNoteItem = (Redemption.RDONoteItem)oTmpItem;
+                    Redemption.RDONoteItem oNoteItem = (Redemption.RDONoteItem)oFolder.Items.Add(Redemption.rdoItemType.olNoteItem);
 
                     if (AddNote(item, oNoteItem, true))
                     {
@@ -205,18 +204,18 @@ namespace Zaltavex.OutlookConnectorAddIn
         /// <remarks>Can be used both to add and update an existing item</remarks>
         /// <param name="item">The item that will be added to a note object</param>
         /// <param name="outlookNote">The note object in which the item will be added</param>
-        /// <param name="update">Indicates whether we should update or add a new item</param>
+        /// <param name="isNewItem">True if the note object was just created, false if it already existed</param>
         /// <returns>True if successfull, false if not</returns>
-        private bool AddNote(Item item, Redemption.RDONoteItem outlookNote, bool update)
+        private bool AddNote(Item item, Redemption.RDONoteItem outlookNote, bool isNewItem)
         {
             bool bOk = false;
 
-            String taskFilename = item.FileName;
+            String noteFilename = item.FileName;
 
             try
             {
                 XmlDocument doc = new XmlDocument();
-                doc.Load(taskFilename);
+                doc.Load(noteFilename);
 
                 outlookNote.Categories = "";
 

@@ -363,13 +363,10 @@ namespace Zaltavex.OutlookConnectorAddIn
 
         public string GetHTMLBody()
         {
-            var strResult = string.Empty;
             var temp = TempPostItem.Instance.PostItem;
 
             temp.RTFBody = RTFBody;
-            strResult = temp.HTMLBody;
-
-            return strResult;
+            return temp.HTMLBody;
         }
 
         public void SetHTML(string html)

@@ -75,8 +75,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 Redemption.RDOTaskItem oTaskItem = null;
                 try
                 {
-                    Redemption.RDOMail oTmpItem = oFolder.Items.Add(Redemption.rdoItemType.olTaskItem);
-                    oTaskItem = (Redemption.RDOTaskItem)oTmpItem;
+                    oTaskItem = (Redemption.RDOTaskItem)oFolder.Items.Add(Redemption.rdoItemType.olTaskItem);
 
                     if (AddTask(item.FileName, oTaskItem, true))
                     {
@@ -298,9 +297,9 @@ namespace Zaltavex.OutlookConnectorAddIn
         /// <remarks>Can be used both to add and update an existing item</remarks>
         /// <param name="taskFilename">The file holding the task data</param>
         /// <param name="outlookTask">The task object in which the item will be added</param>
-        /// <param name="update">Indicates whether we should update or add a new item</param>
+        /// <param name="isNewItem">True if the task object was just created (it is deleted again when the task can't be written), false if it already existed</param>
         /// <returns>True if successfull, false if not</returns>
-        private bool AddTask(string taskFilename, Redemption.RDOTaskItem outlookTask , bool update)
+        private bool AddTask(string taskFilename, Redemption.RDOTaskItem outlookTask , bool isNewItem)
         {
             XmlDocument doc = null;
             bool bClearedRecurrence = false;
@@ -474,7 +473,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 {
                     if( !AddBody( xmlBody, (Redemption.RDOMail)outlookTask ))
                     {
-                        if (update)
+                        if (isNewItem)
                             outlookTask.Delete(0);
                         Logger.Instance.WriteLog("AddTask end");
                         return false;
@@ -487,7 +486,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                 {
                     if (!AddAttachments(xmlAttachments, (Redemption.RDOMail)outlookTask))
                     {
-                        if (update)
+                        if (isNewItem)
                             outlookTask.Delete(0);
                         Logger.Instance.WriteLog("AddTask end");
                         return false;
@@ -498,7 +497,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             }
             catch (Exception ex)
             {
-                if(bClearedRecurrence && update)
+                if(bClearedRecurrence && isNewItem)
                     outlookTask.Delete(0);
 
                 string strXml = string.Empty;

@@ -109,8 +109,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 			try
 			{
 				MAPIMethods.MAPIInitialize(IntPtr.Zero);
-				IntPtr iUnknownPtr = Marshal.GetIUnknownForObject(item);
-				iUnknown = iUnknownPtr;
+				iUnknown = Marshal.GetIUnknownForObject(item);
 
 				int hResult = Marshal.QueryInterface(iUnknown, ref MAPIMethods.guidIMAPIProp, out iMapi);
 				if (hResult != 0)
@@ -248,7 +247,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 			MAPIMethods.IConverterSession converterSession = (MAPIMethods.IConverterSession) (obj);
 			MAPIMethods.IMessage mapiMessage = (MAPIMethods.IMessage) item;
 
-			hResult = converterSession.MIMEToMAPI(iStream, mapiMessage, null, (MIMETOMAPIFLAGS)MIMETOMAPIFLAGS.CCSF_NONE);
+			hResult = converterSession.MIMEToMAPI(iStream, mapiMessage, null, MIMETOMAPIFLAGS.CCSF_NONE);
 			if (hResult == 0)
 			{
 				return true;
@@ -271,7 +270,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 			hResult = converterSession.SetEncoding(ENCODINGTYPE.IET_BASE64);
 			hResult = converterSession.SetSaveFormat(MIMESAVETYPE.SAVE_RFC822);
 
-			hResult = converterSession.MAPIToMIMEStm(mapiMessage, iStream, 0);
+			hResult = converterSession.MAPIToMIMEStm(mapiMessage, iStream, MAPITOMIMEFLAGS.CCSF_NONE);
 			if (hResult == 0)
 			{
 				iStream.Position = 0;

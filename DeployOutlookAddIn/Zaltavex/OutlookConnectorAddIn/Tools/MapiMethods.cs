@@ -66,7 +66,7 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 
 			[PreserveSig]
 			uint SetEncoding(
-				[In, MarshalAs(UnmanagedType.I4)] ENCODINGTYPE DispId
+				[In, MarshalAs(UnmanagedType.I4)] ENCODINGTYPE encodingType
 			);
 
 			[MethodImpl(MethodImplOptions.PreserveSig)]
