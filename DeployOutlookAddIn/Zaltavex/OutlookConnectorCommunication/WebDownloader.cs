@@ -13,21 +13,21 @@ namespace Zaltavex.OutlookConnectorCommunication
         /// <returns></returns>
         public static string SecureLink(string url)
         {
-            string url2 = url;
+            string secureUrl = url;
             string urlUpper = url.ToUpperInvariant();
             if ((!String.IsNullOrEmpty(url)) && (!urlUpper.StartsWith("HTTPS")))
             {
                 if (urlUpper.StartsWith("HTTP"))
                 {
                     url = url.Substring(4, url.Length - 4);
-                    url2 = String.Format("https{0}", url);
+                    secureUrl = String.Format("https{0}", url);
                 }
                 else
                 {
-                    url2 = string.Format("https://{0}", url);
+                    secureUrl = string.Format("https://{0}", url);
                 }
             }
-            return url2;
+            return secureUrl;
         }
 
         public static string DownloadUrl(string url, string username, string password)

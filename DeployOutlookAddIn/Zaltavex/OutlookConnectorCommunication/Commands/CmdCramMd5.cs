@@ -13,7 +13,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 	{
 		string m_username;
 		string m_password;
-		string m_digest;
+		string m_challenge;
 
 		/// <summary>
 		/// Constructor
@@ -75,7 +75,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 					}
 				case ResponseStatus.Continue:
 					{
-						GetDigest(response);
+						GetChallenge(response);
 						m_commandState = CommandState.Continue;
 						break;
 					}
@@ -96,17 +96,17 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 		}
 
 		/// <summary>
-		/// Parse response so we can retrieve digest
+		/// Parse response so we can retrieve challenge
 		/// </summary>
 		/// <param name="response"></param>
-		private void GetDigest(string response)
+		private void GetChallenge(string response)
 		{
-			Regex rgx = new Regex(@"\+ (?<DIGEST>.*)");
+			Regex rgx = new Regex(@"\+ (?<CHALLENGE>.*)");
 			Match match = rgx.Match(response);
 
 			if (true == match.Success)
 			{
-				m_digest = match.Groups["DIGEST"].Value;
+				m_challenge = match.Groups["CHALLENGE"].Value;
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 
 			using (HMAC md5 = new HMACMD5(keyBytes))
 			{
-				byte[] receivedBytes = Convert.FromBase64String(m_digest);
+				byte[] receivedBytes = Convert.FromBase64String(m_challenge);
 
 				//get results of calculation
 				byte[] resultBytes = md5.ComputeHash(receivedBytes);
@@ -129,10 +129,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 				string hexResult = BitConverter.ToString(resultBytes).ToLowerInvariant().
 					Replace("-", "");
 
-				string challangeString = string.Format("{0} {1}", m_username, hexResult);
+				string responseString = string.Format("{0} {1}", m_username, hexResult);
 
 				//return calculated string encoded in base64
-				return Convert.ToBase64String(Encoding.ASCII.GetBytes(challangeString));
+				return Convert.ToBase64String(Encoding.ASCII.GetBytes(responseString));
 			}
 		}
 	}

@@ -275,11 +275,11 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 				//IWVERSIT IWFILEID IMIPUID IMIPSEQUENCE 
 				//INTERNALDATE {1967} MODSEQ (194) FLAGS (UIDNEXT) UID 7692 RFC822.SIZE 1418) 
 				//012 OK UID FETCH Completed
-			    string flags;
-                if (parsed = parsed & ParseAttributes(out flags, response))
+			    string attributes;
+                if (parsed = parsed & ParseAttributes(out attributes, response))
 				{
-					parsed = parsed & ParseUid(out responseUid, flags);
-				    parsed = parsed & ParseSize(out expectedDataSize, flags);
+					parsed = parsed & ParseUid(out responseUid, attributes);
+				    parsed = parsed & ParseSize(out expectedDataSize, attributes);
 				    parsed = parsed & (responseUid == uid);
 
 					DoLog($"ResponseUid: {responseUid}, ExpectedSize: {expectedDataSize}, currentUid: {uid}");

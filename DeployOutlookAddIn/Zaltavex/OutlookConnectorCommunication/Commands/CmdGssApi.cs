@@ -107,20 +107,16 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                 if (!m_initialized)
                 {
                     byte[] response = m_session.InitializeClient(challenge, out m_initialized);
-                    string b64response = Convert.ToBase64String(response ?? new byte[] { });
-
-                    return b64response;
+                    return Convert.ToBase64String(response ?? new byte[] { });
                 }
                 else
                 {
                     byte[] decryptedChallenge = m_session.DecryptMessage(challenge);
 
                     byte[] decryptedResponse = new byte[] { 1, 0, 0, 0 };
-                    decryptedChallenge = m_session.EncryptMessage(decryptedResponse);
+                    byte[] encryptedResponse = m_session.EncryptMessage(decryptedResponse);
 
-                    string b64response = Convert.ToBase64String(decryptedChallenge ?? new byte[] { });
-
-                    return b64response;
+                    return Convert.ToBase64String(encryptedResponse ?? new byte[] { });
                 }
             }
             catch

@@ -127,9 +127,9 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
         {
             base.Reset();
             m_dataAccepted = 0;
-            foreach ( Item m_inputItem in m_inputItems )
+            foreach ( Item inputItem in m_inputItems )
             {
-                m_inputItem.DeleteAndRecreateBuffer ();
+                inputItem.DeleteAndRecreateBuffer ();
             }
         }
 

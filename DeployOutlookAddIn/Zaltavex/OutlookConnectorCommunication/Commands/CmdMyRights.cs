@@ -64,7 +64,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
             Match m = rgx.Match(line);
             if (m.Success)
             {
-                Rights = (SessionRights)0;
+                Rights = SessionRights.iaclNone;
 
                 string rights = m.Groups["ACL"].Value;
 

@@ -148,7 +148,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
             return ret;
         }
 
-        private string ParseLine(Regex parsingRegex, string matchString)
+        private string ParseNumber(Regex parsingRegex, string matchString)
         {
             string retString = null;
             Match m = parsingRegex.Match(matchString);
@@ -162,10 +162,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
             bool ret = false;
             retNumber = 0;
 
-            string line = ParseLine(parsingRegex, parsedLine);
-            if (!string.IsNullOrEmpty(line))
+            string number = ParseNumber(parsingRegex, parsedLine);
+            if (!string.IsNullOrEmpty(number))
             {
-                if (!(ret = int.TryParse(line, out retNumber)))
+                if (!(ret = int.TryParse(number, out retNumber)))
                     m_commandState = CommandState.Error;
             }
 
@@ -176,10 +176,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
         {
             retNumber = 0;
 
-            string line = ParseLine(parsingRegex, parsedLine);
-            if (!string.IsNullOrEmpty(line))
+            string number = ParseNumber(parsingRegex, parsedLine);
+            if (!string.IsNullOrEmpty(number))
             {
-                if (!long.TryParse(line, out retNumber))
+                if (!long.TryParse(number, out retNumber))
                     m_commandState = CommandState.Error;
             }
         }

@@ -79,27 +79,27 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 
             if (commandString.Length > 65535)
             {                
-                string rest = commandString.Substring(0, commandString.Length - m_commandString.Length);
+                string tagPrefix = commandString.Substring(0, commandString.Length - m_commandString.Length);
 
                 // command length with prefix
                 int lineLen = 65535 - (commandString.Length - uidList.Length);
 
-                string lmtpPrefix = rest + "UID Store ";
-                string lmtpSuffix = " " + type + " (" + flags + ")";
+                string linePrefix = tagPrefix + "UID Store ";
+                string lineSuffix = " " + type + " (" + flags + ")";
 
                 // firstly record reverse direction for split line find
-                int splitIdx = commandString.LastIndexOf(',', lmtpPrefix.Length + lineLen, lineLen);
+                int splitIdx = commandString.LastIndexOf(',', linePrefix.Length + lineLen, lineLen);
                 do
                 {
                     // delete uid splitter and insert \r\n + prefix + suffix
                     commandString = commandString.Remove(splitIdx, 1);
-                    commandString = commandString.Insert(splitIdx, lmtpSuffix + "\r\n" + lmtpPrefix);
-                    splitIdx += lmtpSuffix.Length + "\r\n".Length + lmtpPrefix.Length;
+                    commandString = commandString.Insert(splitIdx, lineSuffix + "\r\n" + linePrefix);
+                    splitIdx += lineSuffix.Length + "\r\n".Length + linePrefix.Length;
 
                     // continue to record splitter for next iteration
-                    if (commandString.Length - lmtpSuffix.Length - splitIdx > lineLen)
+                    if (commandString.Length - lineSuffix.Length - splitIdx > lineLen)
                     {
-                        splitIdx = commandString.LastIndexOf(',', Math.Min(splitIdx + lineLen, commandString.Length - lmtpSuffix.Length), Math.Min(lineLen, commandString.Length - lmtpSuffix.Length - splitIdx));
+                        splitIdx = commandString.LastIndexOf(',', Math.Min(splitIdx + lineLen, commandString.Length - lineSuffix.Length), Math.Min(lineLen, commandString.Length - lineSuffix.Length - splitIdx));
                     }
                     else
                     {

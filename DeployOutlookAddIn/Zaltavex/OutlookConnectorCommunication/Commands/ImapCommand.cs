@@ -232,7 +232,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
 
         protected string GetUIDList(List<Item> items, bool compressed)
         {   
-            string compressedList = null;
+            string uidList = null;
             if (compressed)
             {
                 List<long> uids = new List<long>();
@@ -240,7 +240,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                 {
                     uids.Add(item.Uid);
                 }
-                compressedList = ConstructCompressedUidString(CompressUids(uids));
+                uidList = ConstructCompressedUidString(CompressUids(uids));
             }
             else
             {
@@ -256,9 +256,9 @@ namespace Zaltavex.OutlookConnectorCommunication.Commands
                         stringBuilder.Append($"{item.Uid}");                      
                     }
                 }
-                compressedList = stringBuilder.ToString();
+                uidList = stringBuilder.ToString();
             }
-            return compressedList;
+            return uidList;
         }
 
         protected List<Tuple<long, long>> CompressUids(List<long> uids)

@@ -609,12 +609,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
         public FetchFastResult FetchFast(Folder folder, long modSeq, long fullDownload, Zaltavex.OutlookConnectorDefs.Interfaces.Core.IProgress progress, string progresPattern)
         {
-            FetchFastResult fetchResult = null;
             CmdFetchFast command = new CmdFetchFast(folder, modSeq, fullDownload, progress, progresPattern);
             this.ProcessCommand(command);
-            fetchResult = command.FetchResult;
 
-            return fetchResult;
+            return command.FetchResult;
         }
 
         public Item GetItemFlags(Folder folder, long uid)
@@ -637,15 +635,15 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
             foreach (OutlookConnectorObjects.Objects.Item item in items)
             {
-                List<OutlookConnectorObjects.Objects.Item> downloadedItems = null;
+                List<OutlookConnectorObjects.Objects.Item> folderItems = null;
 
-                if (!itemsbyFolder.TryGetValue(item.ParentFolder.OutlookId, out downloadedItems))
+                if (!itemsbyFolder.TryGetValue(item.ParentFolder.OutlookId, out folderItems))
                 {
-                    downloadedItems = new List<OutlookConnectorObjects.Objects.Item>();
-                    itemsbyFolder.Add(item.ParentFolder.OutlookId, downloadedItems);
+                    folderItems = new List<OutlookConnectorObjects.Objects.Item>();
+                    itemsbyFolder.Add(item.ParentFolder.OutlookId, folderItems);
                 }
 
-                downloadedItems.Add(item);
+                folderItems.Add(item);
             }
 
             foreach (KeyValuePair<string, List<OutlookConnectorObjects.Objects.Item>> kvp in itemsbyFolder)
@@ -675,17 +673,17 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
         public void CopyOut(Folder folder, List<Tuple<Item, Folder>> items, bool move, Dictionary<OutlookConnectorObjects.Objects.Item, long> okItems)
         {
             Dictionary<string, Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>>> itemsbyFolder = new Dictionary<string, Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>>>();
-            Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>> myfolder = null;
+            Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>> targetFolderItems = null;
 
-            foreach (Tuple<OutlookConnectorObjects.Objects.Item, Folder> aitem in items)
+            foreach (Tuple<OutlookConnectorObjects.Objects.Item, Folder> itemAndTarget in items)
             {
-                if (!itemsbyFolder.TryGetValue(aitem.Item2.FullPath, out myfolder))
+                if (!itemsbyFolder.TryGetValue(itemAndTarget.Item2.FullPath, out targetFolderItems))
                 {
-                    myfolder = new Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>>(aitem.Item2, new List<OutlookConnectorObjects.Objects.Item>());
-                    itemsbyFolder.Add(aitem.Item2.FullPath, myfolder);
+                    targetFolderItems = new Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>>(itemAndTarget.Item2, new List<OutlookConnectorObjects.Objects.Item>());
+                    itemsbyFolder.Add(itemAndTarget.Item2.FullPath, targetFolderItems);
                 }
 
-                myfolder.Item2.Add(aitem.Item1);
+                targetFolderItems.Item2.Add(itemAndTarget.Item1);
             }
 
             foreach (KeyValuePair<string, Tuple<Folder, List<OutlookConnectorObjects.Objects.Item>>> kvp in itemsbyFolder)
@@ -736,7 +734,6 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
         /// <returns>The permissions of a folder.</returns>
         public List<UserPermissions> FetchAcl(Folder folder, out bool isInheritted)
         {
-            Dictionary<string, string> acls = null;
             List<UserPermissions> userPermissions = null;
 
             isInheritted = false;
@@ -744,7 +741,6 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
             CmdGetAcl command = new CmdGetAcl(folder);
             if (this.ProcessCommand(command) == CommandExecutionResult.Passed)
             {
-                acls = command.Acls;
                 userPermissions = command.UserPermissions;
                 isInheritted = command.IsInheritted;
             }
@@ -868,26 +864,26 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
                 foreach (Item.Flags f in Enum.GetValues(typeof(Item.Flags)))
                 {
-                    List<Item> items1;
+                    List<Item> flagItems;
                     if ((flags & f) != 0 && (original & f) == 0)
                     {
-                        if (!toSet.TryGetValue(f, out items1))
+                        if (!toSet.TryGetValue(f, out flagItems))
                         {
-                            items1 = new List<Item>();
-                            toSet.Add(f, items1);
+                            flagItems = new List<Item>();
+                            toSet.Add(f, flagItems);
                         }
 
-                        items1.Add(item);
+                        flagItems.Add(item);
                     }
                     if ((flags & f) == 0 && (original & f) != 0)
                     {
-                        if (!toReset.TryGetValue(f, out items1))
+                        if (!toReset.TryGetValue(f, out flagItems))
                         {
-                            items1 = new List<Item>();
-                            toReset.Add(f, items1);
+                            flagItems = new List<Item>();
+                            toReset.Add(f, flagItems);
                         }
 
-                        items1.Add(item);
+                        flagItems.Add(item);
                     }
                 }
 
@@ -895,15 +891,15 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                 if (item.CreatedTagsHash != item.DBTagsHash)
                 {
                     // correct one to add/remove tags
-                    Item server = this.GetItemFlags(folder, item.Uid);
+                    Item serverItem = this.GetItemFlags(folder, item.Uid);
 
-                    if (server != null)
+                    if (serverItem != null)
                     {
-                        server.RawFlags = 0;
+                        serverItem.RawFlags = 0;
 
-                        if (!string.IsNullOrEmpty(server.ServerTags))
+                        if (!string.IsNullOrEmpty(serverItem.ServerTags))
                         {
-                            CmdStore store = new CmdStore(server, CmdStore.StoreType.Remove, folder);
+                            CmdStore store = new CmdStore(serverItem, CmdStore.StoreType.Remove, folder);
                             this.ProcessCommand(store);
                             res &= store.StoreResult;
                         }
@@ -979,7 +975,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
         {
             CallResult result = CallResult.Failed;
 
-            rights = 0;
+            rights = SessionRights.iaclNone;
 
             CmdMyRights command = new CmdMyRights(folder);
             if (this.ProcessCommand(command) == CommandExecutionResult.Passed)
@@ -1067,8 +1063,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
             CmdSelect command = new CmdSelect(folder.FullPath);
             if (force || this.m_currentSelectedFolder == null || this.m_currentSelectedFolder.FullPath != folder.FullPath)
             {
-                CommandExecutionResult toRet2 = ProcessCommand(command, false);
-                if (toRet2 == CommandExecutionResult.Passed)
+                if (ProcessCommand(command, false) == CommandExecutionResult.Passed)
                 {
                     result = new SelectFolderResult(command.SelectInfo);
                     this.m_currentSelectedFolder = folder;
@@ -2176,11 +2171,11 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
             int offline_retries = 0;
             int disconnected_tries = 0;
             int auth_more_tries = 0;
-            bool still_retry1 = false;
-            bool still_processing = false;
-            bool still_retry2 = false;
+            bool fallBackFromSso = false;
+            bool finished = false;
+            bool plainLoginRetried = false;
 
-            while (!still_processing && this.m_networkStatus == Status.Online)
+            while (!finished && this.m_networkStatus == Status.Online)
             {
                 this.VerifySettings();
                 switch (this.m_sessionState)
@@ -2232,7 +2227,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                         if (ConnectorSettings.Instance.UseSso && ConnectorSettings.Instance.CanDoSso)
                         {
                             this.Authenticate(ImapAuthentication.Sso);
-                            still_retry1 = true;
+                            fallBackFromSso = true;
                         }
                         else if (ConnectorSettings.Instance.CanDoCramMD5)
                         {
@@ -2258,14 +2253,14 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                         offline_retries++;
 
                         this.m_sessionState = SessionState.Offline;
-                        still_processing = (offline_retries > m_maxAttempts);
+                        finished = (offline_retries > m_maxAttempts);
                         break;
 
                     case SessionState.WrongServer:
                         this.DoLog(LogLevel.Normal, string.Format("Wrong the server protocol version, exp {0}, min {1}, found {2}", m_expectedProtocolVersion, m_minimalProtocolVersion, this.m_foundProtocolVersion));
                         ServiceProvider.Instance.GuiProvider.WrongServerVersion(Setup.Core.Tools.SafeStringFormat(Setup.Core.Localizer.Instance.GetText("WS_TEXT_NOGO"), new object[] { m_expectedVersion, m_minimalVersion, this.m_foundVersion }));
                         this.m_sessionState = SessionState.Offline;
-                        still_processing = true;
+                        finished = true;
                         break;
 
                     case SessionState.UnableToReachGroupware:
@@ -2276,7 +2271,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                             Setup.Core.Tools.SafeStringFormat(Setup.Core.Localizer.Instance.GetText("URG_TEXT_NOGW")));
 
                         this.m_sessionState = SessionState.Offline;
-                        still_processing = true;
+                        finished = true;
                         break;
                     case SessionState.Authenticated:
                         this.DoLog(LogLevel.Normal, string.Format("Session is authenticated"));
@@ -2311,7 +2306,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
                     case SessionState.Disconnect:
                         this.DoLog(LogLevel.Normal, string.Format("Session is disconnected"));
-                        still_processing = true;
+                        finished = true;
                         this.Disconnect(true);
 
                         break;
@@ -2325,14 +2320,14 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                         this.DoLog(LogLevel.Normal, string.Format("Session folder selection failed"));
 
                         this.m_sessionState = SessionState.Offline;
-                        still_processing = true;
+                        finished = true;
                         break;
 
                     case SessionState.CapabilityFailed:
                         this.DoLog(LogLevel.Normal, string.Format("Reading capabilities failed"));
 
                         this.m_sessionState = SessionState.Offline;
-                        still_processing = true;
+                        finished = true;
                         break;
 
                     case SessionState.Selected:
@@ -2351,13 +2346,13 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
                             disconnected_tries = m_maxAttempts + 1;
                         }
 
-                        still_processing = (disconnected_tries > m_maxAttempts);
+                        finished = (disconnected_tries > m_maxAttempts);
                         break;
 
                     case SessionState.AuthRefused:
-                        if (still_retry1)
+                        if (fallBackFromSso)
                         {
-                            still_retry1 = false;
+                            fallBackFromSso = false;
                             if (ConnectorSettings.Instance.CanDoCramMD5)
                             {
                                 this.Authenticate(ImapAuthentication.CramMd5);
@@ -2372,10 +2367,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
                         // to retry auth, that may have failed rarely from some reason.
                         if (ConnectorSettings.Instance.CanDoCramMD5 && ConnectorSettings.Instance.CanDoLogin && ConnectorSettings.Instance.LineSecured &&
-                            !ConnectorSettings.Instance.LoginDisabled && !still_retry2)
+                            !ConnectorSettings.Instance.LoginDisabled && !plainLoginRetried)
                         {
                             this.DoLog(LogLevel.Normal, string.Format("Retrying AD login"));
-                            still_retry2 = true;
+                            plainLoginRetried = true;
                             this.Authenticate(ImapAuthentication.Plain);
                         }
                         else
@@ -2395,13 +2390,13 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
 
                         this.m_sessionState = SessionState.Online;
                         auth_more_tries++;
-                        still_processing = auth_more_tries > m_maxAttempts;
+                        finished = auth_more_tries > m_maxAttempts;
                         break;
 
                     case SessionState.PermanentError:
                         this.DoLog(LogLevel.Normal, string.Format("Unable to establish secured connection"));
 
-                        still_processing = true;
+                        finished = true;
                         result = CommandExecutionResult.Error;
 
                         break;
@@ -2529,7 +2524,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Imap
         {
             if (this.m_log != null)
             {
-                this.m_log.WriteLog(LogLevel.Normal, string.Format(">>> {0}", command.Length > 1000 ? command.Substring(0,m_maxAbortTime) + "\n.."+(command.Length- 1000) +" chars between ommited..\n"+ command.Substring(command.Length - m_maxAbortTime, m_maxAbortTime) : command));
+                this.m_log.WriteLog(LogLevel.Normal, string.Format(">>> {0}", command.Length > 1000 ? command.Substring(0,500) + "\n.."+(command.Length- 1000) +" chars between ommited..\n"+ command.Substring(command.Length - 500, 500) : command));
             }
         }
 

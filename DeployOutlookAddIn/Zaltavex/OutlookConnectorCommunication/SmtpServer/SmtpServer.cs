@@ -515,7 +515,7 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 		private bool SeekingForThePort(int initPort)
 		{
 			bool foundPort = false;
-			Random randomSeed = new Random();
+			Random random = new Random();
 			int iteration = 0;
 
 			int port = initPort;
@@ -532,7 +532,7 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 				catch (Exception e)
 				{
 					this.DoLog(LogLevel.Error, e.Message);
-					port = randomSeed.Next(33000, 65535);
+					port = random.Next(33000, 65535);
 					iteration++;
 				}
 			}
@@ -588,15 +588,15 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 
 				string hostname = ConnectorSettings.Instance.Hostname;
 				int port = ConnectorSettings.Instance.ServerSmtpPort;
-				m_acceptedServer = new TcpClient(hostname, port);
-				m_acceptedServer.ReceiveTimeout = 20000; // default is infinite which permanently occupies one socket
-				m_acceptedServer.SendTimeout = 20000;
+				m_serverClient = new TcpClient(hostname, port);
+				m_serverClient.ReceiveTimeout = 20000; // default is infinite which permanently occupies one socket
+				m_serverClient.SendTimeout = 20000;
 
-				if (m_acceptedServer.Connected)
+				if (m_serverClient.Connected)
 				{
 					try
 					{
-						NetworkStream networkStream = m_acceptedServer.GetStream();
+						NetworkStream networkStream = m_serverClient.GetStream();
 						if (networkStream != null)
 						{
 							m_serverStream = (ConnectorSettings.Instance.SmtpUseSsl) ? StartTlsNegotiation(networkStream, hostname) : networkStream;
@@ -615,7 +615,7 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 					}
 					catch (Exception e)
 					{
-						m_acceptedServer.Close();
+						m_serverClient.Close();
 						connectionResult = ConnectionResult.NotConnected;
 						this.DoLog(LogLevel.Error, e.Message);
 					}
@@ -679,10 +679,10 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 
 		private void DestroyServerTcpClient()
 		{
-			if (m_acceptedServer != null)
+			if (m_serverClient != null)
 			{
-				m_acceptedServer.Close();
-				m_acceptedServer = null;
+				m_serverClient.Close();
+				m_serverClient = null;
 			}
 		}
 
@@ -722,11 +722,11 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 			return b64Response;
 		}
 
-		private string CalculateDigest(string username, string password, string digest)
+		private string CalculateDigest(string username, string password, string challenge)
 		{
 			using (HMAC hmac = new HMACMD5(Encoding.UTF8.GetBytes(password)))
 			{
-				byte[] hash = hmac.ComputeHash(Convert.FromBase64String(digest));
+				byte[] hash = hmac.ComputeHash(Convert.FromBase64String(challenge));
 				string hex = BitConverter.ToString(hash).ToLowerInvariant().Replace("-", "");
 				string resp = String.Format("{0} {1}", username, hex);
 				return Convert.ToBase64String(Encoding.ASCII.GetBytes(resp));
@@ -751,7 +751,7 @@ namespace Zaltavex.OutlookConnectorCommunication.SmtpServer
 		private NetworkStream m_clientNetworkStream;
 		private ResponseBuffer m_clientResponseBuffer;
 		private StreamOperator m_clientStreamOperator;
-		private TcpClient m_acceptedServer;
+		private TcpClient m_serverClient;
 		private Stream m_serverStream;
 		private StreamOperator m_serverStreamOperator;
 		private ResponseBuffer m_serverResponseBuffer;

@@ -71,7 +71,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Updates
             {
                 string fileName = tokens.Last();
                 string path = Path.GetTempPath();
-                bool IsFileRemoved = true;;
+                bool isFileRemoved = true;
 
                 if (!string.IsNullOrEmpty(fileName))
                 {
@@ -79,10 +79,10 @@ namespace Zaltavex.OutlookConnectorCommunication.Updates
 
                     if (File.Exists(installFile))
                     {
-                        IsFileRemoved = DeleteFile(installFile);
+                        isFileRemoved = DeleteFile(installFile);
                     }
                     
-                    if (IsFileRemoved)
+                    if (isFileRemoved)
                     {
                         try
                         {

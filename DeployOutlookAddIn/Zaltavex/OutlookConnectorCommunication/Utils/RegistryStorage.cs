@@ -36,8 +36,7 @@ namespace Zaltavex.OutlookConnectorCommunication.Utils
                         RegistryKey softwareSubKey = Registry.CurrentUser.OpenSubKey("Software", true);
                         RegistryKey zaltaVexKey = GetRegistryKey(softwareSubKey, "ZaltaVex Ltd");
                         RegistryKey outlookSync = GetRegistryKey(zaltaVexKey, "Outlook Sync");
-                        RegistryKey userAccount = GetRegistryKey(outlookSync, finalKey);
-                        zaltaVexSubKey = userAccount;
+                        zaltaVexSubKey = GetRegistryKey(outlookSync, finalKey);
                     }
                 }
                 catch (Exception)
