@@ -486,7 +486,7 @@ namespace Zaltavex.OutlookConnectorStorage
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether the read-only folders should automatically be restored once unlocked - TCC-2764
+    /// Gets or sets a value indicating whether the read-only folders should automatically be restored once unlocked
     /// </summary>
     public bool AutoRevertReadOnlyFolders
     {
@@ -550,7 +550,7 @@ namespace Zaltavex.OutlookConnectorStorage
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether "do not show progress" is enabled - TCC-2765
+    /// Gets or sets a value indicating whether "do not show progress" is enabled
     /// </summary>
     public bool DoNotShowProgress
     {
@@ -566,7 +566,7 @@ namespace Zaltavex.OutlookConnectorStorage
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether "do not show connection error window" is enabled - TCC-2768
+    /// Gets or sets a value indicating whether "do not show connection error window" is enabled
     /// </summary>
     public bool DoNotShowConnectErrors
     {
@@ -582,7 +582,7 @@ namespace Zaltavex.OutlookConnectorStorage
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether "do not show login error window" is enabled - TCC-2768
+    /// Gets or sets a value indicating whether "do not show login error window" is enabled
     /// </summary>
     public bool DoNotShowLoginErrors
     {
@@ -689,12 +689,8 @@ namespace Zaltavex.OutlookConnectorStorage
     {
       get 
       {
-        byte[] modifier = null;
-        
         string databaseModifierString = this.DecodeBase64String(this.GetString(SettingsKeys.DatabaseModifier, false));
-        modifier = System.Text.ASCIIEncoding.ASCII.GetBytes(databaseModifierString);
-
-        return modifier;
+        return System.Text.ASCIIEncoding.ASCII.GetBytes(databaseModifierString);
       }
 
       set 
@@ -2042,7 +2038,7 @@ namespace Zaltavex.OutlookConnectorStorage
     /// </returns>
     public OutlookConnectorObjects.Objects.LoginCredentials ConstructCredentials()
     {
-      OutlookConnectorObjects.Objects.LoginCredentials credentials = new OutlookConnectorObjects.Objects.LoginCredentials
+      return new OutlookConnectorObjects.Objects.LoginCredentials
       {
         Username = this.Username,
         Password = this.Password,
@@ -2050,8 +2046,6 @@ namespace Zaltavex.OutlookConnectorStorage
         Port = this.Port,
         UseSsl = this.UseSsl
       };
-
-      return credentials;
     }
 
     /// <summary>

@@ -65,7 +65,7 @@ namespace Zaltavex.OutlookConnectorStorage
 
         private string SanitizePath(string path)
         {
-            // Sanitize our path, remove '\\?\' (defect 15656 based)
+            // Sanitize our path, remove '\\?\'
             var ret = path;
             if (!string.IsNullOrEmpty(path) && path.StartsWith(@"\\?\"))
             {
@@ -363,9 +363,9 @@ namespace Zaltavex.OutlookConnectorStorage
         private List<string> ListConditionUid(List<long> uidlist)
         {
             var elements = new List<string>();
-            foreach (var entryId in uidlist)
+            foreach (var uid in uidlist)
             {
-                elements.Add(string.Format(" (uid={0}) ", entryId));
+                elements.Add(string.Format(" (uid={0}) ", uid));
             }
             return ListConditionOr(elements);
         }
@@ -996,10 +996,10 @@ namespace Zaltavex.OutlookConnectorStorage
                 bool result = true;
                 if (commitList.Count > 0)
                 {
-                    var commitListListConditions = ListConditionItemId(commitList);
+                    var commitListConditions = ListConditionItemId(commitList);
                     using (var trans = m_connection.BeginTransaction())
                     {
-                        foreach (var commit in commitListListConditions)
+                        foreach (var commit in commitListConditions)
                         {
                             var query = string.Format("update items set localcommit=1 where {0}", commit);
                             try
@@ -1058,8 +1058,7 @@ namespace Zaltavex.OutlookConnectorStorage
             var query = "SELECT outlook_id FROM folders WHERE full_path='INBOX'";
             foreach (object[] row in ExecuteQuery(query, 100))
             {
-                var inboxId = row[0] as string;
-                return inboxId;
+                return row[0] as string;
             }
             return null;
         }
@@ -2182,8 +2181,7 @@ namespace Zaltavex.OutlookConnectorStorage
         public int GetItemsCount(Folder folder)
         {
             var query = string.Format("select count(itemid)  from items where (folderentryid='{0}')", EscapeSql(folder.OutlookId));
-            var res = (long)ExecuteSingleQuery(query);
-            return (int)res;
+            return (int)(long)ExecuteSingleQuery(query);
         }
 
         public int GetFolderCount()

@@ -170,8 +170,8 @@ namespace Zaltavex.GarviTra.Log
         {
             lock (Locker)
             {
-                var sd = (LogPackerDelegate)((AsyncResult)asyncResult).AsyncDelegate;
-                sd.EndInvoke(asyncResult);
+                var worker = (LogPackerDelegate)((AsyncResult)asyncResult).AsyncDelegate;
+                worker.EndInvoke(asyncResult);
                 m_isRunning = false;
 
                 var e = new LogPackerAsyncCompletedEventArgs(new LogPackerResult(), false);
@@ -227,17 +227,17 @@ namespace Zaltavex.GarviTra.Log
             /// <summary>
             /// LogPacker async Event.
             /// </summary>
-            /// <param name="smartDiscoverDetails">Packed data</param>
+            /// <param name="dataPack">Packed data</param>
             /// <param name="cancelled">if the operation has been </param>
-            public LogPackerAsyncCompletedEventArgs(LogPackerResult smartDiscoverDetails, bool cancelled) :
-                this(smartDiscoverDetails, cancelled, LogPackerError.None)
+            public LogPackerAsyncCompletedEventArgs(LogPackerResult dataPack, bool cancelled) :
+                this(dataPack, cancelled, LogPackerError.None)
             {
             }
 
-            public LogPackerAsyncCompletedEventArgs(LogPackerResult smartDiscoverDetails, bool cancelled, LogPackerError error) :
+            public LogPackerAsyncCompletedEventArgs(LogPackerResult dataPack, bool cancelled, LogPackerError error) :
                 base(null, cancelled, null)
             {
-                DataPack = smartDiscoverDetails;
+                DataPack = dataPack;
             }
         }
     }

@@ -269,13 +269,13 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
                 {
                     throw new InvalidOperationException("Internal buffer not created");
                 }
-                if (this.m_itemContent.Position + 512000L > this.m_expectedSize)
+                if (this.m_itemContent.Position + c_maxBufferSize > this.m_expectedSize)
                 {
                     result = this.m_expectedSize - this.m_itemContent.Position;
                 }
                 else
                 {
-                    result = 512000L;
+                    result = c_maxBufferSize;
                 }
                 return result;
             }
@@ -285,7 +285,7 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
         {
             get
             {
-                return 512000L;
+                return c_maxBufferSize;
             }
         }
 
@@ -298,13 +298,13 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
                 {
                     throw new InvalidOperationException("Internal buffer not created");
                 }
-                if (this.m_itemContent.Position + 512000L > this.m_expectedSize)
+                if (this.m_itemContent.Position + c_maxBufferSize > this.m_expectedSize)
                 {
                     result = this.m_expectedSize;
                 }
                 else
                 {
-                    result = this.m_itemContent.Position + 512000L;
+                    result = this.m_itemContent.Position + c_maxBufferSize;
                 }
                 return result;
             }
@@ -818,8 +818,8 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
 
         public void WriteData(string data)
         {
-            byte[] data2 = Encoding.ASCII.GetBytes(data);
-            if (this.m_itemContent.Size + (long)data.Length > this.m_expectedDataSize)
+            byte[] bytes = Encoding.ASCII.GetBytes(data);
+            if (this.m_itemContent.Size + data.Length > this.m_expectedDataSize)
             {
                 data = data.TrimEnd(new char[]
                 {
@@ -827,9 +827,9 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
                     '\r',
                     '\n'
                 });
-                data2 = Encoding.ASCII.GetBytes(data);
+                bytes = Encoding.ASCII.GetBytes(data);
             }
-            this.WriteData(data2);
+            this.WriteData(bytes);
         }
 
         public void WriteData(byte[] data)
@@ -842,7 +842,7 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
                 }
                 if (data != null)
                 {
-                    this.m_writtenData += (long)data.Length;
+                    this.m_writtenData += data.Length;
                     this.m_itemContent.Write(data);
                 }
             }
@@ -856,14 +856,12 @@ namespace Zaltavex.OutlookConnectorObjects.Objects
 
         public byte[] ReadData(int size, out int validBytes)
         {
-            byte[] result = null;
             validBytes = 0;
             if (!this.m_itemContent.IsOpened)
             {
                 this.m_itemContent.Open();
             }
-            result = this.m_itemContent.Read(size, out validBytes);
-            return result;
+            return this.m_itemContent.Read(size, out validBytes);
         }
 
         public void ResetReading()

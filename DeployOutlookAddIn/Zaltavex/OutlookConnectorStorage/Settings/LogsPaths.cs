@@ -65,9 +65,7 @@ namespace Zaltavex.OutlookConnectorStorage.Settings
                     }
                 }
 
-                var result = Setup.Core.Tools.DeleteEmptyDirectory(logPath);
-
-                return result;
+                return Setup.Core.Tools.DeleteEmptyDirectory(logPath);
             }
             catch (Exception ex)
             {

@@ -84,8 +84,8 @@ namespace Zaltavex.OutlookConnectorStorage.Storage {
 			this.m_indexes = new List<string>( );
 		}
 
-		public void AddColumn( DbColumn row ) {
-			this.m_columns.Add( row );
+		public void AddColumn( DbColumn column ) {
+			this.m_columns.Add( column );
 		}
 
 		public void AddIndex( String columns ) {
@@ -99,12 +99,12 @@ namespace Zaltavex.OutlookConnectorStorage.Storage {
 
 			bool isFirst = true;
 
-			foreach ( DbColumn row in this.m_columns ) {
+			foreach ( DbColumn column in this.m_columns ) {
 				if ( isFirst == false ) {
 					sb.Append( ",\r\n" );
 				}
 
-				sb.Append( row.GetCreateStatement() );
+				sb.Append( column.GetCreateStatement() );
 				isFirst = false;
 			}
 			sb.Append( ");" );

@@ -7,7 +7,7 @@ namespace Zaltavex.OutlookConnectorDefs.Interfaces.Notifications
 	{
 		void AddNotificationLog(NotificationLog notification);
 
-        void ItemIgnored(Folder folderEntryId);
+        void ItemIgnored(Folder folder);
 
         void IgnoreListDeleted(string folderEntryId);
     }
