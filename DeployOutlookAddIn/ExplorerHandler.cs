@@ -207,8 +207,7 @@ namespace DeployOutlookAddIn
                 rdoItem = RdoSessionManager.Instance.GetSession().GetMessageFromID(entryId, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                 if (rdoItem != null)
                 {
-                    object imAttachments = rdoItem.Fields[0x007D001E];
-                    string mimeHeaders = (string)imAttachments;
+                    string mimeHeaders = (string)rdoItem.Fields[0x007D001E];
                     if (mimeHeaders.ToLowerInvariant().Contains("x-zaltavex-server-request"))
                     {
                         List<string> headers = new List<string>(mimeHeaders.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));

@@ -106,34 +106,34 @@ public class ResponseBuffer
     /// </summary>
     public string GetLine()
     {
-        List<byte> buff = new List<byte>();
+        List<byte> lineBytes = new List<byte>();
 
         bool endFlag = false;
-        byte buffer = 0x0;
+        byte nextByte = 0x0;
         bool isCarriageReturn = false;
         int readSize;
 
         do
         {
             //If we have the data, we need to push them. If not, the connection will be dead, so we have to attach
-            if (m_buffer.PopByte(out buffer))
+            if (m_buffer.PopByte(out nextByte))
             {
-                if (buffer == (byte)'\r')
+                if (nextByte == (byte)'\r')
                 {
-                    buff.Add((byte)'\r');
+                    lineBytes.Add((byte)'\r');
                     isCarriageReturn = true;
                     continue;
                 }
 
-                if ((isCarriageReturn) && (buffer == (byte)'\n'))
+                if ((isCarriageReturn) && (nextByte == (byte)'\n'))
                 {
-                    buff.Add((byte)'\n');
+                    lineBytes.Add((byte)'\n');
                     endFlag = true;
                     continue;
                 }
 
                 isCarriageReturn = false;
-                buff.Add(buffer);
+                lineBytes.Add(nextByte);
             }
             else
             {
@@ -148,7 +148,7 @@ public class ResponseBuffer
         }
         while (endFlag == false);
 
-        string line = Encoding.UTF8.GetString(buff.ToArray()).TrimEnd(new char[] { '\r', '\n' });
+        string line = Encoding.UTF8.GetString(lineBytes.ToArray()).TrimEnd(new char[] { '\r', '\n' });
         m_log.WriteLog(LogLevel.NORMAL, string.Format("<<< {0}", line));
         return line;
     }

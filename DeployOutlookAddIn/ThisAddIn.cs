@@ -424,10 +424,9 @@ namespace DeployOutlookAddIn
         {
             try
             {
-                var tmp = m_syncerCore;
-                var grandfather = new Folder { FullPath = ".", Name = "." };
+                var accountRoot = new Folder { FullPath = ".", Name = "." };
                 {
-                    using (var form = new FormFolderRights(tmp, grandfather))
+                    using (var form = new FormFolderRights(m_syncerCore, accountRoot))
                     {
                         form.ShowDialog();
                     }
@@ -690,29 +689,29 @@ namespace DeployOutlookAddIn
                     Logger.Instance.WriteLog(LogLevel.DebugLevel, "I do not know the selection");
                     return;
                 }
-                object test1 = selection[1];
+                object firstItem = selection[1];
                 rdoItemType filter = rdoItemType.olMailItem;
-                if (test1 is Outlook.AppointmentItem)
+                if (firstItem is Outlook.AppointmentItem)
                 {
                     filter = rdoItemType.olAppointmentItem;
                 }
-                else if (test1 is Outlook.ContactItem)
+                else if (firstItem is Outlook.ContactItem)
                 {
                     filter = rdoItemType.olContactItem;
                 }
-                else if (test1 is Outlook.DistListItem)
+                else if (firstItem is Outlook.DistListItem)
                 {
                     filter = rdoItemType.olDistributionListItem;
                 }
-                else if (test1 is Outlook.JournalItem)
+                else if (firstItem is Outlook.JournalItem)
                 {
                     filter = rdoItemType.olJournalItem;
                 }
-                else if (test1 is Outlook.NoteItem)
+                else if (firstItem is Outlook.NoteItem)
                 {
                     filter = rdoItemType.olNoteItem;
                 }
-                else if (test1 is Outlook.TaskItem)
+                else if (firstItem is Outlook.TaskItem)
                 {
                     filter = rdoItemType.olTaskItem;
                 }
@@ -724,14 +723,14 @@ namespace DeployOutlookAddIn
                     filter == rdoItemType.olDistributionListItem ? rdoItemType.olContactItem : filter);
                 if (target == null)
                 {
-                    if (test1 != null && Marshal.IsComObject(test1))
+                    if (firstItem != null && Marshal.IsComObject(firstItem))
                     {
-                        Marshal.ReleaseComObject(test1);
-                        test1 = null;
+                        Marshal.ReleaseComObject(firstItem);
+                        firstItem = null;
                     }
                     return;
                 }
-                Folder innerDestination = null;
+                Folder sourceFolder = null;
                 if (((RDOFolder)target.Parent).FolderKind == rdoFolderKind.fkRoot)
                 {
                     Logger.Instance.WriteLog(LogLevel.DebugLevel, "Redemption.rdoFolderKind.fkRoot - terminating copy operation");
@@ -749,13 +748,13 @@ namespace DeployOutlookAddIn
                     }
                     if (move)
                     {
-                        innerDestination = m_syncerCore.GetFolderFromEntryId(m_lastPopupFolder);
-                        if (innerDestination == null)
+                        sourceFolder = m_syncerCore.GetFolderFromEntryId(m_lastPopupFolder);
+                        if (sourceFolder == null)
                         {
                             ShowMessageBox(Localizer.Instance.GetText("COPY_DIALOG_MESSAGE"), Localizer.Instance.GetText("COPY_DIALOG_SOURCE_NOT_SYNCED"));
                             return;
                         }
-                        sourceItems = m_syncerCore.GetDatabase().GetItems(innerDestination);
+                        sourceItems = m_syncerCore.GetDatabase().GetItems(sourceFolder);
                     }
                     Logger.Instance.WriteLog(LogLevel.InfoLevel, string.Format("Trying to copy/move {0} items", selection.Count));
                     object item = null;
@@ -775,7 +774,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.AppointmentItem)item).Move(newParent);
                                     }
@@ -795,7 +794,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.ContactItem)item).Move(newParent);
                                     }
@@ -815,7 +814,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.DistListItem)item).Move(newParent);
                                     }
@@ -835,7 +834,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.DocumentItem)item).Move(newParent);
                                     }
@@ -855,7 +854,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.JournalItem)item).Move(newParent);
                                     }
@@ -875,7 +874,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.MailItem)item).Move(newParent);
                                     }
@@ -895,7 +894,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.MeetingItem)item).Move(newParent);
                                     }
@@ -915,7 +914,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.NoteItem)item).Move(newParent);
                                     }
@@ -935,7 +934,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.PostItem)item).Move(newParent);
                                     }
@@ -955,7 +954,7 @@ namespace DeployOutlookAddIn
                                     {
                                         canUseSource = itm.UserIsCreator;
                                     }
-                                    if (canUseSource || innerDestination.CanDeleteItem)
+                                    if (canUseSource || sourceFolder.CanDeleteItem)
                                     {
                                         ((Outlook.TaskItem)item).Move(newParent);
                                     }
@@ -997,13 +996,13 @@ namespace DeployOutlookAddIn
                         ShowMessageBox(Localizer.Instance.GetText("COPY_DIALOG_MESSAGE"), Localizer.Instance.GetText("COPY_DIALOG_TARGET_NOT_PERMISSION"));
                         return;
                     }
-                    innerDestination = m_syncerCore.GetFolderFromEntryId(m_lastPopupFolder);
-                    if (innerDestination == null)
+                    sourceFolder = m_syncerCore.GetFolderFromEntryId(m_lastPopupFolder);
+                    if (sourceFolder == null)
                     {
                         ShowMessageBox(Localizer.Instance.GetText("COPY_DIALOG_MESSAGE"), Localizer.Instance.GetText("COPY_DIALOG_SOURCE_NOT_SYNCED"));
                         return;
                     }
-                    if (innerDestination.IsGroupware != outlookDestination.IsGroupware)
+                    if (sourceFolder.IsGroupware != outlookDestination.IsGroupware)
                     {
                         ShowMessageBox(Localizer.Instance.GetText("COPY_DIALOG_MESSAGE"), Localizer.Instance.GetText("COPY_DIALOG_SOURCE_TARGET_MISMATCH"));
                         return;
@@ -1012,7 +1011,7 @@ namespace DeployOutlookAddIn
                     Logger.Instance.WriteLog(LogLevel.InfoLevel, string.Format("Trying to copy/move {0} items (2)", selection.Count));
                     if (move)
                     {
-                        sourceItems = m_syncerCore.GetDatabase().GetItems(innerDestination);
+                        sourceItems = m_syncerCore.GetDatabase().GetItems(sourceFolder);
                     }
                     var items = new List<string>();
                     object item2 = null;
@@ -1026,12 +1025,12 @@ namespace DeployOutlookAddIn
                             if (item2 is Outlook.AppointmentItem)
                             {
                                 var itm = (Outlook.AppointmentItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1039,12 +1038,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.ContactItem)
                             {
                                 var itm = (Outlook.ContactItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1052,12 +1051,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.DistListItem)
                             {
                                 var itm = (Outlook.DistListItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1065,12 +1064,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.DocumentItem)
                             {
                                 var itm = (Outlook.DocumentItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1078,12 +1077,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.JournalItem)
                             {
                                 var itm = (Outlook.JournalItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1091,12 +1090,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.MailItem)
                             {
                                 var itm = (Outlook.MailItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1104,12 +1103,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.MeetingItem)
                             {
                                 var itm = (Outlook.MeetingItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1117,12 +1116,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.NoteItem)
                             {
                                 var itm = (Outlook.NoteItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1130,12 +1129,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.PostItem)
                             {
                                 var itm = (Outlook.PostItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1143,12 +1142,12 @@ namespace DeployOutlookAddIn
                             else if (item2 is Outlook.TaskItem)
                             {
                                 var itm = (Outlook.TaskItem)item2;
-                                Item exh;
-                                if (sourceItems.TryGetValue(itm.EntryID, out exh))
+                                Item sourceItem;
+                                if (sourceItems.TryGetValue(itm.EntryID, out sourceItem))
                                 {
-                                    canUseSource = exh.UserIsCreator;
+                                    canUseSource = sourceItem.UserIsCreator;
                                 }
-                                if (!move | canUseSource || innerDestination.CanDeleteItem)
+                                if (!move | canUseSource || sourceFolder.CanDeleteItem)
                                 {
                                     items.Insert(0, itm.EntryID);
                                 }
@@ -1384,8 +1383,8 @@ namespace DeployOutlookAddIn
                     bool folderIsOurs;
                     if ((folderIsOurs = FolderIsOurs(rootFolder)) && rootFolder.EntryID != outboxId)
                     {
-                        var isDefaultSpam = m_defaultFolders.ContainsKey(rootFolder.EntryID);
-                        m_olHandlers.Add(new FolderHandler(this, m_syncerCore, rootFolder, isDefaultSpam));
+                        var isDefault = m_defaultFolders.ContainsKey(rootFolder.EntryID);
+                        m_olHandlers.Add(new FolderHandler(this, m_syncerCore, rootFolder, isDefault));
                         foreach (Outlook.Folder folder in rootFolder.Folders)
                         {
                             InstallFolderHandlers(folder, outboxId);
@@ -1790,8 +1789,7 @@ namespace DeployOutlookAddIn
 
         private void StartFolderSync()
         {
-            var r = m_syncerCore.FolderSyncIsRunning();
-            if (!r)
+            if (!m_syncerCore.FolderSyncIsRunning())
             {
                 m_syncerCore.EnqueueRequest(new FolderSynchronization());
             }
@@ -2202,8 +2200,7 @@ namespace DeployOutlookAddIn
                 }
                 if (officeField == null)
                 {
-                    var i = FileVersionInfo.GetVersionInfo(Process.GetCurrentProcess().MainModule.FileName).ProductMajorPart;
-                    ConnectorSettings.Instance.SetRuntimeOutlookVersion((uint) i);
+                    ConnectorSettings.Instance.SetRuntimeOutlookVersion((uint) FileVersionInfo.GetVersionInfo(Process.GetCurrentProcess().MainModule.FileName).ProductMajorPart);
                 }
             }
             catch (Exception)
@@ -2237,7 +2234,7 @@ namespace DeployOutlookAddIn
             }
             return false;
         }
-        private void GetDefaultSpamFolder()
+        private void GetDefaultFolders()
         {
             var defaultFolders = Enum.GetValues(typeof(ServerDefaultFolders));
             foreach (ServerDefaultFolders current in defaultFolders)
@@ -3064,8 +3061,7 @@ namespace DeployOutlookAddIn
                     {
                         async.AsyncWaitHandle.WaitOne(c_waitHandleDelay);
                     }
-                    var result = m_dummyControl.EndInvoke(async) as IProgress;
-                    return result;
+                    return m_dummyControl.EndInvoke(async) as IProgress;
                 }
 
                 if (ConnectorSettings.Instance.IsAborting)
@@ -3101,8 +3097,7 @@ namespace DeployOutlookAddIn
                     {
                         async.AsyncWaitHandle.WaitOne(c_waitHandleDelay);
                     }
-                    var result = m_dummyControl.EndInvoke(async) as IProgress;
-                    return result;
+                    return m_dummyControl.EndInvoke(async) as IProgress;
                 }
 
                 ChangeStatus(SyncState.SyncInProgress);
@@ -4072,7 +4067,7 @@ namespace DeployOutlookAddIn
                             Logger.Instance.WriteLog(LogLevel.WarningLevel, string.Format("Creating icon"));
                             CreateNotifyIcon();
                             Logger.Instance.WriteLog(LogLevel.WarningLevel, string.Format("Getting default spam folder"));
-                            GetDefaultSpamFolder();
+                            GetDefaultFolders();
                             Logger.Instance.WriteLog(LogLevel.WarningLevel, string.Format("Getting Outlook colors"));
                             GetOutlookColors();
                             Logger.Instance.WriteLog(LogLevel.WarningLevel, string.Format("Gettings database categories"));
@@ -4114,8 +4109,7 @@ namespace DeployOutlookAddIn
             catch (Exception ex)
             {
                 LogError(ex);
-                var desktopApps = RegistryOperations.CheckMSOfficeDesktopApps();
-                if (desktopApps)
+                if (RegistryOperations.CheckMSOfficeDesktopApps())
                 {
                     DisplayError(Localizer.Instance.GetText("DESKTOP_APPS_DETECTED") + "\r\n" + ex.Message);
                 }
@@ -4196,9 +4190,9 @@ namespace DeployOutlookAddIn
         }
         #endregion
         #region Application Globals
-        private void InstallFullyFunctionalHandlers(Zaltavex.OutlookConnectorObjects.Objects.Folder s)
+        private void OnFolderAdded(Zaltavex.OutlookConnectorObjects.Objects.Folder folder)
         {
-            AddFolderGroup(s);
+            AddFolderGroup(folder);
         }
         private void OnFolderRemoved()
         {

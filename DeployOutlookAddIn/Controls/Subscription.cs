@@ -145,8 +145,7 @@ namespace DeployOutlookAddIn.Controls
                         contextMenuStrip1.Items.Add(m_toolStrips[node.Checked ? ToolStripType.Deselect : ToolStripType.Select]);
                     if (!folder.IsOutbox)
                     {
-                        Folder f = node.Tag as Folder;
-                        contextMenuStrip1.Items.Add(m_toolStrips[f.SyncAllSubFolders ? ToolStripType.DeselectAll : ToolStripType.SelectAll]);
+                        contextMenuStrip1.Items.Add(m_toolStrips[folder.SyncAllSubFolders ? ToolStripType.DeselectAll : ToolStripType.SelectAll]);
                     }
                 }
             }

@@ -61,7 +61,7 @@ namespace DeployOutlookAddIn.Forms
 
             PrintAuthorityDetails(issuer, "Issuer");
 
-            if ((int)certificateInfo.ChainStatus != 0)
+            if (certificateInfo.ChainStatus != X509ChainStatusFlags.NoError)
             {
                 rtbCertificate.AppendText(SingleLine());
 

@@ -75,8 +75,9 @@ public partial class FormSettings : Form {
 				}
 			}
 			tbNewMailNotificationDelay.Text = ConnectorSettings.Instance.NewMailNotificationDelay.ToString();
-			cbNewMailShowNotification.Checked = playSound = ConnectorSettings.Instance.NewMailShowNotification;
-			if (!playSound) {
+			bool showNotification;
+			cbNewMailShowNotification.Checked = showNotification = ConnectorSettings.Instance.NewMailShowNotification;
+			if (!showNotification) {
 				tbNewMailNotificationDelay.Enabled = false;
 			}
 
@@ -207,23 +208,24 @@ public partial class FormSettings : Form {
 			tbLogCredSmtpPort.Text = ConnectorSettings.Instance.ServerSmtpPort.ToString();
 
 			if (ConnectorSettings.Instance.IsQuota) {
-				double uq = ConnectorSettings.Instance.UsedQuota / 1024;
-				double mq = ConnectorSettings.Instance.MaxQuota / 1024;
-				double k = (uq * 100) / (mq == 0 ? 1 : mq);
-				int pbvalue = Convert.ToInt32(k);
+				double usedMegabytes = ConnectorSettings.Instance.UsedQuota / 1024;
+				double maxMegabytes = ConnectorSettings.Instance.MaxQuota / 1024;
+				double usedPercent = (usedMegabytes * 100) / (maxMegabytes == 0 ? 1 : maxMegabytes);
+				int pbvalue = Convert.ToInt32(usedPercent);
 				if (pbvalue > pbMailboxQuota.Maximum)
 					pbvalue = pbMailboxQuota.Maximum;
 				if (pbvalue < pbMailboxQuota.Minimum)
 					pbvalue = pbMailboxQuota.Minimum;
 				pbMailboxQuota.Value = pbvalue;
-				gbMailboxQuota.Text = $"{Localizer.Instance.GetText("SET_QUOTA")} ({Convert.ToInt32(uq)} {Localizer.Instance.GetText("SET_QUOTA_OF")} {Convert.ToInt32(mq)} MB)";
+				gbMailboxQuota.Text = $"{Localizer.Instance.GetText("SET_QUOTA")} ({Convert.ToInt32(usedMegabytes)} {Localizer.Instance.GetText("SET_QUOTA_OF")} {Convert.ToInt32(maxMegabytes)} MB)";
 			}
 			else {
 				gbMailboxQuota.Visible = false;
 			}
 
-			cbHandleReadReceipts.Checked = playSound = ConnectorSettings.Instance.ReadReceiptHandle;
-			if (playSound) {
+			bool handleReadReceipts;
+			cbHandleReadReceipts.Checked = handleReadReceipts = ConnectorSettings.Instance.ReadReceiptHandle;
+			if (handleReadReceipts) {
 				comboReadReceiptSendingMethod.Enabled = true;
 				btnReadReceiptContent.Enabled = true;
 			} else {
@@ -231,9 +233,9 @@ public partial class FormSettings : Form {
 				btnReadReceiptContent.Enabled = false;
 			}
 
-			playSound = ConnectorSettings.Instance.ServerWins;
-			if (playSound) {
-				if (playSound == true)
+			bool serverWins = ConnectorSettings.Instance.ServerWins;
+			if (serverWins) {
+				if (serverWins == true)
 					comboAdvConflictResolution.SelectedIndex = 0;
 			} else {
 				comboAdvConflictResolution.SelectedIndex = 1;

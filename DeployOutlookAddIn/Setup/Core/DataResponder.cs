@@ -34,8 +34,7 @@ namespace Setup.Core
                     byte[] clearBytes = Encoding.UTF8.GetBytes(password);
                     byte[] encryptedBytes = ProtectedData.Protect(clearBytes, entropy, DataProtectionScope.CurrentUser);
 
-                    var result = Convert.ToBase64String(encryptedBytes);
-                    return result;
+                    return Convert.ToBase64String(encryptedBytes);
                 }
             }
             catch (Exception ex)
@@ -60,8 +59,7 @@ namespace Setup.Core
                     byte[] encryptedBytes = Convert.FromBase64String(password);
                     byte[] encodedBytes = ProtectedData.Unprotect(encryptedBytes, entropy, DataProtectionScope.CurrentUser);
 
-                    string result = Encoding.UTF8.GetString(encodedBytes);
-                    return result;
+                    return Encoding.UTF8.GetString(encodedBytes);
                 }
             }
             catch (Exception ex)

@@ -417,7 +417,7 @@ namespace Setup.Core
             var found = new System.Collections.Generic.List<string>();
             foreach (RegistryKey hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
             {
-                using (RegistryKey addins = hive.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins", false))
+                using (RegistryKey addins = hive.OpenSubKey(OutlookAddInsKey, false))
                 {
                     if (addins == null)
                     {
@@ -464,7 +464,7 @@ namespace Setup.Core
             try
             {
                 // Open the install key
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(string.Format(@"Software\ZaltaVex Ltd\Outlook Sync"), false);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(InstallKey, false);
                 if (key != null)
                 {
                     // Add it to the output

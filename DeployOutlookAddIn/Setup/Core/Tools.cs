@@ -20,8 +20,7 @@ namespace Setup.Core
                 dir = Path.Combine(Path.GetTempPath(), string.Format("IWCTemp-{0}",Environment.TickCount + CustomPath.StaticRandom.Next(100)));
             } while (Directory.Exists(dir));
 
-            var fluentResult = Directory.CreateDirectory(dir);
-            bool result = fluentResult.Exists;
+            bool result = Directory.CreateDirectory(dir).Exists;
             Logger.Write(string.Format("{0} temp dir {1}",result == true? "Created" : "Failed to create", dir));
             if (!result) return string.Empty;
             return dir;
@@ -89,7 +88,6 @@ namespace Setup.Core
         public static bool CheckPathChars(string path, bool fullPath, List<char> additionalChars)
         {
             bool result = true;
-            string testing = path;
             List<char> invalidChars = new List<char>(Path.GetInvalidFileNameChars());
             if (additionalChars != null)
             {
@@ -110,13 +108,13 @@ namespace Setup.Core
 
             foreach (char c in invalidChars)
             {
-                if (testing.Contains(c))
+                if (path.Contains(c))
                 {
                     result = false;
                     break;
                 }
             }
-            if (testing.Contains(".."))
+            if (path.Contains(".."))
                 result = false;
 
             return result;
