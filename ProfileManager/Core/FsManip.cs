@@ -130,12 +130,12 @@ namespace Setup.Core
 			using (FileStream destFileStream = File.Create(destFilename))
 			{
 				GZipStream zippedStream = new GZipStream(sourceFileStream, CompressionMode.Decompress, false);
-				int entireBytes = 0;
+				int bytesRead = 0;
 
 				byte[] buffer = new byte[0x1000];
-				while ((entireBytes = zippedStream.Read(buffer, 0, buffer.Length)) > 0)
+				while ((bytesRead = zippedStream.Read(buffer, 0, buffer.Length)) > 0)
 				{
-					destFileStream.Write(buffer, 0, entireBytes);
+					destFileStream.Write(buffer, 0, bytesRead);
 				}
 				Log.Instance.Write(string.Format("Decompressed file: {0}", destFilename));
 			}

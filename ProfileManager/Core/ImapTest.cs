@@ -33,21 +33,21 @@ namespace Setup.Core
 
             public ImapTestResult DataPack { get; private set; }
 
-            public ImapTestError ErrorText { get; private set; }
+            public ImapTestError ErrorType { get; private set; }
 
             #endregion properties
 
             #region constructors
 
-            public ImapTestAsyncCompletedEventArgs(ImapTestResult smartDiscoverDetails, bool cancelled)
-                : this(smartDiscoverDetails, cancelled, ImapTestError.None)
+            public ImapTestAsyncCompletedEventArgs(ImapTestResult testResult, bool cancelled)
+                : this(testResult, cancelled, ImapTestError.None)
             { }
 
-            public ImapTestAsyncCompletedEventArgs(ImapTestResult smartDiscoverDetails, bool cancelled, ImapTestError error)
+            public ImapTestAsyncCompletedEventArgs(ImapTestResult testResult, bool cancelled, ImapTestError error)
                 : base(null, cancelled, null)
             {
-                DataPack = smartDiscoverDetails;
-                ErrorText = error;
+                DataPack = testResult;
+                ErrorType = error;
             }
 
             #endregion constructors
@@ -183,7 +183,7 @@ namespace Setup.Core
                 if (m_client.Connected == true)
                 {
                     Stream stream;
-                    NetworkStream networkStream = (NetworkStream)m_client.GetStream();
+                    NetworkStream networkStream = m_client.GetStream();
                     
                     if (networkStream != null)
                     {

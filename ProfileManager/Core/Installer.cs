@@ -171,7 +171,7 @@ namespace Setup.Core
         {
             get
             {
-                return (int)CurrentWindowsVersion >= (int)WindowsVersion.Windows7;
+                return CurrentWindowsVersion >= WindowsVersion.Windows7;
             }
         }
 
@@ -1202,7 +1202,7 @@ namespace Setup.Core
                         OnProgressReport(installAction.InitMessage);
                         committedActions.Add(installAction);
                         installAction.Commit();
-                        if (Installation.Result == 0)
+                        if (Installation.Result == InstallationResult.Success)
                         {
                             OnProgressReport(progressShare);
                             if(!Installer.Instance.Arguments.ArgSilent && !Installer.Instance.Arguments.ArgPassive)
@@ -1216,15 +1216,15 @@ namespace Setup.Core
                             LastAction = installAction.InitMessage;
 
                             committedActions.Reverse();
-                            foreach (var reverseActions in committedActions)
+                            foreach (var committedAction in committedActions)
                             {
-                                reverseActions.Rollback();
+                                committedAction.Rollback();
                             }
                             break;
                         }
                     }
 
-                    if (Installation.Result == 0)
+                    if (Installation.Result == InstallationResult.Success)
                     {
                         OnProgressReport(Localizer.Instance.GetText(GetFinishedTextId()));
                     }

@@ -23,9 +23,9 @@ namespace Setup.Core
         private readonly List<string[]> m_files = new List<string[]>();
         private string m_savedList;
 
-        public void Add(string file, string dir, string subDir)
+        public void Add(string file, string releaseVersion, string targetDir)
         {
-            m_files.Add(new string[] { file, dir ?? string.Empty, subDir ?? string.Empty });
+            m_files.Add(new string[] { file, releaseVersion ?? string.Empty, targetDir ?? string.Empty });
         }
 
         public void Save()

@@ -293,7 +293,7 @@ namespace Setup.Forms
 			}
 		}
 
-		#region ILocalizator behavior
+		#region ILocalizable behavior
 
 		public void Localize()
 		{

@@ -245,7 +245,7 @@ namespace Setup.Core.EccrHandler
                         if (!completed)
                         {
                             completed = true;
-                            error = e.ErrorText;
+                            error = e.ErrorType;
                             done.Set();
                         }
                     }

@@ -8,7 +8,7 @@ namespace Setup.Core.InstallActions
 	{
 		private class ResourceManip
 		{
-			private readonly string setupDatName = Installer.GetResourceAssemblyName();
+			private readonly string resourceAssemblyName = Installer.GetResourceAssemblyName();
 			private readonly string resourcesDirName = "Resources";
 			private Assembly setupDll;
 
@@ -18,9 +18,9 @@ namespace Setup.Core.InstallActions
 
 			private string[] GetResourceNameList()
 			{
-				if (File.Exists(setupDatName))
+				if (File.Exists(resourceAssemblyName))
 				{
-					setupDll = Assembly.LoadFrom(setupDatName);
+					setupDll = Assembly.LoadFrom(resourceAssemblyName);
 					return setupDll.GetManifestResourceNames();
 				}
 

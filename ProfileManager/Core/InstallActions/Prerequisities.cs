@@ -77,9 +77,7 @@ namespace Setup.Core.InstallActions
 
         public void DetectPia()
         {
-            bool PiaIsInstalled = DetectInstalledPia();
-
-            if (!PiaIsInstalled)
+            if (!DetectInstalledPia())
             {
                 switch (Installer.Instance.DetectedOutlookType)
                 {
@@ -473,19 +471,17 @@ namespace Setup.Core.InstallActions
 
         private bool RegistryFixPresent()
         {
-            bool retVal = LocalMachineRegistryFixPresent() || CurrentUserRegistryFixPresent();
-
-            return retVal;
+            return LocalMachineRegistryFixPresent() || CurrentUserRegistryFixPresent();
         }
 
         public bool LocalMachineKbFixPresent()
         {
             bool retVal = false;
 
-            RegistryKey uninstalkeKey = Registry.LocalMachine.OpenSubKey(@"Software" + Installer.Instance.WowStringOutlookRelated + @"Microsoft\Windows\CurrentVersion\Uninstall");
-            if (uninstalkeKey != null)
+            RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(@"Software" + Installer.Instance.WowStringOutlookRelated + @"Microsoft\Windows\CurrentVersion\Uninstall");
+            if (uninstallKey != null)
             {
-                String[] subkeyStrings = uninstalkeKey.GetSubKeyNames();
+                String[] subkeyStrings = uninstallKey.GetSubKeyNames();
                 if ((subkeyStrings != null) && subkeyStrings.Contains(@"{D7DAD1E4-45F4-3B2B-899A-EA728167EC4F}.KB976497"))
                 {
                     retVal = true;

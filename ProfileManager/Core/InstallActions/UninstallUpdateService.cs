@@ -57,8 +57,8 @@ namespace Setup.Core.InstallActions
         {
             const string keyName = @"Software\Microsoft\.NETFramework";
             var key = Registry.LocalMachine.OpenSubKey(keyName, false);
-            var bla = key.GetValue("InstallRoot");
-            return Path.Combine(bla.ToString(), "v2.0.50727");
+            var installRoot = key.GetValue("InstallRoot");
+            return Path.Combine(installRoot.ToString(), "v2.0.50727");
         }
     }
 }

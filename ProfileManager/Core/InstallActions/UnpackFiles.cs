@@ -102,13 +102,13 @@ namespace Setup.Core.InstallActions
 		{
 			m_selectedStream.Seek(0, SeekOrigin.Begin);
 
-			while (Packer.ReadLine(m_selectedStream, out string fileName, out string targetDir, out string targetSubDir, out int binarySize))
+			while (Packer.ReadLine(m_selectedStream, out string fileName, out string releaseVersion, out string targetDir, out int binarySize))
 			{
 				bool skip;
 
 				if (Installer.Instance.InitializeAs != Installer.Initialization.AdministrativeInstall)
 				{
-					skip = targetDir != "both" && !((targetDir == "release" && !Installer.Instance.InstallDebugVersion) || (targetDir == "debug" && Installer.Instance.InstallDebugVersion));
+					skip = releaseVersion != "both" && !((releaseVersion == "release" && !Installer.Instance.InstallDebugVersion) || (releaseVersion == "debug" && Installer.Instance.InstallDebugVersion));
 				}
 				else
 				{
@@ -121,16 +121,16 @@ namespace Setup.Core.InstallActions
 				}
 				else
 				{
-					string targetFilename = String.Format(@"{0}\{1}", fsManip.CreateDir(installLocation, targetSubDir), fileName);
+					string targetFilename = String.Format(@"{0}\{1}", fsManip.CreateDir(installLocation, targetDir), fileName);
 					Log.Instance.Write(String.Format("{0} {1}, {2}", decompress ? "Decompressing" : "Unpacking", fileName, targetFilename));
 
 					ExtractFileFromStream(targetFilename, binarySize, decompress);
-					m_unpackedFileList.Add(targetFilename, targetDir, targetSubDir);
+					m_unpackedFileList.Add(targetFilename, releaseVersion, targetDir);
 					Installer.Instance.UnpackedFiles.Add(new Installer.UnpackedFile()
 					{
 						SourceFullPath = targetFilename,
 						FileName = fileName,
-						TargetDir = targetSubDir
+						TargetDir = targetDir
 					});
 				}
 			}
@@ -138,12 +138,12 @@ namespace Setup.Core.InstallActions
 
 		private void ExtractFileFromStream(string targetFileName, int size, bool decompress)
 		{
-			var uncompressedFileName = decompress ? Path.GetTempFileName() : null;
+			var compressedFileName = decompress ? Path.GetTempFileName() : null;
 
-			fsManip.CopyStreamPartToFile(m_selectedStream, size, decompress ? uncompressedFileName : targetFileName);
+			fsManip.CopyStreamPartToFile(m_selectedStream, size, decompress ? compressedFileName : targetFileName);
 			if (decompress)
 			{
-				fsManip.DecompressAndRemoveFile(uncompressedFileName, targetFileName);
+				fsManip.DecompressAndRemoveFile(compressedFileName, targetFileName);
 			}
 		}
 	}

@@ -74,7 +74,7 @@ namespace Setup.Core.InstallActions.CommonActions
             {
             }
         }
-        protected string GetAllUsersMenuFolder(bool allUsers)
+        protected string GetStartMenuFolder(bool allUsers)
         {
             if (allUsers)
             {
@@ -95,7 +95,7 @@ namespace Setup.Core.InstallActions.CommonActions
         }
         protected void RemoveAllLinks()
         {
-            string menuFolder = GetAllUsersMenuFolder(Installer.Instance.SelectedInstallationType == Enums.InstallationType.LocalMachine);
+            string menuFolder = GetStartMenuFolder(Installer.Instance.SelectedInstallationType == Enums.InstallationType.LocalMachine);
             string shortcutFolder = String.Format("{0}\\ZaltaVex Outlook Sync", menuFolder);
 
             Log.Instance.Write(String.Format("Removing links in {0}", shortcutFolder));

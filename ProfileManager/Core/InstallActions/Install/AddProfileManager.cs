@@ -108,7 +108,7 @@ namespace Setup.Core.InstallActions.Install
         /// </summary>
         private void AddLink(string profileManager)
         {
-            string menuFolder = GetAllUsersMenuFolder(Installer.Instance.SelectedInstallationType == Enums.InstallationType.LocalMachine);
+            string menuFolder = GetStartMenuFolder(Installer.Instance.SelectedInstallationType == Enums.InstallationType.LocalMachine);
             Type shellType = Type.GetTypeFromProgID("WScript.Shell");
             if (String.IsNullOrEmpty(menuFolder) || shellType == null)
             {

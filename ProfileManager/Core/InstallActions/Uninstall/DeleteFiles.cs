@@ -101,10 +101,10 @@ namespace Setup.Core.InstallActions.Uninstall
 
                 try
                 {
-                    string tmp = string.Format("{0}\\Uninstall\\OutlookSync.exe", installPath);
-                    string tmp2 = string.Format("{0}\\{1}", Path.GetTempPath(), DateTime.Now.Ticks);
-                    Log.Instance.Write(String.Format("Move file: {0} => {1}", tmp, tmp2));
-                    File.Move(tmp, tmp2);
+                    string uninstallExe = string.Format("{0}\\Uninstall\\OutlookSync.exe", installPath);
+                    string movedExe = string.Format("{0}\\{1}", Path.GetTempPath(), DateTime.Now.Ticks);
+                    Log.Instance.Write(String.Format("Move file: {0} => {1}", uninstallExe, movedExe));
+                    File.Move(uninstallExe, movedExe);
                 }
                 catch (Exception e)
                 {
@@ -113,9 +113,9 @@ namespace Setup.Core.InstallActions.Uninstall
 
                 try
                 {
-                    string tmp = string.Format("{0}\\Uninstall", installPath);
-                    Log.Instance.Write(String.Format("Delete directory: {0}", tmp));
-                    Directory.Delete(tmp, true);
+                    string uninstallFolder = string.Format("{0}\\Uninstall", installPath);
+                    Log.Instance.Write(String.Format("Delete directory: {0}", uninstallFolder));
+                    Directory.Delete(uninstallFolder, true);
                 }
                 catch (Exception e)
                 {
