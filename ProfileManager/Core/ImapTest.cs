@@ -251,10 +251,10 @@ namespace Setup.Core
                                             response = responseBuffer.GetLine();
                                             if (ResponseIsValid(response, "+ "))
                                             {
-                                                string digest;
-                                                if ((digest = GetDigest(response)) != null)
+                                                string challenge;
+                                                if ((challenge = GetChallenge(response)) != null)
                                                 {
-                                                    m_streamOperator.WriteStream(string.Format("{0}\r\n", CalculateResponse(digest)));
+                                                    m_streamOperator.WriteStream(string.Format("{0}\r\n", CalculateResponse(challenge)));
                                                     EvaluateResponseAndLogout(responseBuffer.GetLine(), m_streamOperator);
                                                 }
                                             }
@@ -372,23 +372,23 @@ namespace Setup.Core
             return "\"" + escaped + "\"";
         }
 
-        static string GetDigest(string response)
+        static string GetChallenge(string response)
         {
-            string digest = null;
-            Regex regex = new Regex(@"\+ (?<DIGEST>.*)");
+            string challenge = null;
+            Regex regex = new Regex(@"\+ (?<CHALLENGE>.*)");
             Match match = regex.Match(response);
             if (match.Success)
             {
-                digest = match.Groups["DIGEST"].Value;
+                challenge = match.Groups["CHALLENGE"].Value;
             }
 
-            return digest;
+            return challenge;
         }
 
-        string CalculateResponse(string digest)
+        string CalculateResponse(string challenge)
         {
             HMACMD5 hmacMD5 = new HMACMD5(Encoding.UTF8.GetBytes(m_password));
-            string hashed = BitConverter.ToString(hmacMD5.ComputeHash(Convert.FromBase64String(digest))).ToLowerInvariant().Replace("-", "");
+            string hashed = BitConverter.ToString(hmacMD5.ComputeHash(Convert.FromBase64String(challenge))).ToLowerInvariant().Replace("-", "");
             string combine = string.Format("{0} {1}", m_username, hashed);
             return Convert.ToBase64String(Encoding.ASCII.GetBytes(combine));
         }
