@@ -792,9 +792,7 @@ namespace Zaltavex.OutlookConnectorAddIn
             {
                 return attachment.PathName;
             }
-            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(dir);
-            var path = System.IO.Path.Combine(dir, attachment.FileName);
+            var path = System.IO.Path.Combine(Zaltavex.GarviTra.Other.QuickFile.GetTempDirectory(), attachment.FileName);
             attachment.SaveAsFile(path);
             return path;
         }
