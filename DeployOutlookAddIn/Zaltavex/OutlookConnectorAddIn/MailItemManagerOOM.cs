@@ -373,7 +373,7 @@ namespace Zaltavex.OutlookConnectorAddIn
                         string mime = MAPIAccess.GetItem(oItem.OOMItem);
                         if (string.IsNullOrEmpty(mime))
                         {
-                            oItem.Delete();
+                            return false;
                         }
                         else
                         {
