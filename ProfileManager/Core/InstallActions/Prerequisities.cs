@@ -228,6 +228,9 @@ namespace Setup.Core.InstallActions
             {
                 case Pia.None:
                     break;
+                case Pia.Pia2007:
+                    ExtractInstallerAndRun(assembly, "o2007pia.msi");
+                    break;
                 case Pia.Pia2010:
                     ExtractInstallerAndRun(assembly, "o2010pia.msi");
                     break;
