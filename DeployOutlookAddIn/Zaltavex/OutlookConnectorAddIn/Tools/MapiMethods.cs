@@ -20,24 +20,33 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 		[ComImport]
 		public interface IMAPIProp
 		{
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder0();
+
 			[PreserveSig]
-			uint SetProps(
-				[In, MarshalAs(UnmanagedType.I4)] uint cValues,
-				[In, MarshalAs(UnmanagedType.SysInt)] IntPtr lpPropArray,
-				[Out, MarshalAs(UnmanagedType.SysInt)] IntPtr lppProblems
+			uint SaveChanges(
+				[In, MarshalAs(UnmanagedType.I4)] uint uFlags
 			);
 
 			[PreserveSig]
 			uint GetProps(
 				[In, MarshalAs(UnmanagedType.SysInt)] IntPtr lpPropArray,
 				[In, MarshalAs(UnmanagedType.I4)] uint ulFlags,
-				[In, MarshalAs(UnmanagedType.I4)] uint lpcValues,
+				[Out] out uint lpcValues,
 				[Out, MarshalAs(UnmanagedType.SysInt)] IntPtr lppPropArray
 			);
 
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder1();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder2();
+
 			[PreserveSig]
-			uint SaveChanges(
-				[In, MarshalAs(UnmanagedType.I4)] uint uFlags
+			uint SetProps(
+				[In, MarshalAs(UnmanagedType.I4)] uint cValues,
+				[In, MarshalAs(UnmanagedType.SysInt)] IntPtr lpPropArray,
+				[Out, MarshalAs(UnmanagedType.SysInt)] IntPtr lppProblems
 			);
 		}
 
@@ -47,12 +56,66 @@ namespace Zaltavex.OutlookConnectorAddIn.Tools
 		[ComImport]
 		public interface IMessage : IMAPIProp
 		{
-			uint SetReadFlag(
-				[In, MarshalAs(UnmanagedType.I8)] ulong ulFlags
+			// a COM interface lays out no inherited member: IMAPIProp's eleven slots, then IMessage's own up to SubmitMessage
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder3();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder4();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder5();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder6();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder7();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder8();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder9();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder10();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder11();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder12();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder13();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder14();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder15();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder16();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder17();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder18();
+
+			[MethodImpl(MethodImplOptions.PreserveSig)]
+			int Placeholder19();
+
+			[PreserveSig]
+			uint SubmitMessage(
+				[In, MarshalAs(UnmanagedType.I4)] uint ulFlags
 			);
 
-			uint SubmitMessage(
-				[In, MarshalAs(UnmanagedType.I8)] ulong ulFlags
+			[PreserveSig]
+			uint SetReadFlag(
+				[In, MarshalAs(UnmanagedType.I4)] uint ulFlags
 			);
 		}
 
