@@ -139,15 +139,15 @@ namespace Zaltavex.GarviTra.Log
             string ret = null;
 
             var buffer = new byte[4096];
-            var targetStream = File.Open($"{m_targetPath}\\{m_fileName}", FileMode.Create);
-            var gzip = new GZipStream(targetStream, CompressionMode.Compress, false);
+            using var targetStream = File.Open($"{m_targetPath}\\{m_fileName}", FileMode.Create);
+            using var gzip = new GZipStream(targetStream, CompressionMode.Compress, false);
 
             foreach (var item in filesToPack)
             {
                 var delimiterBytes = Encoding.ASCII.GetBytes( $"------------------------------------------------------------------------------\n\n{item}\n------------------------------------------------------------------------------\n\n");
                 gzip.Write(delimiterBytes, 0, delimiterBytes.Length);
 
-                var inputStream = File.OpenRead(item);
+                using var inputStream = File.OpenRead(item);
                 int n;
                 while ((n = inputStream.Read(buffer, 0, buffer.Length)) > 0)
                 {
