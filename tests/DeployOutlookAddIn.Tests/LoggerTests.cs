@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using Zaltavex.GarviTra.Log;
 
@@ -82,6 +84,46 @@ namespace DeployOutlookAddIn.Tests
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(other));
             Assert.True(File.Exists(Path.Combine(m_dir, LogNamesRepository.GetDateFileName())));
+        }
+
+        [Fact]
+        public void PackerPacksTheRecentLogsAndReportsALogItCannotRead()
+        {
+            Directory.CreateDirectory(m_dir);
+            string log = Path.Combine(m_dir, LogNamesRepository.GetDateFileName());
+            File.WriteAllText(log, "today's log");
+            File.WriteAllText(Path.Combine(m_dir, "notes.txt"), "no log");
+
+            LogPacker packer;
+            Assert.Null(Pack(out packer).Error);
+            using (var reader = new StreamReader(new GZipStream(File.OpenRead(packer.TargetFile), CompressionMode.Decompress)))
+            {
+                string text = reader.ReadToEnd();
+                Assert.Contains("today's log", text);
+                Assert.DoesNotContain("no log", text);
+            }
+
+            // a log that another writer holds can't be read: the packer says so, and lets its archive go
+            using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.NotNull(Pack(out packer).Error);
+            }
+            new FileStream(packer.TargetFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        private LogPacker.LogPackerAsyncCompletedEventArgs Pack(out LogPacker packer)
+        {
+            packer = new LogPacker(m_dir, 2, Path.Combine(m_dir, "report"));
+            LogPacker.LogPackerAsyncCompletedEventArgs result = null;
+            var done = new ManualResetEvent(false);
+            packer.LogPackerCompleted += (sender, e) =>
+            {
+                result = e;
+                done.Set();
+            };
+            packer.BeginLogPacker();
+            Assert.True(done.WaitOne(10000));
+            return result;
         }
     }
 }

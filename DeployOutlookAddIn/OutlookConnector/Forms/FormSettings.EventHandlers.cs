@@ -147,8 +147,8 @@ namespace OutlookConnector.Forms
     {
       using (var form =
         new FormCustomMessageBox(
-          Localizer.Instance.GetText("SET_PREPARE_CONTENT_CAPTION"),
-          Tools.SafeStringFormat(Localizer.Instance.GetText("SET_PREPARE_CONTENT_TEXT"), m_packer.TargetFile)))
+          Localizer.Instance.GetText(e.Error == null ? "SET_PREPARE_CONTENT_CAPTION" : "ERR_ERROR"),
+          e.Error == null ? Tools.SafeStringFormat(Localizer.Instance.GetText("SET_PREPARE_CONTENT_TEXT"), m_packer.TargetFile) : e.Error.Message))
       {
         form.ShowDialog();
       }

@@ -16,6 +16,7 @@ namespace Zaltavex.GarviTra.Log
         private string m_logPath;
         private string m_targetPath;
         private int m_days;
+        private Exception m_error;
         private const string m_fileName = "synclogs.iwreport";
 
         /// <summary>
@@ -131,6 +132,7 @@ namespace Zaltavex.GarviTra.Log
             catch (Exception ex)
             {
                 Logger.WriteEx("Failed to pack log files", ex);
+                m_error = ex;
             }
         }
 
@@ -174,7 +176,7 @@ namespace Zaltavex.GarviTra.Log
                 worker.EndInvoke(asyncResult);
                 m_isRunning = false;
 
-                var e = new LogPackerAsyncCompletedEventArgs(new LogPackerResult(), false);
+                var e = new LogPackerAsyncCompletedEventArgs(new LogPackerResult(), false, m_error);
                 var state = (AsyncOperation)asyncResult.AsyncState;
                 state.PostOperationCompleted(delegate (object args) { OnLogPackerCompleted((LogPackerAsyncCompletedEventArgs)args); }, e);
             }
@@ -236,6 +238,12 @@ namespace Zaltavex.GarviTra.Log
 
             public LogPackerAsyncCompletedEventArgs(LogPackerResult dataPack, bool cancelled, LogPackerError error) :
                 base(null, cancelled, null)
+            {
+                DataPack = dataPack;
+            }
+
+            public LogPackerAsyncCompletedEventArgs(LogPackerResult dataPack, bool cancelled, Exception error) :
+                base(error, cancelled, null)
             {
                 DataPack = dataPack;
             }
