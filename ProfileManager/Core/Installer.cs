@@ -1201,7 +1201,15 @@ namespace Setup.Core
                     {
                         OnProgressReport(installAction.InitMessage);
                         committedActions.Add(installAction);
-                        installAction.Commit();
+                        try
+                        {
+                            installAction.Commit();
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Instance.Write(string.Format("{0} {1}", ex.Message, ex.StackTrace));
+                            Installation.Fail();
+                        }
                         if (Installation.Result == InstallationResult.Success)
                         {
                             OnProgressReport(progressShare);
